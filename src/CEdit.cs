@@ -807,7 +807,7 @@ namespace CalvoTia.HT
 
 			tern.GetFontInfo(col, out text, out i, out _base);
 			if(True(_base & 64)){
-				MessageBeep(0);
+				COp.Win32.MessageBeep(0);
 				return 0;
 			}
 
@@ -1215,7 +1215,7 @@ namespace CalvoTia.HT
 
 			if(True(grphstyle & 16448)
 					|| tern.TerGetFontFieldId(CachedFont)==14){
-				MessageBeep(0);
+				COp.Win32.MessageBeep(0);
 				return false;
 			}
 

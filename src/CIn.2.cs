@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Globalization;
 
 using CalvoTia.TE;
-using CalvoTia.BasDat;
 
 namespace CalvoTia.HT{
 using Intn = System.Int32;
@@ -14,14 +13,14 @@ using Intn = System.Int32;
     internal partial class CIn:COp {
 
         /// <summary>
-        /// Returns false only when HtsXmlTagsFlag is set and nothing follows the colons in nm.
+        /// Returns false only when the XML flag is set and nothing follows the colons in nm.
         /// Otherwise it returns true.
         /// </summary>
         internal bool RemXmlNamespace(Htn ed, string nm) {
             int n;
-            if (ed.HtsXmlTagsFlag == 0)
+            if (False(ed.HtsFlags & hc.HFLAG_XML))
                 return true;
-            n = OurPos(nm, ':');
+            n = nm.IndexOf(':');
             if (n >= 0) {
                 int t = nm.Length;
                 // Skip runs of colons such as "x::tag".
@@ -38,9 +37,9 @@ using Intn = System.Int32;
         /// lines.
         /// </summary>
         internal bool InitControl(hc.ClsField fld) {
-            if (fld.type==(Intn)hc.TYPE_TEXT 
-                || fld.type==(Intn)hc.TYPE_PASSWORD
-                || fld.type==(Intn)hc.TYPE_TEXTAREA) {
+            if (fld.type==hc.FTYPE_TEXT 
+                || fld.type==hc.FTYPE_PASSWORD
+                || fld.type==hc.FTYPE_TEXTAREA) {
                 int FontSize = 10;
                 TextBox t = (TextBox)fld.ctl;
                 if (True(fld.pData)) {
@@ -52,7 +51,7 @@ using Intn = System.Int32;
                 else {
                     t.Text = "";
                 }
-                if (fld.type==(Intn)hc.TYPE_TEXTAREA) {
+                if (fld.type==hc.FTYPE_TEXTAREA) {
                     /* here we set the window height to the size of the contents */
                     Font fn = new Font("Courier New", FontSize);
                     t.Font = fn;
@@ -69,31 +68,31 @@ using Intn = System.Int32;
                         t.Height = height;
                 }
             }
-            else if (fld.type==(Intn)hc.TYPE_RADIO) {
+            else if (fld.type==hc.FTYPE_RADIO) {
                 RadioButton t = (RadioButton)fld.ctl;
                 t.Text = fld.pData;
                 t.Checked = True(fld.iData);
             }
-            else if (fld.type==(Intn)hc.TYPE_CHECKBOX) {
+            else if (fld.type==hc.FTYPE_CHECKBOX) {
                 CheckBox t = (CheckBox)fld.ctl;
                 t.Text = fld.pData;
                 t.Checked = True(fld.iData);            
             }
-            else if (fld.type==(Intn)hc.TYPE_SUBMIT) {
+            else if (fld.type==hc.FTYPE_SUBMIT) {
                 Button t = (Button)fld.ctl;
                 if (True(fld.pData))
                     t.Text = fld.pData;
                 else
                     t.Text = "Submit";
             }
-            else if (fld.type==(Intn)hc.TYPE_RESET) {
+            else if (fld.type==hc.FTYPE_RESET) {
                 Button t = (Button)fld.ctl;
                 if (True(fld.pData))
                     t.Text = fld.pData;
                 else
                     t.Text = "Reset";
             }
-            else if (fld.type==(Intn)hc.TYPE_SELECT) {
+            else if (fld.type==hc.FTYPE_SELECT) {
                 hc.ClsSelectItem[] items = (hc.ClsSelectItem[])fld.pItem;
                 Intn i;
                 // The option count is iData+1, and items must hold at least that many entries.
@@ -158,7 +157,7 @@ using Intn = System.Int32;
             Intn lineCount, i;
             Intn height = 0;
 
-            if (False(e.HtsFlags2&hc.ClsHtml.HTSFLAG2_TEXTAREA_RESIZE) || !t.Multiline)
+            if (False(e.HtsFlags2&hc.HFLAG2_EXPAND_TEXTBOX) || !t.Multiline)
                 return false;
             // A screen-compatible memory DC gives a Graphics object for measuring text without a
             // visible window.
@@ -485,7 +484,7 @@ using Intn = System.Int32;
 
             // Clear the before and after flags first. Space values left from an earlier style on
             // this group then do not count as set unless this style sets them again.
-            hc.ResetUintFlag(ref html.group[html.GroupLevel].GrpStyPropUsed, STYUSE_S_BEFORE|STYUSE_S_AFTER);
+            hc.ResetUintFlag(ref html.group[html.GroupLevel].GrpStyPropUsed, hc.SPROP_SPACE_BEF|hc.SPROP_SPACE_AFT);
 
             if (ExtractSpanStyleAttrib(style, "margin-left", out e.TempString)) {
                 LeftIndent = SizeToTwips(e.TempString, true, true, ref pIsPercentage);   // style argument by value
@@ -515,7 +514,7 @@ using Intn = System.Int32;
                     SpaceBefore = ScrToTwipsX(SpaceBefore);
                 }
                 html.group[html.GroupLevel].SpaceBefore = SpaceBefore;
-                html.group[html.GroupLevel].GrpStyPropUsed |= STYUSE_S_BEFORE;
+                html.group[html.GroupLevel].GrpStyPropUsed |= hc.SPROP_SPACE_BEF;
             }
             if (ExtractSpanStyleAttrib(style, "margin-bottom", out e.TempString)) {
                 Intn SpaceAfter = SizeToTwips(e.TempString, true, true, ref pIsPercentage);   // style argument by value
@@ -524,7 +523,7 @@ using Intn = System.Int32;
                     SpaceAfter = ScrToTwipsX(SpaceAfter);
                 }
                 html.group[html.GroupLevel].SpaceAfter = SpaceAfter;
-                html.group[html.GroupLevel].GrpStyPropUsed |= STYUSE_S_AFTER;
+                html.group[html.GroupLevel].GrpStyPropUsed |= hc.SPROP_SPACE_AFT;
             }
             
             // The shorthand is read after the single-side properties, so when it is valid it
@@ -541,13 +540,13 @@ using Intn = System.Int32;
                         }
                         if (i==0) {
                             html.group[html.GroupLevel].SpaceBefore = ind;
-                            html.group[html.GroupLevel].GrpStyPropUsed |= STYUSE_S_BEFORE;
+                            html.group[html.GroupLevel].GrpStyPropUsed |= hc.SPROP_SPACE_BEF;
                         }
                         else if (i==1)
                             pRightIndent = ind;
                         else if (i==2) {
                             html.group[html.GroupLevel].SpaceAfter = ind;
-                            html.group[html.GroupLevel].GrpStyPropUsed |= STYUSE_S_AFTER;
+                            html.group[html.GroupLevel].GrpStyPropUsed |= hc.SPROP_SPACE_AFT;
                         }
                         else if (i==3)
                             pLeftIndent = ind;
@@ -585,31 +584,31 @@ using Intn = System.Int32;
 
                 GetStyBorder(html, sBorder, out syntheticBorderType, out width, out syntheticBorderColor, out colorBorder);
                 if (width > 0) {
-                    html.group[html.GroupLevel].ParaFlags |= (Intn)(PFLAG_BORDER_LEFT|PFLAG_BORDER_RIGHT|PFLAG_BORDER_TOP|PFLAG_BORDER_BOTTOM|0x10000);
+                    html.group[html.GroupLevel].ParaFlags |= (Intn)(tc.PFLAG_BORDER_LEFT|tc.PFLAG_BORDER_RIGHT|tc.PFLAG_BORDER_TOP|tc.PFLAG_BORDER_BOTTOM|0x10000);
                 }
             }
             if (ExtractSpanStyleAttrib(style, "border-top", out sBorder)) {
                 Intn Width = ExtractBorderWidth(html, sBorder);
                 if (Width > 0) {
-                   html.group[html.GroupLevel].ParaFlags |= (Intn)PFLAG_BORDER_TOP;
+                   html.group[html.GroupLevel].ParaFlags |= (Intn)tc.PFLAG_BORDER_TOP;
                 }
             }
             if (ExtractSpanStyleAttrib(style, "border-bottom", out sBorder)) {
                 Intn Width = ExtractBorderWidth(html, sBorder);
                 if (Width > 0) {
-                   html.group[html.GroupLevel].ParaFlags |= (Intn)PFLAG_BORDER_BOTTOM;
+                   html.group[html.GroupLevel].ParaFlags |= (Intn)tc.PFLAG_BORDER_BOTTOM;
                 }
             }
             if (ExtractSpanStyleAttrib(style, "border-left", out sBorder)) {
                Intn Width = ExtractBorderWidth(html, sBorder);
                 if (Width > 0) {
-                   html.group[html.GroupLevel].ParaFlags |= (Intn)PFLAG_BORDER_LEFT;
+                   html.group[html.GroupLevel].ParaFlags |= (Intn)tc.PFLAG_BORDER_LEFT;
                 }
             }
             if (ExtractSpanStyleAttrib(style, "border-right", out sBorder)) {
                 Intn Width = ExtractBorderWidth(html, sBorder);
                 if (Width > 0)  {
-                   html.group[html.GroupLevel].ParaFlags |= (Intn)PFLAG_BORDER_RIGHT;
+                   html.group[html.GroupLevel].ParaFlags |= (Intn)tc.PFLAG_BORDER_RIGHT;
                 }
             }
             return true;
@@ -717,7 +716,7 @@ using Intn = System.Int32;
                 CharCount = HtmlData.Length;
                 // A string input clears FileName unless appending, so relative links are not
                 // resolved against an earlier document.
-                if (False(e.HtsOpFlags & Htn.HTSOP_APPEND))
+                if (False(e.HtsOpFlags & hc.HOFLAG_IN_REFORMAT))
                     e.FileName = "";
             }
 

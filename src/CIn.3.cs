@@ -2,8 +2,6 @@ namespace CalvoTia.HT
 {
 	using System;
 	using CalvoTia.TE;
-	using hc=CalvoTia.HTConstants;
-	using tern=CalvoTia.TernMain;
 	/// <summary>
 	/// Summary description for TerHtmlIn.
 	/// </summary>
@@ -113,7 +111,7 @@ namespace CalvoTia.HT
 					if (ExtractHtmlAttrib (html.CtrlArgs, "HREF", out e.TempString ) )
 					{
 						e.FireDocBase( e.TempString );
-						tern.TerSetRtfDocInfo((int)TextEditor.wi.TWI_PAGE_BASE, e.TempString );
+						tern.TerSetRtfDocInfo((int)tc.TWI_PAGE_BASE, e.TempString );
 					}
 					if ( html.GroupLevel > 0 ) html.GroupLevel--;
 				}
@@ -131,10 +129,10 @@ namespace CalvoTia.HT
 					// below.
 					x = - 1;
 					if (ExtractHtmlAttrib (html.CtrlArgs, "http-equiv", out e.TempString ) )
-						x = SaveTag( (int)hc.TagType.TAGM_HEADER, 1, e.TempString );
+						x = SaveTag( hc.TAG_META, hc.HMETA_HTTP_EQUIV, e.TempString );
 					else
 						if (ExtractHtmlAttrib( html.CtrlArgs, "name", out e.TempString ) )
-						x = SaveTag( (int)hc.TagType.TAGM_HEADER, 2, e.TempString );
+						x = SaveTag( hc.TAG_META, hc.HMETA_NAME, e.TempString );
 					if (x >= 0 &&
 						ExtractHtmlAttrib( html.CtrlArgs, "content", out e.TempString ) )
 					{
@@ -170,7 +168,7 @@ namespace CalvoTia.HT
 							pict = InsertHtmlPict( s, 0 );
 							if ( pict > 0 )
 							{
-								tern.TerSetBkPictId( pict, (int)TextEditor.OType.TYP_HR_PAGE, false );
+								tern.TerSetBkPictId( pict, tc.TYP_HR_PAGE, false );
 								e.BkndPictFile = s;
 							}
 						}
@@ -180,7 +178,7 @@ namespace CalvoTia.HT
 							e.BkColorSet = true;
 						}
 						else
-						if ( True( group[tempInt].StyPropUsed & hc.STY_BK_COLOR ) )
+						if ( True( group[tempInt].StyPropUsed & hc.SPROP_BK_COLOR ) )
 						{
 							e.NewWinBkColor = group[tempInt].StyBkColor;
 							e.BkColorSet = true;
@@ -195,7 +193,7 @@ namespace CalvoTia.HT
 							e.TextColorSet = true;
 						}
 						else
-						if ( True( group[tempInt].StyPropUsed & hc.STY_COLOR ) )
+						if ( True( group[tempInt].StyPropUsed & hc.SPROP_COLOR ) )
 						{
 							e.CurTextColor = group[tempInt].StyColor;
 							e.TextColorSet = true;
@@ -210,10 +208,10 @@ namespace CalvoTia.HT
 				{
 					// Any script tag marks the document as using scripts, even when the script
 					// itself is skipped.
-					e.UsfList |= hc.ERA_USF_SCRIPT;
+					e.UsfList |= hc.USF_SCRIPT;
 					if ( html.GroupBegin )
 					{
-						html.flags |= hc.HT_FLAG_IN_SCRIPT;
+						html.flags |= hc.HFLAG_IN_SCRIPT;
 						html.IgnoreText = true;
 						html.IgnoreScript = true;
 						// Only JavaScript or JScript is kept; any other language or a missing
@@ -227,7 +225,7 @@ namespace CalvoTia.HT
 					{
 						// The script is loaded when the closing tag arrives, after BuildScript has
 						// collected its text.
-						LoadScript(); hc.ResetUintFlag( ref html.flags, hc.HT_FLAG_IN_SCRIPT );
+						LoadScript(); hc.ResetUintFlag( ref html.flags, hc.HFLAG_IN_SCRIPT );
 						if ( html.GroupLevel > 0 ) html.GroupLevel--;
 						html.IgnoreText = false;
 					}
@@ -236,14 +234,14 @@ namespace CalvoTia.HT
 				{
 					if ( html.GroupBegin )
 					{
-						html.flags |= hc.HT_FLAG_IN_STYLE;
+						html.flags |= hc.HFLAG_IN_STYLE;
 						html.IgnoreText = true;
 					}
 					else
 					{
 						// Style text is collected while the in-style flag is set and parsed on the
 						// closing tag.
-						LoadStyle( html ); hc.ResetUintFlag( ref html.flags, hc.HT_FLAG_IN_STYLE );
+						LoadStyle( html ); hc.ResetUintFlag( ref html.flags, hc.HFLAG_IN_STYLE );
 						if ( html.GroupLevel > 0 ) html.GroupLevel--;
 						html.IgnoreText = false;
 					}
@@ -321,23 +319,23 @@ namespace CalvoTia.HT
 								tempInt = html.GroupLevel;
 								// Indents are reset after a paragraph only outside lists. Inside a
 								// list they belong to the list item.
-								if ( group[tempInt].ListType == hc.HT_LIST_NONE )
+								if ( group[tempInt].ListType == hc.PARA_LIST_NONE )
 								{
 									group[tempInt].LeftIndent = group[tempInt].RightIndent =
 										group[tempInt].FirstIndent = 0;
 								}
 								group[tempInt].ParaFlags
-									= hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_LEFT | hc.HT_PARA_ALIGN_RIGHT | hc.HT_PARA_ALIGN_CENTER | (uint)hc.STY_ALIGN_JUST );
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_LEFT;
+									= hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_LEFT | tc.PARA_RIGHT | tc.PARA_CENTER | tc.PARA_JUSTIFY );
+								group[tempInt].ParaFlags |= tc.PARA_LEFT;
 							}
 							tempInt = html.GroupLevel;
-							if ( ParaTermed && True(group[tempInt].AuxFlags & hc.HT_MISC_SIMPLE_BLT) )
-								group[tempInt].AuxFlags = hc.ResetUintFlag( ref group[tempInt].AuxFlags, hc.HT_MISC_SIMPLE_BLT );
+							if ( ParaTermed && True(group[tempInt].AuxFlags & hc.PARA_BEGIN_LI) )
+								group[tempInt].AuxFlags = hc.ResetUintFlag( ref group[tempInt].AuxFlags, hc.PARA_BEGIN_LI );
 
 							// Alignment is rebuilt from scratch: first the table cell alignment,
 							// then the ALIGN attribute. Any ALIGN value that is not right, center,
 							// middle or justify counts as left.
-							group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_LEFT | hc.HT_PARA_ALIGN_RIGHT | hc.HT_PARA_ALIGN_CENTER | (uint)hc.STY_ALIGN_JUST );
+							group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_LEFT | tc.PARA_RIGHT | tc.PARA_CENTER | tc.PARA_JUSTIFY );
 							if (html.InTable )
 							{
 								tbl = GetTablePtr( html );
@@ -346,19 +344,19 @@ namespace CalvoTia.HT
 							}
 							if (ExtractHtmlAttrib (html.CtrlArgs, "ALIGN", out e.TempString ) )
 							if ( OurCmp( e.TempString, "right" ) )
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_RIGHT;
+								group[tempInt].ParaFlags |= tc.PARA_RIGHT;
 							else
 								if ( OurCmp( e.TempString, "center" ) )
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+								group[tempInt].ParaFlags |= tc.PARA_CENTER;
 							else if ( OurCmp( e.TempString, "middle" ) ) // For Mozilla
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+								group[tempInt].ParaFlags |= tc.PARA_CENTER;
 							else if ( OurCmp( e.TempString, "justify" ) ) 
-								group[tempInt].ParaFlags |= (uint)hc.STY_ALIGN_JUST;
+								group[tempInt].ParaFlags |= tc.PARA_JUSTIFY;
 							else 
-							group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_LEFT;
+							group[tempInt].ParaFlags |= tc.PARA_LEFT;
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "dir", out e.TempString ) )
 								if ( OurCmp( e.TempString, "rtl" ) )
-								group[tempInt].ParaFlow = hc.FLOW_RIGHT;
+								group[tempInt].ParaFlow = tc.FLOW_RIGHT;
 							if ( ExtractHtmlAttrib (html.CtrlArgs, "style", out s ) )
 							{
 								ExtractHtmlIndent( html, s, out group[tempInt].LeftIndent,
@@ -373,14 +371,14 @@ namespace CalvoTia.HT
 
 								if ( ExtractSpanStyleAttrib( s, "text-align", out e.TempString ) )
 									if ( OurCmp( e.TempString, "right" ) ) 
-									group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_RIGHT;
+									group[tempInt].ParaFlags |= tc.PARA_RIGHT;
 								else
 									if ( OurCmp( e.TempString, "center" ) ) 
-									group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+									group[tempInt].ParaFlags |= tc.PARA_CENTER;
 								else if ( OurCmp( e.TempString, "justify" ) ) 
-									group[tempInt].ParaFlags |= (uint)hc.STY_ALIGN_JUST;
+									group[tempInt].ParaFlags |= tc.PARA_JUSTIFY;
 								else 
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_LEFT;
+								group[tempInt].ParaFlags |= tc.PARA_LEFT;
 								if ( ExtractSpanStyleAttrib( s, "line-height", out e.TempString ) )
 									group[tempInt].SpaceBetween = SizeToTwips( e.TempString, true, true, ref IsTableWidthRelative );
 								if ( ExtractSpanStyleAttrib( s, "background", out e.TempString ) )
@@ -429,7 +427,7 @@ namespace CalvoTia.HT
 										if ( pw > 0 && ph > 0 )
 										{
 											tern.TerSetNewFrameDim( ix, iy, pw, ph, AbsLeftX );
-											AbsFID = tern.TerInsertDrawObject2( (int)hc.IMAGE_WIN, ix, iy, pw, ph, false );
+											AbsFID = tern.TerInsertDrawObject2( (int)tc.IMAGE_WIN, ix, iy, pw, ph, false );
 											if ( AbsFID > 0)
 											{
 												if ( ExtractSpanStyleAttrib( s, "border", out sign ) )
@@ -452,7 +450,7 @@ namespace CalvoTia.HT
 							// Stylesheet properties are applied after the inline attributes. A
 							// style background color then overrides the paragraph background.
 							SetStyleInfo( html, tempInt );
-							if ( True( group[tempInt].StyPropUsed & hc.STY_BK_COLOR ) )
+							if ( True( group[tempInt].StyPropUsed & hc.SPROP_BK_COLOR ) )
 								group[tempInt].ParaBkColor = group[tempInt].StyBkColor;
 							if ( OurCmp( html.CurWord, "p" ) )
 							{
@@ -473,20 +471,20 @@ namespace CalvoTia.HT
 								if ( html.LineBreak )
 							 		DelLastBreak( html, (char)hc.VT );
 								if ( !( SendMarker( html, e.ParaChar, true ) ) ) goto err_getout;
-								if ( True(group[tempInt].AuxFlags & hc.HT_MISC_SIMPLE_BLT) )
-									group[tempInt].AuxFlags = hc.ResetUintFlag( ref group[tempInt].AuxFlags, hc.HT_MISC_SIMPLE_BLT );
+								if ( True(group[tempInt].AuxFlags & hc.PARA_BEGIN_LI) )
+									group[tempInt].AuxFlags = hc.ResetUintFlag( ref group[tempInt].AuxFlags, hc.PARA_BEGIN_LI );
 								group[tempInt].ParaFlags 
-									= hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_CENTER | 
-									hc.HT_PARA_ALIGN_RIGHT | (uint)hc.STY_ALIGN_JUST );
+									= hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_CENTER | 
+									tc.PARA_RIGHT | tc.PARA_JUSTIFY );
 								tempInt = html.GroupLevel;
-								if ( group[tempInt].ListType == hc.HT_LIST_NONE )
+								if ( group[tempInt].ListType == hc.PARA_LIST_NONE )
 								{
 									group[tempInt].LeftIndent = group[tempInt].RightIndent =
 										group[tempInt].FirstIndent = 0;
 								}
 								group[tempInt].ParaFlags 
-									= hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_LEFT | hc.HT_PARA_ALIGN_RIGHT | hc.HT_PARA_ALIGN_CENTER | (uint)hc.STY_ALIGN_JUST );
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_LEFT;
+									= hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_LEFT | tc.PARA_RIGHT | tc.PARA_CENTER | tc.PARA_JUSTIFY );
+								group[tempInt].ParaFlags |= tc.PARA_LEFT;
 							}
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
 							if ( OurCmp( html.CurWord, "p" ) ) html.InParaGroup = false;
@@ -624,8 +622,8 @@ namespace CalvoTia.HT
 							// and only its bgcolor is applied to the current cell.
 							if ( html.InTable ) html.TableLevel++;
 							else html.TableLevel = 0;
-							if ( html.TableLevel >= hc.HT_MAX_TABLE_LEVEL ) e.UsfList |= hc.ERA_USF_TABLES;
-							if ( html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+							if ( html.TableLevel >= hc.MAX_TABLE_LEVELS ) e.UsfList |= hc.USF_TABLE_LEVEL_N;
+							if ( html.TableLevel < hc.MAX_TABLE_LEVELS )
 							{
 								tbl = GetTablePtr( html );
 								html.InTable = true;
@@ -671,38 +669,38 @@ namespace CalvoTia.HT
 								if (ExtractHtmlAttrib( html.CtrlArgs, "WIDTH", out e.TempString ) )
 									tbl.TableWidth = SizeToTwips(e.TempString, true, true, ref IsTableWidthRelative);
 								else
-								if ( True(group[tempInt].StyPropUsed & hc.STY_WIDTH_PERC ) )
+								if ( True(group[tempInt].StyPropUsed & hc.SPROP_WIDTH ) )
 									tbl.TableWidth = group[tempInt].width;
 								else
 									tbl.TableWidth = 0;
 									
 								if (ExtractHtmlAttrib( html.CtrlArgs, "ALIGN", out e.TempString ) )
 								{
-									if ( OurCmp( e.TempString, "center" ) ) tbl.TableAlign |= hc.HT_ALIGN_CENTER;
-									if ( OurCmp( e.TempString, "middle" ) ) tbl.TableAlign |= hc.HT_ALIGN_CENTER; // For Mozilla
-									if ( OurCmp( e.TempString, "right" ) ) tbl.TableAlign |= hc.HT_ALIGN_RIGHT;
-									if ( OurCmp( e.TempString, "justify" ) ) tbl.TableAlign |= hc.HT_PARA_ALIGN_JUST;
-									if ( OurCmp( e.TempString, "left" ) ) tbl.TableAlign |= hc.HT_ALIGN_LEFT;
+									if ( OurCmp( e.TempString, "center" ) ) tbl.TableAlign |= tc.PARA_CENTER;
+									if ( OurCmp( e.TempString, "middle" ) ) tbl.TableAlign |= tc.PARA_CENTER; // For Mozilla
+									if ( OurCmp( e.TempString, "right" ) ) tbl.TableAlign |= tc.PARA_RIGHT;
+									if ( OurCmp( e.TempString, "justify" ) ) tbl.TableAlign |= tc.PARA_JUSTIFY;
+									if ( OurCmp( e.TempString, "left" ) ) tbl.TableAlign |= tc.PARA_LEFT;
 								}
 								else
-								if ( True( group[tempInt].ParaFlags & hc.HT_PARA_ALIGN_CENTER ) )
-									tbl.TableAlign |= hc.HT_ALIGN_CENTER;
+								if ( True( group[tempInt].ParaFlags & tc.PARA_CENTER ) )
+									tbl.TableAlign |= tc.PARA_CENTER;
 								else
-								if ( True( group[tempInt].ParaFlags & hc.HT_PARA_ALIGN_RIGHT ) )
-									tbl.TableAlign |= hc.HT_ALIGN_RIGHT;
+								if ( True( group[tempInt].ParaFlags & tc.PARA_RIGHT ) )
+									tbl.TableAlign |= tc.PARA_RIGHT;
 								if (ExtractHtmlAttrib( html.CtrlArgs, "dir", out e.TempString ) )
 								if ( OurCmp( e.TempString, "rtl" ) )
 								{
 									tbl.rtl = true;
-									if ( tbl.TableAlign == hc.HT_ALIGN_LEFT )
-										tbl.TableAlign = hc.HT_ALIGN_RIGHT;
+									if ( tbl.TableAlign == tc.PARA_LEFT )
+										tbl.TableAlign = tc.PARA_RIGHT;
 									else
-									if ( tbl.TableAlign == hc.HT_ALIGN_RIGHT )
-										tbl.TableAlign = hc.HT_ALIGN_LEFT;
+									if ( tbl.TableAlign == tc.PARA_RIGHT )
+										tbl.TableAlign = tc.PARA_LEFT;
 								}
 								group[tempInt].FirstIndent = 0;
 
-								if ( group[tempInt].font == hc.HT_BLOCKQUOTE_FONT )
+								if ( group[tempInt].font == hc.FONT_QUOTE )
 								{
 									tbl.RowIndent = hc.HT_BLOCKQUOTE_IND;
 									group[tempInt].font = 0;
@@ -739,7 +737,7 @@ namespace CalvoTia.HT
 									if ( IsSameColor( tbl.tbl.CellBackColor, tc.CLR_WHITE ) )
 										tbl.tbl.CellBackColor = tc.CLR_WHITE_FORCE;
 								}
-								else if ( True( group[tempInt].StyPropUsed & hc.STY_BK_COLOR ) )
+								else if ( True( group[tempInt].StyPropUsed & hc.SPROP_BK_COLOR ) )
 									tbl.tbl.CellBackColor = group[tempInt].StyBkColor;
 								else if ( ParentTbl != null )
 									tbl.tbl.CellBackColor = ParentTbl.cell.CellBackColor;
@@ -806,30 +804,30 @@ namespace CalvoTia.HT
 					}
 					else if ( OurCmp( html.CurWord, "colgroup" ) && html.InTable )
 					{
-						if ( html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+						if ( html.TableLevel < hc.MAX_TABLE_LEVELS )
 						{
 							tbl = GetTablePtr( html );
 							if ( html.GroupBegin )
-								tbl.col = new hc.StrHtmlCell[hc.HT_MAX_COLS + 1];
+								tbl.col = new hc.StrHtmlCell[hc.MAX_COLS + 1];
 							else if ( html.GroupLevel > 0 )
 								html.GroupLevel--;
 						}
 					}
 					else if ( OurCmp( html.CurWord, "col" ) && html.InTable )
 					{
-						if ( html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+						if ( html.TableLevel < hc.MAX_TABLE_LEVELS )
 						{
 							tbl = GetTablePtr( html );
 							if ( html.GroupBegin )
 							{
 								// Column settings are limited to HT_MAX_COLS - 1 entries; extra
 								// col tags are ignored.
-								if ( tbl.TotalGrpCols + 1 < hc.HT_MAX_COLS )
+								if ( tbl.TotalGrpCols + 1 < hc.MAX_COLS )
 								{
 									x = tbl.TotalGrpCols;
 									tbl.TotalGrpCols++;
 									if ( tbl.col == null ) 
-										tbl.col = new hc.StrHtmlCell [hc.HT_MAX_COLS];
+										tbl.col = new hc.StrHtmlCell [hc.MAX_COLS];
 									tbl.col[x] = tbl.tbl;
 									GetCellProps( html, ref tbl.col[x]);
 								}
@@ -843,7 +841,7 @@ namespace CalvoTia.HT
 					}
 					else if ( OurCmp( html.CurWord, "thead" ) && html.InTable )
 					{
-						if ( html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+						if ( html.TableLevel < hc.MAX_TABLE_LEVELS )
 						{
 							tbl = GetTablePtr( html );
 							if ( html.GroupBegin )
@@ -863,7 +861,7 @@ namespace CalvoTia.HT
 					}
 					else if ( OurCmp(html.CurWord,"tr" ) && html.InTable )	
 					{
-						if ( html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+						if ( html.TableLevel < hc.MAX_TABLE_LEVELS )
 						{
 							tbl = GetTablePtr( html );
 							if ( html.GroupBegin )
@@ -917,7 +915,7 @@ namespace CalvoTia.HT
 					{
 						if ( html.InTable )
 						{
-							if ( html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+							if ( html.TableLevel < hc.MAX_TABLE_LEVELS )
 							{
 								if ( html.GroupBegin )
 								{
@@ -964,7 +962,7 @@ namespace CalvoTia.HT
 						}
 					}
 					else if ( OurCmp( html.CurWord, "caption" ) && html.InTable &&
-						html.TableLevel < hc.HT_MAX_TABLE_LEVEL )
+						html.TableLevel < hc.MAX_TABLE_LEVELS )
 					{
 						if ( html.GroupBegin )
 						{
@@ -974,11 +972,11 @@ namespace CalvoTia.HT
 							}
 							else
 							{
-								group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+								group[tempInt].ParaFlags |= tc.PARA_CENTER;
 								group[tempInt].style |= tc.TF_BOLD;
 							}																						
 
-							html.flags |= hc.HT_FLAG_CAPTION;
+							html.flags |= hc.HFLAG_IN_CAPTION;
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "ALIGN", out e.TempString ) )
 								if ( OurCmp( e.TempString, "bottom" ) )
 								GetTablePtr( html ).SaveCaption = true;
@@ -990,7 +988,7 @@ namespace CalvoTia.HT
 							if ( !( TerminatePrevLine( html, true ) ) ) 
 								goto err_getout;
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
-							hc.ResetUintFlag( ref html.flags, hc.HT_FLAG_CAPTION );
+							hc.ResetUintFlag( ref html.flags, hc.HFLAG_IN_CAPTION );
 							GetTablePtr( html ).SaveCaption = false;
 							html.IgnoreText = true;
 						}
@@ -1002,18 +1000,18 @@ namespace CalvoTia.HT
 							if ( !( TerminatePrevLine( html, true ) ) ) goto err_getout;
 							// Center alignment is applied through the pending Set/ResetParaFlags
 							// masks so it takes effect at the next paragraph.
-							html.SetParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+							html.SetParaFlags |= tc.PARA_CENTER;
 							group[tempInt].InCenterTag = true;
 						}
 						else
 						{
-							html.ResetParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+							html.ResetParaFlags |= tc.PARA_CENTER;
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
 							tempInt = html.GroupLevel;
 							if ( html.ParaEnded )
 							{
-								group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_CENTER );
-								html.SetParaFlags = hc.ResetUintFlag( ref html.SetParaFlags, hc.HT_PARA_ALIGN_CENTER );
+								group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_CENTER );
+								html.SetParaFlags = hc.ResetUintFlag( ref html.SetParaFlags, tc.PARA_CENTER );
 							}
 						}
 					}
@@ -1023,9 +1021,9 @@ namespace CalvoTia.HT
 						group[tempInt].InPreFormat = html.GroupBegin;
 						if ( html.GroupBegin )
 						{
-							group[tempInt].font = hc.HT_PRE_FONT; // pre font index
-							group[tempInt].ParaFlags1 |= hc.HT_PARA1_NO_SPELL_CHK;
-							SetFlagMisc( ref group[tempInt].AuxFlags, hc.HT_PRE_DOC_EVENT_OVR );
+							group[tempInt].font = hc.FONT_PRE; // pre font index
+							group[tempInt].ParaFlags1 |= tc.PFLAG_NO_SPELL_CHK;
+							SetFlagMisc( ref group[tempInt].AuxFlags, hc.PARA_PRE );
 							ReadFontStyles( html );
 						}
 						else if ( html.GroupEnd && html.GroupLevel > 0 ) 
@@ -1037,7 +1035,7 @@ namespace CalvoTia.HT
 						// A rule defaults to 100 percent width, centered. A positive w is a
 						// percentage from 0 to 100. A negative w is an absolute width in twips,
 						// capped at the window width.
-						w = 100; ph = (int)hc.HT_PARA_ALIGN_CENTER;
+						w = 100; ph = (int)tc.PARA_CENTER;
 						g = group[tempInt];
 						if ( !( TerminatePrevLine( html, true ) ) ) 
 							goto err_getout;
@@ -1066,17 +1064,17 @@ namespace CalvoTia.HT
 							}
 						}
 						if ( ExtractHtmlAttrib( html.CtrlArgs, "align", out e.TempString ) )
-						if ( OurCmp( e.TempString, "left" ) ) ph = (int)hc.HT_PARA_ALIGN_LEFT;
-						else if ( OurCmp( e.TempString, "right" ) ) ph = (int)hc.HT_PARA_ALIGN_RIGHT;
+						if ( OurCmp( e.TempString, "left" ) ) ph = (int)tc.PARA_LEFT;
+						else if ( OurCmp( e.TempString, "right" ) ) ph = (int)tc.PARA_RIGHT;
 						SetRuleParam( w, pw, ph, ref g.LeftIndent, ref g.RightIndent, ref g.FirstIndent, ref g.SpaceBefore, ref g.SpaceAfter, ref g.SpaceBetween, ref g.shading, ref g.ParaFlags );
-						SetFlagMisc( ref group[tempInt].AuxFlags, hc.HT_MISC_HR );
+						SetFlagMisc( ref group[tempInt].AuxFlags, hc.PARA_HR );
 						g.ParaAux1Id = 0;
 						// ParaAux1Id packs the width in the low 16 bits (percent, or screen units
 						// for an absolute width) and the alignment in the bits from 16 up. Left
 						// alignment adds nothing.
 						if ( w >= 0 ) g.ParaAux1Id |= w;
 						else g.ParaAux1Id |= TwipsToScrX( w );
-						if ( ph == (int)hc.HT_PARA_ALIGN_CENTER || ph == (int)hc.HT_PARA_ALIGN_RIGHT ) g.ParaAux1Id |= ph << 16;
+						if ( ph == (int)tc.PARA_CENTER || ph == (int)tc.PARA_RIGHT ) g.ParaAux1Id |= ph << 16;
 						html.OutBuf = html.OutBuf + e.ParaChar;
 						html.OutBufLen++;
 						if ( !( SendHtmlText( html ) ) ) goto err_getout;
@@ -1099,22 +1097,22 @@ namespace CalvoTia.HT
 						SetFlagHdr( ref group[tempInt].AuxFlags, ii );
 						if ( html.GroupBegin )
 						{
-							if ( ii == 1 ) group[tempInt].font = hc.HT_H1_FONT;
-							else if ( ii == 2 ) group[tempInt].font = hc.HT_H2_FONT;
-							else if ( ii == 3 ) group[tempInt].font = hc.HT_H3_FONT;
-							else if ( ii == 4 ) group[tempInt].font = hc.HT_H4_FONT;
-							else if ( ii == 5 ) group[tempInt].font = hc.HT_H5_FONT;
-							else if ( ii == 6 ) group[tempInt].font = hc.HT_H6_FONT;
-							else if ( ii == 7 ) group[tempInt].font = hc.HT_H7_FONT;
+							if ( ii == 1 ) group[tempInt].font = hc.FONT_H1;
+							else if ( ii == 2 ) group[tempInt].font = hc.FONT_H2;
+							else if ( ii == 3 ) group[tempInt].font = hc.FONT_H3;
+							else if ( ii == 4 ) group[tempInt].font = hc.FONT_H4;
+							else if ( ii == 5 ) group[tempInt].font = hc.FONT_H5;
+							else if ( ii == 6 ) group[tempInt].font = hc.FONT_H6;
+							else if ( ii == 7 ) group[tempInt].font = hc.FONT_H7;
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "ALIGN", out e.TempString ) )
 							{
 								tempInt = html.GroupLevel;
-								group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_LEFT | hc.HT_PARA_ALIGN_RIGHT | hc.HT_PARA_ALIGN_CENTER | (uint)hc.STY_ALIGN_JUST );
-								if ( OurCmp( e.TempString, "right" ) ) group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_RIGHT;
-								else if ( OurCmp( e.TempString, "center" ) ) group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
-								else if ( OurCmp( e.TempString, "middle" ) ) group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER; // For Mozilla
-								else if ( OurCmp( e.TempString, "justify" ) ) group[tempInt].ParaFlags |= (uint)hc.STY_ALIGN_JUST;
-								else group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_LEFT;
+								group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_LEFT | tc.PARA_RIGHT | tc.PARA_CENTER | tc.PARA_JUSTIFY );
+								if ( OurCmp( e.TempString, "right" ) ) group[tempInt].ParaFlags |= tc.PARA_RIGHT;
+								else if ( OurCmp( e.TempString, "center" ) ) group[tempInt].ParaFlags |= tc.PARA_CENTER;
+								else if ( OurCmp( e.TempString, "middle" ) ) group[tempInt].ParaFlags |= tc.PARA_CENTER; // For Mozilla
+								else if ( OurCmp( e.TempString, "justify" ) ) group[tempInt].ParaFlags |= tc.PARA_JUSTIFY;
+								else group[tempInt].ParaFlags |= tc.PARA_LEFT;
 							}
 							if (ExtractHtmlAttrib(html.CtrlArgs, "style", out s ) )
 								ExtractHtmlIndent(html, s, out group[tempInt].LeftIndent,
@@ -1127,7 +1125,7 @@ namespace CalvoTia.HT
 						{
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
 							tempInt = html.GroupLevel;
-							group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, hc.HT_PARA_ALIGN_LEFT | hc.HT_PARA_ALIGN_RIGHT | hc.HT_PARA_ALIGN_CENTER | (uint)hc.STY_ALIGN_JUST );
+							group[tempInt].ParaFlags = hc.ResetUintFlag( ref group[tempInt].ParaFlags, tc.PARA_LEFT | tc.PARA_RIGHT | tc.PARA_CENTER | tc.PARA_JUSTIFY );
 						}
 					}
 					else if ( OurCmp(html.CurWord, "a" ) )
@@ -1154,7 +1152,7 @@ namespace CalvoTia.HT
 							Found = ExtractHtmlAttrib (html.CtrlArgs, "HREF", out e.TempString );
 							if ( Found )
 							{
-								if ( 0 == (e.HtsFlags & hc.HTS_DETECT_HEXCH ) )
+								if ( 0 == (e.HtsFlags & hc.HFLAG_NO_XLATE_LINK ) )
 									XlateHexChars(ref e.TempString);
 								e.FireLinkUrl( e.TempString );
 							}
@@ -1195,7 +1193,7 @@ namespace CalvoTia.HT
 							if (ExtractHtmlAttrib (html.CtrlArgs, "color", out e.TempString ) )
 								g.TextColor = ExtractColor( e.TempString );
 							else
-								if ( True( g.StyPropUsed & hc.STY_COLOR ) )
+								if ( True( g.StyPropUsed & hc.SPROP_COLOR ) )
 								g.TextColor = g.StyColor;
 							if (ExtractHtmlAttrib (html.CtrlArgs, "face", out e.TempString ) )
 							{
@@ -1276,9 +1274,9 @@ namespace CalvoTia.HT
 							e.form[html.CurForm] = new hc.ClsForm().init();
 							if (ExtractHtmlAttrib( html.CtrlArgs, "METHOD", out e.TempString ) )
 								if ( OurCmp( e.TempString, "GET" ) ) 
-								e.form[html.CurForm].method = hc.FORM_GET;
+								e.form[html.CurForm].method = hc.METHOD_GET;
 							else
-								e.form[html.CurForm].method = hc.FORM_POST;
+								e.form[html.CurForm].method = hc.METHOD_POST;
 
 							if (ExtractHtmlAttrib(html.CtrlArgs, "ACTION", out e.TempString) )
 								e.form[html.CurForm].action = e.TempString;
@@ -1286,7 +1284,7 @@ namespace CalvoTia.HT
 							if (ExtractHtmlAttrib( html.CtrlArgs, "NAME", out e.TempString ) )
 								if  ( e.TempString.Length > 0)
 								e.form[html.CurForm].name = e.TempString; 
-							group[tempInt].AuxFlags |= hc.HT_MISC_SPAN_FORM;
+							group[tempInt].AuxFlags |= hc.PARA_FORM;
 						}
 						else
 						{
@@ -1337,15 +1335,15 @@ namespace CalvoTia.HT
 							e.form[html.CurForm].FieldCount++;
 							e.NextFieldId++;
 							if (ExtractHtmlAttrib(html.CtrlArgs, "TYPE", out e.TempString ) )
-								if ( OurCmp( e.TempString, "TEXT" ) ) e.InField[html.CurField].type = hc.INP_TEXT;
-							else if ( OurCmp( e.TempString, "CHECKBOX" ) ) e.InField[html.CurField].type = hc.INP_CB;
-							else if ( OurCmp( e.TempString, "RADIO" ) ) e.InField[html.CurField].type = hc.INP_RADIO;
-							else if ( OurCmp( e.TempString, "BUTTON" ) ) e.InField[html.CurField].type = hc.INP_BUTTON;
-							else if ( OurCmp( e.TempString, "SUBMIT" ) ) e.InField[html.CurField].type = hc.INP_BUTTON;
-							else if ( OurCmp( e.TempString, "RESET" ) ) e.InField[html.CurField].type = hc.INP_RESET;
-							else if ( OurCmp( e.TempString, "HIDDEN" ) ) e.InField[html.CurField].type = hc.INP_HIDDEN;
-							else if ( OurCmp( e.TempString, "PASSWORD" ) ) e.InField[html.CurField].type = hc.INP_PASSWORD;
-							else if ( OurCmp( e.TempString, "IMAGE" ) ) e.InField[html.CurField].type = hc.INP_IMAGE;
+								if ( OurCmp( e.TempString, "TEXT" ) ) e.InField[html.CurField].type = hc.FTYPE_TEXT;
+							else if ( OurCmp( e.TempString, "CHECKBOX" ) ) e.InField[html.CurField].type = hc.FTYPE_CHECKBOX;
+							else if ( OurCmp( e.TempString, "RADIO" ) ) e.InField[html.CurField].type = hc.FTYPE_RADIO;
+							else if ( OurCmp( e.TempString, "BUTTON" ) ) e.InField[html.CurField].type = hc.FTYPE_SUBMIT;
+							else if ( OurCmp( e.TempString, "SUBMIT" ) ) e.InField[html.CurField].type = hc.FTYPE_SUBMIT;
+							else if ( OurCmp( e.TempString, "RESET" ) ) e.InField[html.CurField].type = hc.FTYPE_RESET;
+							else if ( OurCmp( e.TempString, "HIDDEN" ) ) e.InField[html.CurField].type = hc.FTYPE_HIDDEN;
+							else if ( OurCmp( e.TempString, "PASSWORD" ) ) e.InField[html.CurField].type = hc.FTYPE_PASSWORD;
+							else if ( OurCmp( e.TempString, "IMAGE" ) ) e.InField[html.CurField].type = hc.FTYPE_IMAGE;
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "NAME", out e.TempString ) )
 								e.InField[html.CurField].name = e.TempString;
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "VALUE", out e.TempString ) )
@@ -1373,12 +1371,12 @@ namespace CalvoTia.HT
 
 							// Hidden inputs do not flush text or end the paragraph, because they
 							// take no space in the line.
-							if ( e.InField[html.CurField].type != hc.INP_HIDDEN )
+							if ( e.InField[html.CurField].type != hc.FTYPE_HIDDEN )
 								if ( !( SendHtmlText( html ) ) ) goto err_getout;
 						
-							if ( !( ImportHtmlData( (int)hc.FT_INPUT, group[tempInt], group[tempInt], null ) ) )
+							if ( !( ImportHtmlData( (int)hc.HTML_FIELD, group[tempInt], group[tempInt], null ) ) )
 								goto err_return;
-							if ( e.InField[html.CurField].type != hc.INP_HIDDEN )
+							if ( e.InField[html.CurField].type != hc.FTYPE_HIDDEN )
 								html.ParaEnded = false;
 							html.CurField = -1;
 						}
@@ -1424,7 +1422,7 @@ namespace CalvoTia.HT
 								e.InField[html.CurField] = new hc.ClsField().init();
 								e.InField[html.CurField].FormId = html.CurForm;
 								e.InField[html.CurField].CtlId = e.NextFieldId;
-								e.InField[html.CurField].type = hc.INP_TEXTAREA;
+								e.InField[html.CurField].type = hc.FTYPE_TEXTAREA;
 								e.NextFieldId++;
 
 								if ( ExtractHtmlAttrib( html.CtrlArgs, "NAME", out e.TempString ) )
@@ -1459,7 +1457,7 @@ namespace CalvoTia.HT
 								if ( html.GroupLevel > 0 ) html.GroupLevel--;
 								tempInt = html.GroupLevel;
 								html.CtrlArgs = group[tempInt].CopyCtrlArgs;
-								if ( !( ImportHtmlData( (int)hc.FT_INPUT, group[tempInt], group[tempInt], null ) ) ) 
+								if ( !( ImportHtmlData( (int)hc.HTML_FIELD, group[tempInt], group[tempInt], null ) ) ) 
 									goto err_return;
 								AdjustTextBoxHeight( html, e.InField[html.CurField] );
 								html.CurField = -1;
@@ -1499,14 +1497,14 @@ namespace CalvoTia.HT
 								e.InField[html.CurField] = new hc.ClsField().init();
 								e.InField[html.CurField].FormId = html.CurForm;
 								e.InField[html.CurField].CtlId = e.NextFieldId;
-								e.InField[html.CurField].type= hc.INP_SELECT;
+								e.InField[html.CurField].type= hc.FTYPE_SELECT;
 								// iData counts options and starts at -1, so the first option lands
 								// at index 0.
 								e.InField[html.CurField].iData = -1;
 								e.NextFieldId++;
 								e.InField[html.CurField].pItem 
-									= new hc.ClsSelectItem[hc.MAX_SELECT_ITEMS+1];
-								e.InField[html.CurField].MaxItems = hc.MAX_SELECT_ITEMS;
+									= new hc.ClsSelectItem[hc.MAX_LIST_ITEMS+1];
+								e.InField[html.CurField].MaxItems = hc.MAX_LIST_ITEMS;
 
 								if ( ExtractHtmlAttrib( html.CtrlArgs, "NAME", out e.TempString ) )
 									e.InField[html.CurField].name = e.TempString;
@@ -1530,7 +1528,7 @@ namespace CalvoTia.HT
 							if (html.CurForm >= 0 )
 							{
 								if ( !( SendHtmlText( html ) ) ) goto err_getout;
-								if ( !( ImportHtmlData( (int)hc.FT_INPUT, group[tempInt], group[tempInt], null ) ) ) goto err_return;
+								if ( !( ImportHtmlData( (int)hc.HTML_FIELD, group[tempInt], group[tempInt], null ) ) ) goto err_return;
 								html.CurField = -1;
 							}
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
@@ -1554,7 +1552,7 @@ namespace CalvoTia.HT
 									>= e.InField[html.CurField].MaxItems )
 								{
 									e.InField[html.CurField].MaxItems += 
-										hc.MAX_SELECT_ITEMS;
+										hc.MAX_LIST_ITEMS;
 									e.InField[html.CurField].pItem =
 										ReAlloc( e.InField[html.CurField].pItem,
 										e.InField[html.CurField].MaxItems+1 );
@@ -1580,7 +1578,7 @@ namespace CalvoTia.HT
 					else if ( OurCmp( html.CurWord, "img" ) 
 						&& html.GroupBegin )
 					{
-						if ( !( ImportHtmlData( (int)hc.FT_IMAGE, group[tempInt], group[tempInt], null ) ) ) goto err_return;
+						if ( !( ImportHtmlData( (int)hc.HTML_PICT, group[tempInt], group[tempInt], null ) ) ) goto err_return;
 						if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "ol" ) 
@@ -1598,7 +1596,7 @@ namespace CalvoTia.HT
 							ExtractedIndentFromStyle   = false;
 							// A list nested inside a list does not end the previous line with
 							// spacing, and neither does a list with margin-top 0.
-							HasCompoundLists           = ( (tempInt > 0) && (group[tempInt].ListType > hc.HT_LIST_NONE) );
+							HasCompoundLists           = ( (tempInt > 0) && (group[tempInt].ListType > hc.PARA_LIST_NONE) );
 							WantTerminationForStyledMargins     = !(HasCompoundLists);
 
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "style", out s ) )
@@ -1617,21 +1615,21 @@ namespace CalvoTia.HT
 							if ( !( TerminatePrevLine( html, WantTerminationForStyledMargins ) ) ) 
 								goto err_getout;
 							SetStyleInfo( html, tempInt ); 
-							if ( OurCmp( html.CurWord, "ol" ) ) iList = hc.HT_ORDERED_LIST;
-							else if ( OurCmp( html.CurWord, "ul" ) ) iList = hc.HT_BULLET_LIST;
-							else if ( OurCmp( html.CurWord, "menu" ) ) iList = hc.HT_MENU_LIST;
-							else if ( OurCmp( html.CurWord, "dl" ) ) iList = hc.HT_DEFINITION_LIST;
-							else iList = hc.HT_DIR_LIST;
-							if ( iList == hc.HT_ORDERED_LIST )
-								SetFlagListType( ref group[tempInt].AuxFlags, hc.HT_ORDERED_LIST );
-							else if ( iList == hc.HT_BULLET_LIST ) 
-								SetFlagListType( ref group[tempInt].AuxFlags, hc.HT_BULLET_LIST );
-							else if ( iList == hc.HT_MENU_LIST ) 
-								SetFlagListType( ref group[tempInt].AuxFlags, hc.HT_MENU_LIST );
-							else if ( iList == hc.HT_DEFINITION_LIST ) 
-								SetFlagListType( ref group[tempInt].AuxFlags, hc.HT_DEFINITION_LIST );
-							else if ( iList == hc.HT_DIR_LIST ) 
-								SetFlagListType( ref group[tempInt].AuxFlags, hc.HT_DIR_LIST );
+							if ( OurCmp( html.CurWord, "ol" ) ) iList = hc.PARA_LIST_OL;
+							else if ( OurCmp( html.CurWord, "ul" ) ) iList = hc.PARA_LIST_UL;
+							else if ( OurCmp( html.CurWord, "menu" ) ) iList = hc.PARA_LIST_MENU;
+							else if ( OurCmp( html.CurWord, "dl" ) ) iList = hc.PARA_LIST_DL;
+							else iList = hc.PARA_LIST_DIR;
+							if ( iList == hc.PARA_LIST_OL )
+								SetFlagListType( ref group[tempInt].AuxFlags, hc.PARA_LIST_OL );
+							else if ( iList == hc.PARA_LIST_UL ) 
+								SetFlagListType( ref group[tempInt].AuxFlags, hc.PARA_LIST_UL );
+							else if ( iList == hc.PARA_LIST_MENU ) 
+								SetFlagListType( ref group[tempInt].AuxFlags, hc.PARA_LIST_MENU );
+							else if ( iList == hc.PARA_LIST_DL ) 
+								SetFlagListType( ref group[tempInt].AuxFlags, hc.PARA_LIST_DL );
+							else if ( iList == hc.PARA_LIST_DIR ) 
+								SetFlagListType( ref group[tempInt].AuxFlags, hc.PARA_LIST_DIR );
 
 							if ( ExtractHtmlAttrib( html.CtrlArgs, "style", out s ) )
 							{
@@ -1642,18 +1640,18 @@ namespace CalvoTia.HT
 									ExtractedIndentFromStyle = true;
 								}
 								if ( ExtractSpanStyleAttrib( s, "text-align", out e.TempString ) )
-									if ( OurCmp( e.TempString, "right" ) ) group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_RIGHT;
+									if ( OurCmp( e.TempString, "right" ) ) group[tempInt].ParaFlags |= tc.PARA_RIGHT;
 								else
 									if ( OurCmp( e.TempString, "center" ) )
-									group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
+									group[tempInt].ParaFlags |= tc.PARA_CENTER;
 								else if( OurCmp( e.TempString, "justify" ) )
-									group[tempInt].ParaFlags  |= (uint)hc.STY_ALIGN_JUST;
+									group[tempInt].ParaFlags  |= tc.PARA_JUSTIFY;
 								else 
-								group[tempInt].ParaFlags  |= hc.HT_PARA_ALIGN_LEFT;
+								group[tempInt].ParaFlags  |= tc.PARA_LEFT;
 								if ( ExtractSpanStyleAttrib( s, "font-family", out e.TempString ) )
 									html.BltFontFace = e.TempString;
 								else
-									if ( True( group[tempInt].StyPropUsed & hc.STY_FACE ) )
+									if ( True( group[tempInt].StyPropUsed & hc.SPROP_TYPE_FACE ) )
 									html.BltFontFace = group[tempInt].FontFace;
 
 								if ( ExtractSpanStyleAttrib( s, "font-size", out e.TempString ) )
@@ -1666,7 +1664,7 @@ namespace CalvoTia.HT
 									}
 								}
 								else
-									if ( True( group[tempInt].StyPropUsed & hc.STY_FACE ) )
+									if ( True( group[tempInt].StyPropUsed & hc.SPROP_TYPE_FACE ) )
 									html.BltSize = group[tempInt].PointSize;
 
 								if ( ExtractSpanStyleAttrib( s, "font-style", out e.TempString ) 
@@ -1680,17 +1678,17 @@ namespace CalvoTia.HT
 									group[tempInt].BulletColor = ExtractColor( e.TempString );
 								}
 								else
-									if ( True( group[tempInt].StyPropUsed & hc.STY_COLOR ) )
+									if ( True( group[tempInt].StyPropUsed & hc.SPROP_COLOR ) )
 									group[tempInt].BulletColor = group[tempInt].StyColor;
 							}
 							group[tempInt].ListType = iList;
 							group[tempInt].ListCounter = 1;
 							group[tempInt].ListGroupIndex = html.GroupLevel;
-							if ( iList == hc.HT_MENU_LIST ) group[tempInt].font = hc.HT_MENU_FONT;
-							else if ( iList == hc.HT_DIR_LIST ) group[tempInt].font = hc.HT_DIR_FONT;
+							if ( iList == hc.PARA_LIST_MENU ) group[tempInt].font = hc.FONT_MENU;
+							else if ( iList == hc.PARA_LIST_DIR ) group[tempInt].font = hc.FONT_DIR;
 							else group[tempInt].font = 0;
-							group[tempInt].ListNumType = ( iList == hc.HT_ORDERED_LIST ? 0 : hc.HT_BULLET );
-							if ( iList == hc.HT_ORDERED_LIST )
+							group[tempInt].ListNumType = ( iList == hc.PARA_LIST_OL ? 0 : hc.HT_BULLET );
+							if ( iList == hc.PARA_LIST_OL )
 								if (ExtractHtmlAttrib(html.CtrlArgs, "type", out sign ) )
 								{
 									if ( sign == "A" ) group[tempInt].ListNumType = 3;
@@ -1699,16 +1697,16 @@ namespace CalvoTia.HT
 									else if ( sign == "i" ) group[tempInt].ListNumType = 2;
 								}
 							group[tempInt].ListStart = 1;
-							if ( iList == hc.HT_ORDERED_LIST )
+							if ( iList == hc.PARA_LIST_OL )
 								if (ExtractHtmlAttrib(html.CtrlArgs, "start", out sign ) )
 									group[tempInt].ListStart = ToInt(sign);
 							// ListLevel is capped at HT_MAX_LIST_LEVEL. Only the first level of
 							// ordered and bullet lists creates a new editor list and override.
 							group[tempInt].ListLevel++;
-							if ( group[tempInt].ListLevel > hc.HT_MAX_LIST_LEVEL )
+							if ( group[tempInt].ListLevel > hc.MAX_LIST_LEVELS )
 								group[tempInt].ListLevel = 
-									hc.HT_MAX_LIST_LEVEL;
-							if ( iList == hc.HT_ORDERED_LIST || iList == hc.HT_BULLET_LIST )
+									hc.MAX_LIST_LEVELS;
+							if ( iList == hc.PARA_LIST_OL || iList == hc.PARA_LIST_UL )
 							{
 								if ( group[tempInt].ListLevel == 1 )
 								{ html.ListCount++; GetNewListName( html.ListCount, out sign );
@@ -1729,7 +1727,7 @@ namespace CalvoTia.HT
 								// and 260 more for lists other than definition lists. Level 1 with
 								// no starting indent gives 520.
 								group[tempInt].LeftIndent = 260 * group[tempInt].ListLevel + group[tempInt].InitIndent;
-								if ( iList != hc.HT_DEFINITION_LIST ) group[tempInt].LeftIndent += 260;
+								if ( iList != hc.PARA_LIST_DL ) group[tempInt].LeftIndent += 260;
 							}
 
 							group[tempInt].ListIndent = group[tempInt].LeftIndent;
@@ -1764,7 +1762,7 @@ namespace CalvoTia.HT
 							html.ParaEnded = false;
 						if ( !( TerminatePrevLine( html, false ) ) ) goto err_getout;
 						SetStyleInfo( html, tempInt );
-						group[tempInt].AuxFlags |= hc.HT_MISC_SIMPLE_BLT;
+						group[tempInt].AuxFlags |= hc.PARA_BEGIN_LI;
 						group[tempInt].BulletColor = tc.CLR_BLACK;
 						html.SetParaFlags |= hc.HT_FLAG_PARA_STARTED;
 						html.ResetParaFlags |= hc.HT_FLAG_PARA_STARTED;
@@ -1788,16 +1786,16 @@ namespace CalvoTia.HT
 							ExtractHtmlIndent( html, s, out ItemLeft, out ItemRight, out Off, out ItemIndent );
 							if ( ExtractSpanStyleAttrib( s, "text-align", out e.TempString ) )
 							{
-								if ( OurCmp( e.TempString, "right" ) ) group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_RIGHT;
-								else if ( OurCmp( e.TempString, "center" ) ) group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_CENTER;
-								else if ( OurCmp( e.TempString, "justify" ) ) group[tempInt].ParaFlags |= (uint)hc.STY_ALIGN_JUST;
-								else group[tempInt].ParaFlags |= hc.HT_PARA_ALIGN_LEFT;
+								if ( OurCmp( e.TempString, "right" ) ) group[tempInt].ParaFlags |= tc.PARA_RIGHT;
+								else if ( OurCmp( e.TempString, "center" ) ) group[tempInt].ParaFlags |= tc.PARA_CENTER;
+								else if ( OurCmp( e.TempString, "justify" ) ) group[tempInt].ParaFlags |= tc.PARA_JUSTIFY;
+								else group[tempInt].ParaFlags |= tc.PARA_LEFT;
 							}
 
 							if ( ExtractSpanStyleAttrib( s, "font-family", out e.TempString ) )
 								html.BltFontFace = e.TempString;
 							else
-								if ( True( group[tempInt].StyPropUsed & hc.STY_FACE ) )
+								if ( True( group[tempInt].StyPropUsed & hc.SPROP_TYPE_FACE ) )
 								html.BltFontFace = group[tempInt].FontFace;
 
 							if ( ExtractSpanStyleAttrib( s, "font-size", out e.TempString ) )
@@ -1810,7 +1808,7 @@ namespace CalvoTia.HT
 								}
 							}
 							else
-								if ( True( group[tempInt].StyPropUsed & hc.STY_FACE ) )
+								if ( True( group[tempInt].StyPropUsed & hc.SPROP_TYPE_FACE ) )
 								html.BltSize = group[tempInt].PointSize;
 																																		
 							if ( ExtractSpanStyleAttrib( s, "font-style", out e.TempString ) 
@@ -1824,13 +1822,13 @@ namespace CalvoTia.HT
 								group[tempInt].BulletColor = ExtractColor( e.TempString );
 							}
 							else
-								if ( True( group[tempInt].StyPropUsed & hc.STY_COLOR ) )
+								if ( True( group[tempInt].StyPropUsed & hc.SPROP_COLOR ) )
 								group[tempInt].BulletColor = group[tempInt].StyColor;
 
 						}
 						#endregion
 
-						if ( PrevInParaGroup > hc.HT_LIST_NONE )
+						if ( PrevInParaGroup > hc.PARA_LIST_NONE )
 						{
 							MarkerStart = group[tempInt].ListMarginLeft;
 							ResetPara = 360;
@@ -1864,7 +1862,7 @@ namespace CalvoTia.HT
 						if ( html.GroupLevel > 0 ) html.GroupLevel--;
 
 						// An li outside any list opens an implicit list.
-						if ( PrevInParaGroup == hc.HT_LIST_NONE ) SetOpenList( html, 2, false );
+						if ( PrevInParaGroup == hc.PARA_LIST_NONE ) SetOpenList( html, 2, false );
 						html.ParaEnded = true;
 					}
 					else if ( OurCmp( html.CurWord, "dt" ) && html.GroupBegin )
@@ -1873,7 +1871,7 @@ namespace CalvoTia.HT
 						y = group[tempInt].ListType;
 						if ( !( TerminatePrevLine( html, false ) ) ) goto err_getout;
 						group[tempInt].AuxFlags |=
-							hc.HT_MISC_SIMPLE_BLT | hc.HT_MISC_DL_BLT;
+							hc.PARA_BEGIN_LI | hc.PARA_DT;
 
 						if ( y > 0 )
 							for ( n = ListGroupIdx; n <= tempInt; n++ )
@@ -1893,8 +1891,8 @@ namespace CalvoTia.HT
 						y = group[tempInt].ListType;
 					
 						if ( !( TerminatePrevLine( html, false ) ) ) goto err_getout;
-						group[tempInt].AuxFlags = hc.ResetUintFlag( ref group[tempInt].AuxFlags, hc.HT_MISC_DL_BLT );
-						group[tempInt].AuxFlags |= hc.HT_MISC_SIMPLE_BLT;
+						group[tempInt].AuxFlags = hc.ResetUintFlag( ref group[tempInt].AuxFlags, hc.PARA_DT );
+						group[tempInt].AuxFlags |= hc.PARA_BEGIN_LI;
 
 						if ( y > 0 )
 							for ( n = ListGroupIdx; n <= tempInt; n++ )
@@ -1919,33 +1917,33 @@ namespace CalvoTia.HT
 					else if ( OurCmp( html.CurWord, "cite" ) ) SetCharStyle( html, tc.TF_ITALIC );
 					else if ( OurCmp( html.CurWord, "tt" ) )
 					{
-						if ( html.GroupBegin) group[tempInt].font = hc.HT_TT_FONT;
+						if ( html.GroupBegin) group[tempInt].font = hc.FONT_TT;
 						else if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "dfn" ) ) SetCharStyle( html, tc.TF_BOLD );
 					else if ( OurCmp( html.CurWord, "code" ) )
 					{
-						if ( html.GroupBegin ) group[tempInt].font = hc.HT_CODE_FONT;
+						if ( html.GroupBegin ) group[tempInt].font = hc.FONT_EXAMPLE;
 						else if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "var" ) )
 					{
-						if ( html.GroupBegin ) group[tempInt].font = hc.HT_VAR_FONT;
+						if ( html.GroupBegin ) group[tempInt].font = hc.FONT_VAR;
 						else if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "kbd" ) )
 					{
-						if ( html.GroupBegin ) group[tempInt].font = hc.HT_KBD_FONT;
+						if ( html.GroupBegin ) group[tempInt].font = hc.FONT_KBD;
 						else if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "samp" ) )
 					{
-						if ( html.GroupBegin ) group[tempInt].font = hc.HT_SAMP_FONT;
+						if ( html.GroupBegin ) group[tempInt].font = hc.FONT_SAMP;
 						else if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "hv" ) )
 					{
-						if ( html.GroupBegin ) group[tempInt].font = hc.HT_HV_FONT;
+						if ( html.GroupBegin ) group[tempInt].font = hc.FONT_HV;
 						else if ( html.GroupLevel > 0 ) html.GroupLevel--;
 					}
 					else if ( OurCmp( html.CurWord, "blockquote" ) )
@@ -1953,9 +1951,9 @@ namespace CalvoTia.HT
 						if ( !( TerminatePrevLine( html, true ) ) ) goto err_getout;
 						if ( html.GroupBegin )
 						{
-							group[tempInt].font = hc.HT_BLOCKQUOTE_FONT;
+							group[tempInt].font = hc.FONT_QUOTE;
 							group[tempInt].LeftIndent += hc.HT_BLOCKQUOTE_IND;
-							SetFlagMisc( ref group[tempInt].AuxFlags, hc.HT_MISC_BLOCKQUOTE );
+							SetFlagMisc( ref group[tempInt].AuxFlags, hc.PARA_BLOCKQUOTE );
 						}
 						else
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
@@ -1965,8 +1963,8 @@ namespace CalvoTia.HT
 						if ( !( TerminatePrevLine( html, true ) ) ) goto err_getout;
 						if ( html.GroupBegin )
 						{
-							group[tempInt].font = hc.HT_ADDRESS_FONT;
-							SetFlagMisc( ref group[tempInt].AuxFlags, hc.HT_MISC_ADDRESS );
+							group[tempInt].font = hc.FONT_ADDRESS;
+							SetFlagMisc( ref group[tempInt].AuxFlags, hc.PARA_ADDRESS );
 						}
 						else
 							if ( html.GroupLevel > 0 ) html.GroupLevel--;
@@ -1985,14 +1983,14 @@ namespace CalvoTia.HT
 					}
 				}
 			}
-			else if ( True( html.flags & hc.HT_FLAG_IN_SCRIPT ) )
+			else if ( True( html.flags & hc.HFLAG_IN_SCRIPT ) )
 			{
 				if ( !( html.IgnoreScript ) )
 					BuildScript( html.CurWord, false );
 			}
-			else if ( True( html.flags & hc.HT_FLAG_IN_STYLE ) )
+			else if ( True( html.flags & hc.HFLAG_IN_STYLE ) )
 			{	
-				if ( 0 == ( e.HtsFlags & hc.HTS_DISABLE_CSS ) ) 
+				if ( 0 == ( e.HtsFlags & hc.HFLAG_NO_CSS ) ) 
 					BuildStyleBuf( html, html.CurWord );
 			}
 			else if ( html.WordLen > 0 && !( html.IgnoreText ) )

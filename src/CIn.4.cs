@@ -8,7 +8,7 @@ namespace CalvoTia.HT
 {
 	using U16 = System.UInt16;
 
-	class CIn: COp
+	partial class CIn: COp
 	{
 		/* only font styles, which do not change paragraph */
 		internal bool ReadFontStyles (hc.ClsHtml html)
@@ -377,6 +377,33 @@ namespace CalvoTia.HT
 			// Text between rows is ignored until the next cell opens.
 			html.IgnoreText = true;
 			t.RowOpened = false;
+			return true;
+		}
+
+		/// <summary>
+		/// Gives each column that a cell of an earlier row still covers with its row span an empty
+		/// cell, flagged as the continuation of that span (cell flag 16, passed with the vertical
+		/// alignment), with the spanning cell's width and column span.
+		/// </summary>
+		internal bool CreateColSpanCells (hc.ClsHtml html)
+		{
+			hc.ClsHtmlTable t = GetTablePtr (html);
+			hc.StrHtmlCell cell = t.cell;
+			int RowSpan = t.RowSpan, ColSpan = t.ColSpan;
+
+			while (t.CurCol < t.TotalCols && t.TblRowSpan [t.CurCol] > 0) {
+				t.TblRowSpan [t.CurCol]--;
+				t.RowSpan = 1;
+				t.ColSpan = Math.Max (1, t.TblColSpan [t.CurCol]);
+				t.cell.CellWidth = t.TblRowSpanWidth [t.CurCol];
+				t.cell.CellVertAlign |= 16;
+				if (!SetCellId (html) || !SendMarker (html, '\u0013', true))
+					return false;
+				t.cell = cell;
+				t.CurCol += t.ColSpan;
+			}
+			t.RowSpan = RowSpan;
+			t.ColSpan = ColSpan;
 			return true;
 		}
 

@@ -25,21 +25,21 @@ namespace CalvoTia.HT
             pGroup = html.group[html.GroupLevel];
             // A "th" cell is centred and bold by default, while "td" uses automatic justification.
             // Vertical alignment and the etched flag are then ORed in on top.
-            if (OurCmp(html.CurWord, "th")) flags = ichars.TCF_CELL_BOLD_NO_ALIGN | ichars.TCF_CELL_JUS_CENTER;
-            else flags = ichars.TCF_CELL_JUS_AUTO;
+            if (OurCmp(html.CurWord, "th")) flags = tc.TCF_CELL_BOLD_NO_ALIGN | tc.TCF_CELL_JUS_CENTER;
+            else flags = tc.TCF_CELL_JUS_AUTO;
 
             // Non-standard flags
 
             if (pTable.cell.Border3D)
-                flags |= tern.tags.TcellPgf.TCF_CELL_ETCHED;
+                flags |= tc.TCF_CELL_ETCHED;
 
             flags |= pTable.cell.CellVertAlign;
 
             CellJus = pTable.TableAlign;
             // Cell justification falls back in order: the table's own alignment, then the centred
             // paragraph flag, then an enclosing center tag.
-            if (CellJus == 0) CellJus = (True(html.SetParaFlags & htags.PFA_JUS_CENTER)) ? tags.TXC_BIT_JUSTIFY_CENTER : 0;
-            if (CellJus == 0) CellJus = pGroup.InCenterTag ? tags.TXC_BIT_JUSTIFY_CENTER : 0;
+            if (CellJus == 0) CellJus = (True(html.SetParaFlags & tc.PARA_CENTER)) ? tc.PARA_CENTER : 0;
+            if (CellJus == 0) CellJus = pGroup.InCenterTag ? tc.PARA_CENTER : 0;
 
             pTable.CellId = tern.TerCreateCellId(pTable.NewRow,		// New row
                 pTable.CellId,					// Previous cell id
@@ -69,7 +69,7 @@ namespace CalvoTia.HT
             int lpad = pTable.cell.CellMargin;
 
 
-            if (!True(flags & TCF_LPAD_ALL)) {
+            if (!True(flags & tc.TCF_LPAD_ALL)) {
 
                 int LeftMargin = lpad, RightMargin = lpad;
 
@@ -108,12 +108,12 @@ namespace CalvoTia.HT
 
             if (pTable.cell.cellspacing > 0) tern.TerSetHtmlTblCellSpacing(pTable.CellId, ScrToTwipsX(pTable.cell.cellspacing));
             if (pTable.cell.CellPaddingTop > 0 || pTable.cell.CellPaddingBot > 0) tern.TerSetHtmlCellPadding(pTable.CellId, ScrToTwipsX(pTable.cell.CellPaddingTop), ScrToTwipsX(pTable.cell.CellPaddingBot));
-            if (True(e.HtsFlags2 & htf.HTF_NO_PAGE_ON_ROW)) tern.TerSetRowKeep(pTable.CellId, true, false);
-            if (pTable.rtl) tern.TerSetRowFlags(pTable.CellId, tags.SRF_RTL_TABLE, 0, false);
+            if (True(e.HtsFlags2 & hc.HFLAG2_KEEP_ROW_TOGETHER)) tern.TerSetRowKeep(pTable.CellId, true, false);
+            if (pTable.rtl) tern.TerSetRowFlags(pTable.CellId, tc.SRF_RTL_TABLE, 0, false);
 
             // Set image content for cell if any
-            if (pTable.cell.PictId > 0) tern.TerSetCellParam(-pTable.CellId, tern.tags.TxtParam.TXP_HTML_CELL_PICT_ID, pTable.cell.PictId, false);
-            if (pTable.TblPictId > 0) tern.TerSetCellParam(-pTable.CellId, tern.tags.TxtParam.TXP_HTML_CELL_TBLPICT_ID, pTable.TblPictId, false);
+            if (pTable.cell.PictId > 0) tern.TerSetCellParam(-pTable.CellId, tc.TXP_HTML_CELL_PICT_ID, pTable.cell.PictId, false);
+            if (pTable.TblPictId > 0) tern.TerSetCellParam(-pTable.CellId, tc.TXP_HTML_CELL_TBLPICT_ID, pTable.TblPictId, false);
 
             if (pTable.RowSpan > 1 && pTable.cell.SpanHeight > 0) tern.TerSetHtmlCellHeight(pTable.CellId, pTable.cell.SpanHeight);
 
@@ -143,7 +143,7 @@ namespace CalvoTia.HT
             // Definition-list items at the first level skip the normal paragraph spacing. Only the
             // second item of a list with ListMargin gets a space before of one default font line,
             // in twips (point size times 20).
-            if ((ListType == hc.LIST_TYPE_DD || ListType == hc.LIST_TYPE_DT) && pGroup.ListLevel == 1)
+            if (ListType == hc.PARA_LIST_DL && pGroup.ListLevel == 1)
             {
                 ListGroupIndex = pGroup.ListGroupIndex;
                 if (html.group[ListGroupIndex].ListCounter == 2 && pGroup.ListMargin)
@@ -157,7 +157,7 @@ namespace CalvoTia.HT
                     default:
                         if (html.LineBreak) pGroup.SpaceBefore = pGroup.SpaceAfter = 0;
                         else {
-                            pGroup.ParaFlags |= ichars.TCF_SPACE_BEFORE | ichars.TCF_SPACE_AFTER;
+                            pGroup.ParaFlags |= tc.TCF_SPACE_BEFORE | tc.TCF_SPACE_AFTER;
                             pGroup.SpaceAfter = e.ParaSpaceAfter;
                             pGroup.SpaceBefore = e.ParaSpaceBefore;
 
@@ -174,22 +174,22 @@ namespace CalvoTia.HT
                 }
             }
             else if (table.InCell) {
-                hc.ResetUintFlag(ref pGroup.ParaFlags, ichars.TCF_SPACE_BEFORE | ichars.TCF_SPACE_AFTER);
+                hc.ResetUintFlag(ref pGroup.ParaFlags, tc.TCF_SPACE_BEFORE | tc.TCF_SPACE_AFTER);
                 pGroup.SpaceBefore = pGroup.SpaceAfter = 0;
             }
 
             // Spacing set by CSS wins over all of the above. The values saved on entry are
             // restored and the default spacing flag is cleared.
-            if (True(pGroup.StyPropUsed & ichars.CSS_BEFORESPACE) ||
-                True(pGroup.GrpStyPropUsed & ichars.CSS_BEFORESPACE)) {
+            if (True(pGroup.StyPropUsed & hc.SPROP_SPACE_BEF) ||
+                True(pGroup.GrpStyPropUsed & hc.SPROP_SPACE_BEF)) {
                 pGroup.SpaceBefore = SpaceBefore;
-                hc.ResetUintFlag(ref pGroup.ParaFlags, tags.TCF_SPACE_BEFORE);
+                hc.ResetUintFlag(ref pGroup.ParaFlags, tc.TCF_SPACE_BEFORE);
                 }
 
-            if (True(pGroup.StyPropUsed & ichars.CSS_AFTERSPACE) ||
-                True(pGroup.GrpStyPropUsed & ichars.CSS_AFTERSPACE)) {
+            if (True(pGroup.StyPropUsed & hc.SPROP_SPACE_AFT) ||
+                True(pGroup.GrpStyPropUsed & hc.SPROP_SPACE_AFT)) {
                 pGroup.SpaceAfter = SpaceAfter;
-                hc.ResetUintFlag(ref pGroup.ParaFlags, tags.TCF_SPACE_AFTER);
+                hc.ResetUintFlag(ref pGroup.ParaFlags, tc.TCF_SPACE_AFTER);
                 }
 
             html.DivEnding = false;
@@ -197,7 +197,7 @@ namespace CalvoTia.HT
 
             // The bullet's colour, size, style and font are used only for the single marker
             // character. The group's own text settings are restored right after it is sent.
-            if (ListType == hc.LIST_TYPE_UNNUMBERED || ListType == hc.LIST_TYPE_NUMBERED) {
+            if (ListType == hc.PARA_LIST_UL || ListType == hc.PARA_LIST_OL) {
                 TextColor = pGroup.TextColor;
                 FontSize = pGroup.FontSize;
                 AuxFlags = pGroup.style;
@@ -211,7 +211,7 @@ namespace CalvoTia.HT
             html.OutBufLen++;
             rc = SendHtmlText(html);
 
-            if (ListType == hc.LIST_TYPE_UNNUMBERED || ListType == hc.LIST_TYPE_NUMBERED) {
+            if (ListType == hc.PARA_LIST_UL || ListType == hc.PARA_LIST_OL) {
                 pGroup.TextColor = TextColor;
                 pGroup.FontSize = FontSize;
                 pGroup.style = AuxFlags;
@@ -226,11 +226,11 @@ namespace CalvoTia.HT
 
             // A CSS page-break-before is sent as a form feed after the marker, then cleared so it
             // happens only once.
-            if (True(pGroup.StyPropUsed & ichars.CSS_PAGEBEFORE)) {
-                html.OutBuf += ichars.FF_CHR;
+            if (True(pGroup.StyPropUsed & hc.SPROP_PAGE_BREAK_BEF)) {
+                html.OutBuf += hc.FF;
                 html.OutBufLen++;
                 SendHtmlText(html);
-                hc.ResetUintFlag(ref pGroup.StyPropUsed, ichars.CSS_PAGEBEFORE);
+                hc.ResetUintFlag(ref pGroup.StyPropUsed, hc.SPROP_PAGE_BREAK_BEF);
                 }
 
             return rc;
@@ -260,8 +260,8 @@ namespace CalvoTia.HT
 
             if (html.CurForm >= 0 && html.CurField >= 0) {
                 pField = e.InField[html.CurField];
-                if (pField.type == tern.nOle.sDI.F_TEXT) InputField = true;
-                else if (pField.type == tern.nOle.sDI.F_SELECT && pField.iData >= 0) SelectField = true;
+                if (pField.type == hc.FTYPE_TEXT) InputField = true;
+                else if (pField.type == hc.FTYPE_SELECT && pField.iData >= 0) SelectField = true;
                 }
 
             if (html.InBody)
@@ -303,10 +303,10 @@ namespace CalvoTia.HT
                     int ParaFlags = html.SetParaFlags;
                     // Inside a table the centring flag is not applied to paragraphs, since cell
                     // justification already covers it.
-                    if (html.InTable) ParaFlags = hc.ResetUintFlag(ref ParaFlags, htags.PFA_JUS_CENTER);
+                    if (html.InTable) ParaFlags = hc.ResetUintFlag(ref ParaFlags, tc.PARA_CENTER);
 
                     if (True(html.SetParaFlags)) pGroup[GroupLevel].ParaFlags |= ParaFlags;
-                    rc = ImportHtmlData(tags.REALTYPE_TEXT, pGroup[GroupLevel], pGroup[GroupLevel], html.OutBuf);
+                    rc = ImportHtmlData(hc.HTML_TEXT, pGroup[GroupLevel], pGroup[GroupLevel], html.OutBuf);
                     // The paragraph flags are added only for this one send, then removed from the
                     // group again.
                     if (True(html.SetParaFlags)) pGroup[GroupLevel].ParaFlags = hc.ResetUintFlag(ref pGroup[GroupLevel].ParaFlags, ParaFlags);
@@ -316,7 +316,7 @@ namespace CalvoTia.HT
                         lastc == (char) 19 ||
                         lastc == (char) 18 ||
                         lastc == (char) 12) &&
-                        !True(pGroup[GroupLevel].style & hf.F_SENDPAR_PENDING)) {
+                        !True(pGroup[GroupLevel].style & hc.F_SENDPAR_PENDING)) {
                             html.ParaEnded = true;
                             }
                     else if (lastc != 28)
@@ -409,7 +409,7 @@ namespace CalvoTia.HT
                 // it is only recorded in UsfList.
                 if (e.frame.MaxFrames == 0) pCurFrameSet = e.frame;
                 else {
-                    e.UsfList |= hc.HTSET_FRAMES2DEEP;
+                    e.UsfList |= hc.USF_MULTIPLE_FRAMESETS;
                     return true;
                     }
                 }
@@ -433,11 +433,11 @@ namespace CalvoTia.HT
             // still adds one child whose size comes from an empty string.
             if (rLen > cLen) {
                 SizeStr = Rows;
-                pCurFrameSet.flags |= hc.HCF_HORZ;
+                pCurFrameSet.flags |= hc.HFFLAG_ROW;
                 }
             else {
                 SizeStr = Cols;
-                pCurFrameSet.flags |= hc.HCF_VERT;
+                pCurFrameSet.flags |= hc.HFFLAG_COL;
                 }
             strValue = "";
             // The loop runs one step past the end, so the last entry, which has no trailing comma,
@@ -458,11 +458,11 @@ namespace CalvoTia.HT
                     // The suffix is removed before ToInt, so "25%" is stored as 25 with HCF_SPCT
                     // set.
                     if (ListLen > 0 && strValue[ListLen - 1] == '%') {
-                        ptf.flags |= hc.HCF_SPCT;
+                        ptf.flags |= hc.HFFLAG_PCT;
                         strValue = strValue.Substring(0, ListLen - 1);
                         }
                     else if (ListLen > 0 && strValue[ListLen - 1] == '*') {
-                        ptf.flags |= hc.HCF_SREL;
+                        ptf.flags |= hc.HFFLAG_REL;
                         strValue = strValue.Substring(0, ListLen - 1);
                         }
 
@@ -473,12 +473,12 @@ namespace CalvoTia.HT
                 }
 
             // Frame borders are a default, they can be turned off
-            pCurFrameSet.flags |= hc.HCF_FRAME_BORDERS;
+            pCurFrameSet.flags |= hc.HFFLAG_BORDER;
             if (ExtractHtmlAttrib(html.CtrlArgs, "frameborder", out strValue)) {
-                if (OurCmp(strValue, "no") || OurCmp(strValue, "0")) hc.ResetUintFlag(ref pCurFrameSet.flags, hc.HCF_FRAME_BORDERS);
+                if (OurCmp(strValue, "no") || OurCmp(strValue, "0")) hc.ResetUintFlag(ref pCurFrameSet.flags, hc.HFFLAG_BORDER);
                 }
             else if (ExtractHtmlAttrib(html.CtrlArgs, "border", out strValue)) {
-                if (OurCmp(strValue, "no") || OurCmp(strValue, "0")) hc.ResetUintFlag(ref pCurFrameSet.flags, hc.HCF_FRAME_BORDERS);
+                if (OurCmp(strValue, "no") || OurCmp(strValue, "0")) hc.ResetUintFlag(ref pCurFrameSet.flags, hc.HFFLAG_BORDER);
                 }
 
             return true;
@@ -525,11 +525,11 @@ namespace CalvoTia.HT
             // HCF_RESIZE is set when "noresize" is present, and HCF_SCROLLING is set when
             // scrolling is "no" or "0". Other code reads these names with that meaning.
             if (ExtractHtmlAttrib(html.CtrlArgs, "noresize", out strValue))
-                pCurFrame.flags |= hc.HCF_RESIZE;
+                pCurFrame.flags |= hc.HFFLAG_NORESIZE;
 
             if (ExtractHtmlAttrib(html.CtrlArgs, "scrolling", out strValue)) {
                 if (OurCmp(strValue, "no") || OurCmp(strValue, "0"))
-                    pCurFrame.flags |= hc.HCF_SCROLLING;
+                    pCurFrame.flags |= hc.HFFLAG_NOSCROLL;
                 }
 
             return true;
@@ -547,18 +547,18 @@ namespace CalvoTia.HT
 
             if (FrameSet.TotalFrames == 0 || !FrameSet.IsFrameSet) return true;
 
-            if (True(FrameSet.flags & hc.HCF_FRAME_BORDERS)) BorderWidth = hcc.HTS_FRAME_BORDER_WIDTH;
+            if (True(FrameSet.flags & hc.HFFLAG_BORDER)) BorderWidth = hc.DEF_BORDER_WIDTH;
 
             for (i = 0; i < FrameSet.TotalFrames; i++) {
                 pf = FrameSet.child[i];
-                if (True(pf.flags & hc.HCF_SREL)) {
+                if (True(pf.flags & hc.HFFLAG_REL)) {
                     // A bare "*" has no number, so ToInt yields 0. Treating it as 1 keeps it from
                     // getting a zero share and keeps RelTotalSize from staying zero when relative
                     // frames exist.
                     if (pf.size == 0) pf.size = 1;
                     RelTotalSize += pf.size;
                     }
-                else if (True(pf.flags & hc.HCF_SPCT)) PctTotalSize += pf.size;
+                else if (True(pf.flags & hc.HFFLAG_PCT)) PctTotalSize += pf.size;
                 else FixedTotalSize += pf.size;
                 pf.width = FrameSet.width;
                 pf.height = FrameSet.height;
@@ -570,13 +570,13 @@ namespace CalvoTia.HT
             if (RelTotalSize == 0 && PctTotalSize != 100 && PctTotalSize != 0) {
                 for (i = 0; i < FrameSet.TotalFrames; i++) {
                     pf = FrameSet.child[i];
-                    if (True(pf.flags & hc.HCF_SPCT)) pf.size = MulDiv(pf.size, 100, PctTotalSize);
+                    if (True(pf.flags & hc.HFFLAG_PCT)) pf.size = MulDiv(pf.size, 100, PctTotalSize);
                     }
                 }
 
             // A set split by rows carries HCF_HORZ and stacks its children top to bottom, so
             // heights are divided. A set split by columns divides widths instead.
-            Vertical = True(FrameSet.flags & hc.HCF_HORZ);
+            Vertical = True(FrameSet.flags & hc.HFFLAG_ROW);
             if (Vertical) cyTotal = FrameSet.height;
             else cyTotal = FrameSet.width;
 
@@ -585,12 +585,12 @@ namespace CalvoTia.HT
                 // Fixed frames are laid out first, then percentage frames, then relative frames.
                 // Each pass only divides what the earlier passes left in cyTotal, so changing the
                 // order changes every size.
-                if (!True(pf.flags & (hc.HCF_SREL | hc.HCF_SPCT))) {
+                if (!True(pf.flags & (hc.HFFLAG_REL | hc.HFFLAG_PCT))) {
                     dwSiz = pf.size + BorderWidth;
                     // With borders on, a fixed frame takes its size plus the border width plus 4.
                     // For example, size 100 with border width 2 takes 106. Every allocation is
                     // capped at what remains, so cyTotal never goes negative.
-                    if (True(FrameSet.flags & hc.HCF_FRAME_BORDERS)) dwSiz += 4;
+                    if (True(FrameSet.flags & hc.HFFLAG_BORDER)) dwSiz += 4;
                     if (dwSiz > cyTotal) dwSiz = cyTotal;
                     if (Vertical) pf.height = dwSiz;
                     else pf.width = dwSiz;
@@ -604,7 +604,7 @@ namespace CalvoTia.HT
             dim = cyTotal;
             for (i = 0; i < FrameSet.TotalFrames; i++) {
                 pf = FrameSet.child[i];
-                if (True(pf.flags & hc.HCF_SPCT)) {
+                if (True(pf.flags & hc.HFFLAG_PCT)) {
                     dwSiz = MulDiv(dim, pf.size, 100);
                     if (dwSiz > cyTotal) dwSiz = cyTotal;
                     if (Vertical) pf.height = dwSiz;
@@ -620,7 +620,7 @@ namespace CalvoTia.HT
                 b = cyTotal / RelTotalSize;
                 for (i = 0; i < FrameSet.TotalFrames; i++) {
                     pf = FrameSet.child[i];
-                    if (True(pf.flags & hc.HCF_SREL)) {
+                    if (True(pf.flags & hc.HFFLAG_REL)) {
                         dwSiz = b * pf.size;
                         if (dwSiz > cyTotal) dwSiz = cyTotal;
                         if (Vertical) pf.height = dwSiz;
@@ -666,7 +666,7 @@ namespace CalvoTia.HT
             int i, BorderWidth = 0;
             hc.ClsFrame pCFS;
 
-            if (True(FrameSet.flags & hc.HCF_FRAME_BORDERS)) BorderWidth = hcc.HTS_FRAME_BORDER_WIDTH;
+            if (True(FrameSet.flags & hc.HFFLAG_BORDER)) BorderWidth = hc.DEF_BORDER_WIDTH;
 
             for (i = 0; i < FrameSet.TotalFrames; i++) {
                 pCFS = FrameSet.child[i];
@@ -698,9 +698,9 @@ namespace CalvoTia.HT
 
             tc.StrTerField TerField;
             tern.GetTerFields(out TerField);
-            if (TerField.TotalLines > 1) e.UsfList |= hc.HTSET_UNITS_TOO_DENSE;
+            if (TerField.TotalLines > 1) e.UsfList |= hc.USF_FRAMESET_AND_TEXT;
 
-            if (True(FrameSet.flags & hc.HCF_FRAME_BORDERS)) BorderWidth = hcc.HTS_FRAME_BORDER_WIDTH;
+            if (True(FrameSet.flags & hc.HFFLAG_BORDER)) BorderWidth = hc.DEF_BORDER_WIDTH;
             if (FrameSet == e.frame) e.FrameNo = 0;
 
             // FrameNo counts every slot, nested or not, and is reset only for the top frameset.
@@ -737,7 +737,7 @@ namespace CalvoTia.HT
                     // frame window. ResizeFrames applies the same rule.
                     frameTern.Bounds = new Rectangle(pCFS.x, pCFS.y, pCFS.width - BorderWidth, pCFS.height - BorderWidth);
                     frameTern.Text = pCFS.name;
-                    if (!True(pCFS.flags & hc.HCF_SCROLLING) && True(pCFS.src) && GetFileLength(dir) > FORM_SHADING) frameTern.VertScrollBar = true;
+                    if (!True(pCFS.flags & hc.HFFLAG_NOSCROLL) && True(pCFS.src) && GetFileLength(dir) > FORM_SHADING) frameTern.VertScrollBar = true;
                     frameTern.Parent = tern;
 
                     // Set frame name and default target
@@ -754,7 +754,7 @@ namespace CalvoTia.HT
                     SetTopHtn(htn, e.TopHtn);
                     e.HtsSetActiveWnd(htn);
 
-                    if (True(pCFS.flags & hc.HCF_SCROLLING)) {
+                    if (True(pCFS.flags & hc.HFFLAG_NOSCROLL)) {
                         htn.HtsSetFlags(true, FrameNoScrollBar);
                         frameTern.TerSetFlags3(true, FrameNoScrollBar);
                         }

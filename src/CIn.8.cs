@@ -1,9 +1,8 @@
 using System;
-using hc = CalvoTia.HT.Convert;
 
 namespace CalvoTia.HT
 {
-    class CIn : COp
+    partial class CIn : COp
     {
         internal bool ExtractHtmlControl(hc.ClsHtml html, string CtrlWord)
         {

@@ -237,7 +237,7 @@ internal bool ImportHtmlTextLine (hc.ClsHtmlGroup group, string text)
 		       html.CurCharSet, group.expand);
 
  if (html.FieldId > 0)
-		  TextFont = tern.TerGetFieldFont ((int)TextFont, (int)html.FieldId, (int)html.FieldCode);
+		  TextFont = tern.TerGetFieldFont ((int)TextFont, (int)html.FieldId, html.FieldCode);
 
  if (group.InAnchor)
   html.AnchorTextFound = true;
@@ -291,7 +291,7 @@ internal bool ImportHtmlTextLine (hc.ClsHtmlGroup group, string text)
 
  int LeftIndent = group.LeftIndent;
  if (group.font == 9 && html.InTable)
-  LeftIndent -= WM_MBUTTONUP;
+  LeftIndent -= hc.HT_BLOCKQUOTE_IND;
  if (LeftIndent < 0)
   LeftIndent = 0;
 
@@ -598,7 +598,7 @@ internal bool ImportHtmlPict (hc.ClsHtmlGroup group)
     tern.TerSetPictMapId (pict, TmapId);
 
    if (html.FieldId > 0)
-    tern.TerGetFieldFont (pict, (int)html.FieldId, (int)html.FieldCode);
+    tern.TerGetFieldFont (pict, (int)html.FieldId, html.FieldCode);
 
    alt = new string('\u0018', 1);
    tern.TerAppendTextEx (alt, pict, -1, _CellId, group.ParaFID, false);

@@ -1512,7 +1512,7 @@ namespace CalvoTia.HT
 
 			}
 
-		static unsafe bool OurPrintf (object msg, bool LogIt)
+		static bool OurPrintf (object msg, bool LogIt)
 			{
 		    string buffer;
 			IntPtr hwndFindWindow = new IntPtr(0);

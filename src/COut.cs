@@ -827,7 +827,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
 
             // IndentLevel counts whole indent units of the left indent, at least 1; it is the
             // blockquote depth of misc 1 paragraphs.
-            IndentLevel=CurFld.ParaLeftIndent/WM_MBUTTONUP;
+            IndentLevel=CurFld.ParaLeftIndent/hc.HT_BLOCKQUOTE_IND;
             if (IndentLevel<1)
                 IndentLevel=1;
 
@@ -2240,7 +2240,7 @@ internal bool BeginHtmlLi(ClsHtmlOut html,int line,int ListLevel,ref StrTerField
     int                     NumType;
     int                     LeftMargin=0;
     int                     padding=0;
-    int                     IndentUnit=WM_MBUTTONUP;
+    int                     IndentUnit=520;
     bool                    ParentUsesFont=false;
     char                    NumChar='1';
     System.Drawing.Color    BkColor;
@@ -4465,6 +4465,31 @@ internal bool CloseHtmlTag2(ClsHtmlOut html,bool flush,bool EmptyTag)
     // preformatted text.
     html.WritingTag=true;
     result=WriteHtmlText(html,str);
+    html.WritingTag=false;
+
+    if (flush && !html.InPreformat)
+        FlushHtmlLine(html);
+
+    return result;
+}
+
+// Start a tag; its attributes and the closing '>' follow
+internal bool OpenHtmlTag(ClsHtmlOut html,string tag)
+{
+    bool    result;
+
+    html.WritingTag=true;
+    result=WriteHtmlText(html,"<"+tag);
+    return result;
+}
+
+// Write a whole start tag (open) or end tag, optionally flushing the line after it
+internal bool WriteHtmlTag(ClsHtmlOut html,string tag,bool open,bool flush)
+{
+    bool    result;
+
+    html.WritingTag=true;
+    result=WriteHtmlText(html,(open?"<":"</")+tag+">");
     html.WritingTag=false;
 
     if (flush && !html.InPreformat)

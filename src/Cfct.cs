@@ -24,7 +24,7 @@ namespace CalvoTia.HT
         /// </summary>
         internal bool SetRuleParam(int width, int thickness, int align, ref int LeftIndent, ref int RightIndent, ref int FirstIndent, ref int SpaceBefore, ref int SpaceAfter, ref int SpaceBetween, ref int shading, ref int ParaFlags) => edit.SetRuleParam(width, thickness, align, ref LeftIndent, ref RightIndent, ref FirstIndent, ref SpaceBefore, ref SpaceAfter, ref SpaceBetween, ref shading, ref ParaFlags);
         internal bool GetParaRange(int LineNo, out int FirstLine, out int LastLine) => edit.GetParaRange(LineNo, out FirstLine, out LastLine);
-        internal Htn LocateFrameWin(Htn htn, hc.ClsFrame FrameSet, string target) => init.LocateFrameWin(htn, FrameSet, target);
+        internal Htn LocateFrameWin(Htn htn, hc.ClsFrame FrameSet, string target) => misc.LocateFrameWin(htn, FrameSet, target);
         /// <summary>
         /// This one-argument overload goes to init, while the two-argument SetFrameParent below
         /// goes to misc. Changing an argument list can silently move a call to the other part.

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using CalvoTia.TE;
-using hc;
 
 namespace CalvoTia.HT
 {

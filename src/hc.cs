@@ -1002,6 +1002,18 @@ internal  const int HFFLAG_NOSCROLL = 0x40;
 /* frame margins (width bewteen frames) */
 internal  const int HFRAME_MARGIN = 0;
 internal  const int HOFLAG_IN_REFORMAT = 0x0001;
+/* the editor's marker characters: line break, page break, end of row, end of cell */
+internal  const char VT  = (char)15;
+internal  const char FF  = (char)12;
+internal  const char DC2 = (char)18;
+internal  const char DC3 = (char)19;
+internal  const int HCF_IN_CELL = 0x10;					// html.flags bit beside HFLAG_IN_*
+internal  const int HT_FLAG_PARA_STARTED = 0x00400000;	// paragraph flag while an li's first paragraph is open
+internal  const int F_SENDPAR_PENDING = 0x00800000;		// group style bit
+internal  const int HT_BULLET = 23;						// list number type of a bulleted list
+internal  const int HT_BLOCKQUOTE_IND = 520;			// twips indent of one blockquote level
+internal  const int MISC_NO_P = 5;						// misc paragraph types beside PARA_*
+internal  const int MISC_MENU = 6;
 internal  const int SPROP_LEFT_INDENT			= 0x00000001;
 internal  const int SPROP_RIGHT_INDENT			= 0x00000002;
 internal  const int SPROP_INIT_INDENT			= 0x00000004;

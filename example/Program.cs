@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Forms;
+using CalvoTia.HT;
+using CalvoTia.TE;
+
+// The host's part: a window filled by the editor control, the add-on on it, its menu, and the
+// HTML file named on the command line read in once the window shows.
+static class Program
+{
+	[STAThread]
+	static void Main(string[] args)
+	{
+		Form form = new Form { Width = 900, Height = 700, Text = "CalvoTia.HT example" };
+		Tern tern = Htn.HtnTern();
+		tern.Dock = DockStyle.Fill;
+		form.Controls.Add(tern);
+		Htn htn = new Htn(tern);
+		form.Menu = htn.BuildMenu();
+		htn.Link += (s, url) => htn.HtsRead(0, url, null, null);
+		htn.Close += (s, fn) => form.Close();
+		form.Shown += (s, ev) => { if (args.Length > 0) htn.HtsRead(0, args[0], null, null); };
+		Application.Run(form);
+	}
+}

@@ -1,0 +1,18 @@
+using System.Text.RegularExpressions;
+using CalvoTia.HT;
+using Xunit;
+
+public class HtmlTests
+{
+	[Fact]
+	public void ReadThenSave()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, "<h1>Title</h1><p>Hello <b>bold</b></p>", null));
+			Assert.True(htn.HtsSave(1, null, out string html));
+			Assert.Matches(new Regex("<h1[^>]*>\\s*Title\\s*</h1>", RegexOptions.IgnoreCase), html);
+			Assert.Matches(new Regex("<b>bold</b>", RegexOptions.IgnoreCase), html);
+		});
+	}
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using CalvoTia.HT;
+using CalvoTia.TE;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs every test body on one Windows Forms thread, as a host program would, and plays the user
+// for the boxes and dialogs that open meanwhile: the "Evaluation Message" box gets its OK pressed,
+// and a test's own answers handle the other forms.
+static class Ui
+{
+	static Form host;
+	static readonly List<Func<Form, bool>> answers = new List<Func<Form, bool>>();
+	internal static int EvalBoxes;
+
+	static Ui()
+	{
+		var ready = new ManualResetEvent(false);
+		var t = new Thread(() =>
+		{
+			host = new Form { ShowInTaskbar = false, Opacity = 0 };
+			host.Load += (s, e) => { ready.Set(); host.Hide(); };
+			var timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += (s, e) => Answer();
+			timer.Start();
+			Application.Run(host);
+		});
+		t.SetApartmentState(ApartmentState.STA);
+		t.IsBackground = true;
+		t.Start();
+		ready.WaitOne();
+	}
+
+	// What a user does with each open form: OK on the evaluation box, else the first answer that
+	// takes the form.
+	static void Answer()
+	{
+		foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) {
+			if (f == host || !f.Visible) continue;
+			if (f.Text == "Evaluation Message") {
+				EvalBoxes++;
+				Click(f, "OK");
+				continue;
+			}
+			for (int i = 0; i < answers.Count; i++)
+				if (answers[i](f)) { answers.RemoveAt(i); break; }
+		}
+	}
+
+	/// <summary>
+	/// Runs body on the UI thread; answer handles one form that opens meanwhile.
+	/// </summary>
+	internal static void Run(Action body, params Func<Form, bool>[] answer)
+	{
+		Exception error = null;
+		host.Invoke((Action)(() =>
+		{
+			answers.Clear();
+			answers.AddRange(answer);
+			try { body(); } catch (Exception ex) { error = ex; }
+		}));
+		if (error != null) throw new Exception(error.Message, error);
+	}
+
+	/// <summary>
+	/// Presses the button whose text (without the accelerator mark) is text.
+	/// </summary>
+	internal static void Click(Control form, string text)
+	{
+		Button b = All(form).OfType<Button>().First(x => x.Text.Replace("&", "") == text);
+		b.PerformClick();
+	}
+
+	internal static IEnumerable<Control> All(Control c)
+	{
+		foreach (Control x in c.Controls) {
+			yield return x;
+			foreach (Control y in All(x)) yield return y;
+		}
+	}
+
+	/// <summary>
+	/// An answer for a message box whose text contains text: presses button.
+	/// </summary>
+	internal static Func<Form, bool> Box(string text, string button)
+	{
+		return f => {
+			if (!All(f).Any(c => c.Text.Contains(text)) && !f.Text.Contains(text)) return false;
+			Click(f, button);
+			return true;
+		};
+	}
+
+	/// <summary>
+	/// An answer for the dialog of type T: fill sets its controls, then OK is pressed.
+	/// </summary>
+	internal static Func<Form, bool> Dialog<T>(Action<T> fill) where T : Form
+	{
+		return f => {
+			if (!(f is T)) return false;
+			fill((T)f);
+			((Button)f.Controls.Find("ok", true)[0]).PerformClick();
+			return true;
+		};
+	}
+
+	internal static T Find<T>(Form f, string name) where T : Control
+	{
+		return (T)f.Controls.Find(name, true)[0];
+	}
+
+	/// <summary>
+	/// A new editor with the add-on on it, inside a shown window.
+	/// </summary>
+	internal static Htn NewHtn()
+	{
+		Form f = new Form { Width = 640, Height = 480, ShowInTaskbar = false };
+		Tern tern = Htn.HtnTern();
+		tern.Dock = DockStyle.Fill;
+		f.Controls.Add(tern);
+		f.Show();
+		return new Htn(tern);
+	}
+
+	internal static string Dir()
+	{
+		string d = Path.Combine(Path.GetTempPath(), "htn" + Guid.NewGuid().ToString("N").Substring(0, 8));
+		Directory.CreateDirectory(d);
+		return d;
+	}
+}
