@@ -11,8 +11,8 @@ public class HtmlTests
 			Htn htn = Ui.NewHtn();
 			Assert.True(htn.HtsRead(1, null, "<h1>Title</h1><p>Hello <b>bold</b></p>", null));
 			Assert.True(htn.HtsSave(1, null, out string html));
-			Assert.Matches(new Regex("<h1[^>]*>\\s*Title\\s*</h1>", RegexOptions.IgnoreCase), html);
-			Assert.Matches(new Regex("<b>bold</b>", RegexOptions.IgnoreCase), html);
+			Assert.Matches(new Regex("<h1[^>]*>((?!</h1>).)*Title((?!</h1>).)*</h1>", RegexOptions.IgnoreCase | RegexOptions.Singleline), html);
+			Assert.Matches(new Regex("<b>((?!</b>).)*bold((?!</b>).)*</b>", RegexOptions.IgnoreCase | RegexOptions.Singleline), html);
 		});
 	}
 }

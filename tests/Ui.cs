@@ -18,7 +18,8 @@ static class Ui
 	static readonly List<Func<Form, bool>> answers = new List<Func<Form, bool>>();
 	internal static int EvalBoxes;
 
-	static Ui()
+	// Started on first use, not in a static constructor: the UI thread reads this class's fields.
+	static void Start()
 	{
 		var ready = new ManualResetEvent(false);
 		var t = new Thread(() =>
@@ -58,6 +59,7 @@ static class Ui
 	internal static void Run(Action body, params Func<Form, bool>[] answer)
 	{
 		Exception error = null;
+		if (host == null) Start();
 		host.Invoke((Action)(() =>
 		{
 			answers.Clear();
