@@ -40,11 +40,7 @@ namespace CalvoTia.HT
 		{
 			base.OnLoad(ev);
 			if(e.tern != null && e.misc != null){
-				// CenterDlgBox can place a dialog larger than the editor partly off the screen.
 				e.misc.CenterDlgBox(this);
-				Rectangle wa = Screen.FromControl(this).WorkingArea;
-				Left = Math.Max(wa.Left, Math.Min(Left, wa.Right - Width));
-				Top = Math.Max(wa.Top, Math.Min(Top, wa.Bottom - Height));
 			}
 		}
 
@@ -520,11 +516,9 @@ namespace CalvoTia.HT
 		protected override void SaveValues()
 		{
 			e.DlgInt1 = ListValue(type, hc.FTYPE_TEXT);
-			e.DlgInt2 = Math.Max(ToInt(cols), 1);
+			e.DlgInt2 = ToInt(cols);
 			e.DlgInt3 = ToInt(max);
 			e.DlgInt4 = ToInt(rows);
-			if(e.DlgInt1 == hc.FTYPE_TEXTAREA && e.DlgInt4 < 2)
-				e.DlgInt4 = 2;
 			e.DlgString1 = name.Text.Trim();
 		}
 	}
@@ -641,16 +635,10 @@ namespace CalvoTia.HT
 
 	/// <summary>
 	/// HtsSetFontDlg. Out: DlgResult = font slot (hc.FONT_TEXT to FONT_TOTAL-1), -1 on cancel.
-	/// The names come from hc.FontDesc where it is filled.
+	/// The names come from hc.FontDesc.
 	/// </summary>
 	internal class htsdlg_select_font_ele : htsdlg_base
 	{
-		static readonly string[] SlotName = {
-			"Normal text", "Heading 1", "Heading 2", "Heading 3", "Heading 4", "Heading 5",
-			"Heading 6", "Heading 7", "Address", "Block quote", "Menu list", "Directory list",
-			"Preformatted", "Example", "Variable", "Keyboard", "Sample", "Times Roman (TR)",
-			"Helvetica (HV)", "Teletype (TT)"
-		};
 		ListBox font;
 
 		internal htsdlg_select_font_ele(Htn e) : base(e, "Select Element Font", true)
@@ -658,10 +646,8 @@ namespace CalvoTia.HT
 			AddLabel("Element whose font to set:", LabelX, NextY, FieldX + FieldW - LabelX);
 			NextY += 24;
 			font = AddList("font", null, 200, true);
-			for(int i = 0; i < hc.FONT_TOTAL; i++){
-				string s = hc.FontDesc[i];
-				AddItem(font, s != null && s.Length > 0 ? s : SlotName[i], i);
-			}
+			for(int i = 0; i < hc.FONT_TOTAL; i++)
+				AddItem(font, hc.FontDesc[i], i);
 			SelectValue(font, hc.FONT_TEXT);
 			AddButtons();
 		}
