@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CalvoTia.HT.Tests")]
+
 namespace CalvoTia.HT
 {
 	/// <summary>
