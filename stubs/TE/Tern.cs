@@ -495,10 +495,14 @@ namespace CalvoTia.TE
             return true;
         }
 
+        /// <summary>Scrolls the line to the top of the window; the caret goes to its start.</summary>
         public bool TerPosLineAtTop(int line, bool repaint)
         {
             if (!ValidLine(line)) return false;
-            topLine = line;
+            topLine = curLine = line;
+            curCol = 0;
+            hilightType = 0;
+            effFont = -1;
             if (repaint) Invalidate();
             return true;
         }

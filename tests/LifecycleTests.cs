@@ -1,0 +1,226 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CalvoTia.HT;
+using CalvoTia.TE;
+using Xunit;
+
+// A Tern that a test types into and clicks as a user does.
+class UserTern : Tern
+{
+	internal void Type(string text)
+	{
+		foreach (char c in text) OnKeyPress(new KeyPressEventArgs(c));
+	}
+
+	// A click on the first character of a line shown in the window.
+	internal void ClickLine(int line)
+	{
+		Refresh();
+		int y;
+		using (var g = CreateGraphics()) y = 2 + (int)((line + 0.5) * Font.GetHeight(g));
+		var a = new MouseEventArgs(MouseButtons.Left, 1, 6, y, 0);
+		OnMouseDown(a);
+		OnMouseUp(a);
+		OnMouseClick(a);
+	}
+}
+
+static class Ed
+{
+	internal static Htn New(out UserTern tern, string html = null)
+	{
+		Form f = new Form { Width = 640, Height = 480, ShowInTaskbar = false };
+		tern = new UserTern { Dock = DockStyle.Fill };
+		f.Controls.Add(tern);
+		f.Show();
+		var h = new Htn(tern);
+		if (html != null) Assert.True(h.HtsRead(1, null, html, null));
+		return h;
+	}
+
+	internal static void Select(Htn h, int l1, int c1, int l2, int c2)
+	{
+		h.tern.GetTerFields(out tc.StrTerField f);
+		f.HilightType = 2;
+		f.HilightBegRow = l1; f.HilightBegCol = c1;
+		f.HilightEndRow = f.CurLine = l2; f.HilightEndCol = f.CurCol = c2;
+		h.tern.SetTerFields(f);
+	}
+
+	internal static void Caret(Htn h, int line, int col)
+	{
+		h.tern.DeselectTerText(false);
+		h.tern.SetTerCursorPos(line, col, true);
+	}
+
+	internal static int Line(Htn h)
+	{
+		h.tern.GetTerFields(out tc.StrTerField f);
+		return f.CurLine;
+	}
+
+	internal static string Text(Htn h)
+	{
+		h.tern.GetTerFields(out tc.StrTerField f);
+		string s = "";
+		for (int i = 0; i < f.TotalLines; i++) { h.tern.TerGetLine(i, out string t, out int[] ft); s += t; }
+		return s;
+	}
+
+	internal static string Html(Htn h)
+	{
+		Assert.True(h.HtsSave(1, null, out string s));
+		return s.Replace("\r", "").Replace("\n", "");
+	}
+
+	// Mono's message box paints its text, so a box is told by its buttons: Yes/No/Cancel for the
+	// save prompt, Yes/No for the viewer prompt.
+	internal static Func<Form, bool> Box(int buttons, string press)
+	{
+		return f => {
+			if (!(f.GetType().Name == "MessageBoxForm" && Ui.All(f).OfType<Button>().Count() == buttons)) return false;
+			Ui.Click(f, press);
+			return true;
+		};
+	}
+
+	internal static string Page(string text)
+	{
+		string file = Path.Combine(Ui.Dir(), "page.htm");
+		File.WriteAllText(file, "<html><body><p>" + text + "</p></body></html>");
+		return file;
+	}
+
+	// The menu item with this caption, after its top menu's popup has run as WinForms runs it.
+	internal static MenuItem Item(Htn h, Menu menu, string top, params string[] path)
+	{
+		MenuItem m = menu.MenuItems.Cast<MenuItem>().First(x => x.Text == top);
+		h.mnu.MenuPopup(m, EventArgs.Empty);
+		foreach (string p in path) m = m.MenuItems.Cast<MenuItem>().First(x => x.Text == p);
+		return m;
+	}
+}
+
+public class LifecycleTests
+{
+	[Fact]
+	public void NewFileAndTitle()
+	{
+		string file = Ed.Page("Hello");
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t);
+			Assert.True(htn.HtsRead(0, file, null, null));
+			Assert.Equal(file, htn.HtsGetFileName());
+			Assert.False(htn.HtsModified());
+			Ed.Caret(htn, 0, 5);
+			t.Type(" world");
+			Assert.True(htn.HtsModified());
+			htn.HtsSetDocTitle("My page");
+			Assert.True(htn.HtsNewFile());                       // Yes: saved, then cleared
+			Assert.Contains("Hello world", File.ReadAllText(file));
+			Assert.Contains("<title>My page</title>", File.ReadAllText(file));
+			Assert.Equal("", htn.HtsGetFileName());
+			Assert.Equal("\u0015", Ed.Text(htn));
+			Assert.False(htn.HtsModified());
+			Assert.DoesNotContain("<title>", Ed.Html(htn));
+			Assert.True(htn.HtsGetCurPath(out string path));
+			Assert.Equal("", path);
+		}, Ed.Box(3, "Yes"));
+	}
+
+	[Fact]
+	public void SavePromptBranches()
+	{
+		string file = Ed.Page("Old");
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t);
+			t.Type("Keep");
+			Assert.False(htn.HtsNewFile());                      // Cancel
+			Assert.Contains("Keep", Ed.Text(htn));
+			Assert.True(htn.HtsModified());
+			Assert.False(htn.HtsClose(0, file, out _));          // Cancel
+			Assert.False(t.IsDisposed);
+			Assert.True(htn.HtsNewFile());                       // No
+			Assert.DoesNotContain("Keep", Ed.Text(htn));
+			Assert.True(htn.HtsRead(0, file, null, null));
+			t.Type("Closed ");
+			Assert.True(htn.HtsClose(0, file, out _));           // Yes
+			Assert.Contains("Closed", File.ReadAllText(file));
+			Assert.True(t.IsDisposed);
+			htn = Ed.New(out t);
+			t.Type("Dropped");
+			Assert.True(htn.HtsClose(0, file, out _));           // No
+			Assert.True(t.IsDisposed);
+			Assert.DoesNotContain("Dropped", File.ReadAllText(file));
+		}, Ed.Box(3, "Cancel"), Ed.Box(3, "Cancel"), Ed.Box(3, "No"), Ed.Box(3, "Yes"), Ed.Box(3, "No"));
+	}
+
+	[Fact]
+	public void MenuNewAndExit()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t);
+			MainMenu menu = htn.BuildMenu();
+			string closed = null;
+			htn.Close += (s, f) => closed = f;
+			t.Type("Text");
+			Ed.Item(htn, menu, "&File", "&New...").PerformClick();
+			Assert.Equal("", Ed.Text(htn).Trim('\u0015'));
+			Assert.True(htn.HtsRead(1, null, "<p>x</p>", null));
+			Ed.Item(htn, menu, "&File", "E&xit").PerformClick();
+			Assert.Equal("", closed);
+			Assert.False(t.IsDisposed);
+		}, Ed.Box(3, "No"));
+	}
+
+	const string Doc = "<p><a href=\"#s2\">go</a></p><p><a href=\"http://example.com/b.htm\" target=\"main\">out</a></p><p>mid</p><p><a name=\"s2\">S2</a></p><p>end</p>";
+
+	[Fact]
+	public void ViewModeAndLinks()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t, Doc);
+			string got = "";
+			htn.InternalLink += (s, n) => got += "internal " + n + ";";
+			htn.LinkInfo += (s, n) => got += "info " + n + ";";
+			htn.Link += (s, n) => got += "link " + n + ";";
+			Assert.True(htn.HtsPositionName("s2"));
+			Assert.Equal(3, Ed.Line(htn));
+			Assert.False(htn.HtsPositionName("zz"));
+			t.TerPosLineAtTop(0, true);                          // scrolled back up
+
+			t.ClickLine(0);                                      // "go", edit mode
+			t.ClickLine(1);                                     // "out"
+			Assert.Equal("info #s2;info http://example.com/b.htm;", got);
+
+			Ed.Caret(htn, 2, 0);
+			t.Type("x");
+			Assert.True(htn.HtsCommand(hc.HTM_VIEWER));          // No: stays in edit mode
+			Assert.False(htn.HtsInViewMode());
+			Assert.True(htn.HtsCommand(hc.HTM_VIEWER));          // Yes
+			Assert.True(htn.HtsInViewMode());
+			Assert.True(htn.tern.TerGetReadOnly());
+			t.Type("y");
+			Assert.DoesNotContain("y", Ed.Text(htn));
+
+			got = "";
+			t.ClickLine(0);
+			Assert.Equal("internal #s2;", got);
+			Assert.Equal(3, Ed.Line(htn));
+			t.TerPosLineAtTop(0, true);
+			got = "";
+			t.ClickLine(1);
+			Assert.Equal("link http://example.com/b.htm;", got);
+			Assert.True(htn.HtsGetTarget(out string target));
+			Assert.Equal("main", target);
+
+			Assert.True(htn.HtsCommand(hc.HTM_EDITOR));
+			Assert.False(htn.HtsInViewMode());
+			Assert.False(htn.tern.TerGetReadOnly());
+			Assert.True(htn.HtsSetReadOnly(true));
+			Assert.True(htn.HtsInViewMode());
+		}, Ed.Box(2, "No"), Ed.Box(2, "Yes"));
+	}
+}
