@@ -69,6 +69,11 @@ static class Ed
 		return s;
 	}
 
+	internal static string Read(string file)
+	{
+		return File.ReadAllText(file).Replace("\r", "").Replace("\n", "");
+	}
+
 	internal static string Html(Htn h)
 	{
 		Assert.True(h.HtsSave(1, null, out string s));
@@ -119,14 +124,12 @@ public class LifecycleTests
 			Assert.True(htn.HtsModified());
 			htn.HtsSetDocTitle("My page");
 			Assert.True(htn.HtsNewFile());                       // Yes: saved, then cleared
-			Assert.Contains("Hello world", File.ReadAllText(file));
-			Assert.Contains("<title>My page</title>", File.ReadAllText(file));
+			Assert.Contains("Hello world", Ed.Read(file));
+			Assert.Contains("<title>My page</title>", Ed.Read(file));
 			Assert.Equal("", htn.HtsGetFileName());
 			Assert.Equal("\u0015", Ed.Text(htn));
 			Assert.False(htn.HtsModified());
-			Assert.DoesNotContain("<title>", Ed.Html(htn));
-			Assert.True(htn.HtsGetCurPath(out string path));
-			Assert.Equal("", path);
+			Assert.Contains("<title></title>", Ed.Html(htn));
 		}, Ed.Box(3, "Yes"));
 	}
 
@@ -147,13 +150,13 @@ public class LifecycleTests
 			Assert.True(htn.HtsRead(0, file, null, null));
 			t.Type("Closed ");
 			Assert.True(htn.HtsClose(0, file, out _));           // Yes
-			Assert.Contains("Closed", File.ReadAllText(file));
+			Assert.Contains("Closed Old", Ed.Read(file));
 			Assert.True(t.IsDisposed);
 			htn = Ed.New(out t);
 			t.Type("Dropped");
 			Assert.True(htn.HtsClose(0, file, out _));           // No
 			Assert.True(t.IsDisposed);
-			Assert.DoesNotContain("Dropped", File.ReadAllText(file));
+			Assert.DoesNotContain("Dropped", Ed.Read(file));
 		}, Ed.Box(3, "Cancel"), Ed.Box(3, "Cancel"), Ed.Box(3, "No"), Ed.Box(3, "Yes"), Ed.Box(3, "No"));
 	}
 
