@@ -1,0 +1,196 @@
+using System.Drawing;
+using System.Windows.Forms;
+using CalvoTia.HT;
+using CalvoTia.TE;
+using Xunit;
+
+public class FormatTests
+{
+	const string Six = "<p>One</p><p>Two</p><p>Three</p><p>Four</p><p>Five</p><p>Six</p>";
+
+	static void Attrib(Htn h, int hdr, int list, int level, int misc)
+	{
+		Assert.True(h.HtsGetParaAttrib(out int hd, out int lt, out int ll, out int aux, out int mt));
+		Assert.Equal((hdr, list, level, misc), (hd, lt, ll, mt));
+	}
+
+	[Fact]
+	public void ParagraphTypes()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t, Six);
+			Ed.Caret(htn, 0, 1);
+			Assert.True(htn.HtsSetHeader(2, true));
+			Attrib(htn, 2, 0, 0, 0);
+			Ed.Select(htn, 1, 0, 2, 2);                          // two paragraphs at once
+			Assert.True(htn.HtsSetList(2, 1, 0, true));
+			Attrib(htn, 0, 2, 1, 0);
+			Ed.Caret(htn, 3, 1);
+			Assert.True(htn.HtsSetListEx(1, 1, 0, 1, true));
+			Ed.Caret(htn, 4, 1);
+			Assert.True(htn.HtsSetMiscParaType(4, true));
+			Attrib(htn, 0, 0, 0, 4);
+			Ed.Caret(htn, 5, 1);
+			Assert.True(htn.HtsSetMiscParaType(1, true));
+			string html = Ed.Html(htn);
+			Assert.Matches("<h2>.*One.*</h2>", html);
+			Assert.Matches("<ul[^>]*><li>.*Two.*</li><li>.*Three.*</li></ul>", html);
+			Assert.Matches("<ol[^>]*><li[^>]*>.*Four.*</li></ol>", html);
+			Assert.Matches("<pre>.*Five.*</pre>", html);
+			Assert.Matches("<blockquote>.*Six.*</blockquote>", html);
+
+			Ed.Select(htn, 0, 0, 5, 2);
+			Assert.True(htn.HtsParaNormal(true));
+			Assert.DoesNotMatch("<h2|<ul|<ol|<pre|<blockquote", Ed.Html(htn));
+			Attrib(htn, 0, 0, 0, 0);
+			Ed.Caret(htn, 0, 1);
+			Assert.True(htn.HtsSetList(5, 1, 1, true));
+			Ed.Caret(htn, 1, 1);
+			Assert.True(htn.HtsSetList(5, 1, 2, true));
+			Ed.Caret(htn, 2, 1);
+			Assert.True(htn.HtsSetMiscParaType(2, true));
+			Assert.Matches("<dl[^>]*><dt>.*One.*<dd>.*Two.*</dl><address>.*Three.*</address>", Ed.Html(htn));
+		});
+	}
+
+	[Fact]
+	public void ParagraphRules()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t, Six);
+			Ed.Caret(htn, 0, 1);
+			string before = Ed.Html(htn);
+			Assert.False(htn.HtsSetHeader(9, true));
+			Assert.False(htn.HtsSetHeader(-1, true));
+			Assert.False(htn.HtsSetList(3, 1, 0, true));
+			Assert.False(htn.HtsSetList(2, 8, 0, true));
+			Assert.False(htn.HtsSetList(5, 1, 3, true));
+			Assert.False(htn.HtsSetMiscParaType(7, true));
+			Assert.Equal(before, Ed.Html(htn));
+			Attrib(htn, 0, 0, 0, 0);
+			for (int level = 1; level <= 7; level++) {
+				Assert.True(htn.HtsSetHeader(level, true));
+				Attrib(htn, level, 0, 0, 0);
+			}
+			Assert.True(htn.HtsSetHeader(0, true));
+			Attrib(htn, 0, 0, 0, 0);
+
+			Assert.True(htn.HtsMenuSelect(hc.HTM_PARA_SPACE));     // plain paragraphs are spaced
+			Assert.True(htn.HtsCommand(hc.HTM_PARA_SPACE));
+			Assert.False(htn.HtsMenuSelect(hc.HTM_PARA_SPACE));
+			Assert.True(htn.HtsSetParaSpace(true, true));
+			Assert.True(htn.HtsMenuSelect(hc.HTM_PARA_SPACE));
+			Assert.True(htn.HtsSetHeader(3, true));
+			Assert.False(htn.HtsSetParaSpace(false, true));        // not a plain paragraph
+
+			Ed.Caret(htn, 1, 1);
+			Assert.True(htn.HtsSetList(1, 3, 0, true));
+			Attrib(htn, 0, 1, 3, 0);
+			Assert.True(htn.HtsCommand(hc.HTM_LIST_LVL2));
+			Attrib(htn, 0, 1, 2, 0);
+			Assert.Matches("<ol[^>]*><ol[^>]*><li[^>]*>.*Two.*</li></ol></ol>", Ed.Html(htn));
+		});
+	}
+
+	[Fact]
+	public void CharacterStylesAndAlignment()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t, "<p>Hello world</p><p>Two</p>");
+			Ed.Select(htn, 0, 6, 0, 11);
+			foreach (int id in new[] { hc.HTM_BOLD, hc.HTM_ITALIC, hc.HTM_ULINE, hc.HTM_SUPSCR, hc.HTM_STRIKE })
+				Assert.True(htn.HtsCommand(id));
+			Assert.Contains("Hello <b><i><u><strike><sup>world</sup></strike></u></i></b>", Ed.Html(htn));
+			Ed.Caret(htn, 0, 8);
+			Assert.True(htn.HtsMenuSelect(hc.HTM_BOLD) && htn.HtsMenuSelect(hc.HTM_SUPSCR));
+			Ed.Select(htn, 0, 6, 0, 11);
+			Assert.True(htn.HtsCommand(hc.HTM_SUBSCR));               // sub replaces sup
+			Assert.Contains("<sub>world</sub>", Ed.Html(htn));
+			Assert.DoesNotContain("<sup>", Ed.Html(htn));
+			Assert.True(htn.HtsCommand(hc.HTM_CHAR_NORMAL));
+			Assert.DoesNotMatch("<b>|<i>|<u>|<strike>|<sub>", Ed.Html(htn));
+			Ed.Caret(htn, 0, 8);
+			Assert.False(htn.HtsMenuSelect(hc.HTM_BOLD));
+
+			Ed.Caret(htn, 1, 1);
+			Assert.True(htn.HtsMenuSelect(hc.HTM_LEFT));
+			foreach (var a in new[] { (hc.HTM_CENTER, "center"), (hc.HTM_RIGHT, "right"), (hc.HTM_JUSTIFY, "justify") }) {
+				Assert.True(htn.HtsCommand(a.Item1));
+				Assert.True(htn.HtsMenuSelect(a.Item1));
+				Assert.False(htn.HtsMenuSelect(hc.HTM_LEFT));
+				Assert.Matches("<p align=\"" + a.Item2 + "\"[^>]*><span[^>]*>Two", Ed.Html(htn));
+			}
+			Assert.True(htn.HtsCommand(hc.HTM_LEFT));
+			Assert.True(htn.HtsMenuSelect(hc.HTM_LEFT));
+			Assert.DoesNotContain("align=", Ed.Html(htn));
+		});
+	}
+
+	[Fact]
+	public void FontSizeAndColor()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t, "<p>aa bb cc dd ee</p>");
+			Ed.Select(htn, 0, 0, 0, 2);
+			Assert.True(htn.HtsSetFontSize(5, false, true));
+			Ed.Select(htn, 0, 3, 0, 5);
+			Assert.True(htn.HtsSetFontSize(1, true, true));
+			Ed.Select(htn, 0, 6, 0, 8);
+			Assert.True(htn.HtsSetFontSize(7, true, true));          // 3+7 is kept at 7
+			Ed.Select(htn, 0, 9, 0, 11);
+			Assert.True(htn.HtsSetFontSize(-7, true, true));         // kept at 1
+			Ed.Select(htn, 0, 12, 0, 14);
+			Assert.True(htn.HtsSetFontSize(0, true, true));          // the dialog: relative -1
+			string html = Ed.Html(htn);
+			Assert.Matches("<font size=\"5\"><span[^>]*>aa</span></font>", html);
+			Assert.Matches("<font size=\"\\+1\"><span[^>]*>bb</span></font>", html);
+			Assert.Matches("<font size=\"\\+4\"><span[^>]*>cc</span></font>", html);
+			Assert.Matches("<font size=\"-2\"><span[^>]*>dd</span></font>", html);
+			Assert.Matches("<font size=\"-1\"><span[^>]*>ee</span></font>", html);
+			Ed.Caret(htn, 0, 1);
+			Assert.Equal(5, htn.HtsGetFontSize(out bool relative));
+			Assert.False(relative);
+			Ed.Caret(htn, 0, 4);
+			Assert.Equal(4, htn.HtsGetFontSize(out relative));
+			Assert.True(relative);
+
+			Ed.Select(htn, 0, 0, 0, 2);
+			Assert.True(htn.HtsSetFontSize(0, true, true));          // the dialog: relative 0 changes nothing
+			Assert.Equal(html, Ed.Html(htn));
+			Assert.False(htn.HtsSetFontSize(0, true, true));         // the dialog cancelled
+
+			Ed.Caret(htn, 0, 14);                                    // no selection: the typing font
+			Assert.True(htn.HtsSetFontSize(6, false, true));
+			t.Type("X");
+			Assert.Matches("<font size=\"6\"><span[^>]*>X</span></font>", Ed.Html(htn));
+
+			htn.tern.GetTerFields(out tc.StrTerField f);
+			f.HilightType = 1;                                       // a line selection
+			htn.tern.SetTerFields(f);
+			Assert.False(htn.HtsSetFontSize(2, false, true));
+
+			Assert.False(Htn.HtsSetFontSizeTbl(8, 10, 12, 12, 18, 24, 36));
+			try {
+				Assert.True(Htn.HtsSetFontSizeTbl(8, 10, 12, 14, 20, 24, 36));
+				Ed.Select(htn, 0, 3, 0, 5);
+				Assert.True(htn.HtsSetFontSize(5, false, true));
+				Assert.Matches("<font size=\"5\"><span style=\"font-size:20pt\">bb", Ed.Html(htn));
+			} finally {
+				Htn.HtsSetFontSizeTbl(8, 10, 12, 14, 18, 24, 36);
+			}
+
+			Assert.True(htn.HtsSetNewTextColor(Color.Red));
+			Assert.Contains("<body text=\"#ff0000\"", Ed.Html(htn));
+		}, Ui.Dialog<htsdlg_font_size>(d => {
+			Ui.Find<TextBox>(d, "size").Text = "-1";
+			Ui.Find<CheckBox>(d, "relative").Checked = true;
+		}), Ui.Dialog<htsdlg_font_size>(d => {
+			Ui.Find<TextBox>(d, "size").Text = "0";
+			Ui.Find<CheckBox>(d, "relative").Checked = true;
+		}), f => {
+			if (!(f is htsdlg_font_size)) return false;
+			Ui.Click(f, "Cancel");
+			return true;
+		});
+	}
+}
