@@ -194,3 +194,75 @@ public class FormatTests
 		});
 	}
 }
+
+public class MenuTests
+{
+	[Fact]
+	public void MenuEnablesAndChecks()
+	{
+		Ui.Run(() => {
+			Htn htn = Ed.New(out UserTern t, "<p>One</p><p>Two words</p>");
+			MainMenu menu = htn.BuildMenu();
+			Ed.Caret(htn, 0, 1);
+			Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 2").PerformClick();
+			Attrib(htn);
+			MenuItem h2 = Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 2");
+			Assert.True(h2.Checked && h2.Enabled);
+			Assert.False(Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 1").Checked);
+			Assert.False(Ed.Item(htn, menu, "&Paragraph", "&Normal").Checked);
+			Assert.True(Ed.Item(htn, menu, "&View", "&Editor").Checked);
+			Assert.False(Ed.Item(htn, menu, "&Style", "Font Si&ze...").Enabled);   // needs a selection
+			Assert.False(Ed.Item(htn, menu, "&Edit", "&Cut").Enabled);
+			Assert.False(Ed.Item(htn, menu, "&View", "&Fonts...").Enabled);       // edit mode
+			Assert.False(Ed.Item(htn, menu, "&Table", "Insert Row").Enabled);     // not in a table
+			Assert.False(Ed.Item(htn, menu, "&Edit", "&Set Form Id...").Enabled); // not a form paragraph
+
+			Ed.Select(htn, 1, 0, 1, 3);
+			Assert.True(Ed.Item(htn, menu, "&Style", "Font Si&ze...").Enabled);
+			Assert.True(Ed.Item(htn, menu, "&Edit", "&Cut").Enabled);
+			Assert.True(Ed.Item(htn, menu, "&Edit", "Copy").Enabled);
+			Ed.Item(htn, menu, "&Edit", "Copy").PerformClick();
+			Assert.Equal("Two", Clipboard.GetText());
+			Ed.Item(htn, menu, "&Edit", "&Cut").PerformClick();
+			Assert.Contains("One\u0015 words\u0015", Ed.Text(htn));
+			Assert.False(Ed.Item(htn, menu, "&Edit", "Copy").Enabled);
+
+			Assert.False(Ed.Item(htn, menu, "&View", "&Paragraph &Marker").Checked);
+			Ed.Item(htn, menu, "&View", "&Paragraph &Marker").PerformClick();
+			Ed.Item(htn, menu, "&View", "&Hidden Text").PerformClick();
+			Assert.True(Ed.Item(htn, menu, "&View", "&Paragraph &Marker").Checked);
+			Assert.True(Ed.Item(htn, menu, "&View", "&Hidden Text").Checked);
+			htn.tern.GetTerFields(out tc.StrTerField f);
+			Assert.True(f.ShowParaMark && f.ShowHiddenText);
+
+			Ed.Caret(htn, 1, 0);
+			Assert.True(htn.HtsInsertRule(true));                  // a rule line before "words"
+			Ed.Caret(htn, 1, 0);
+			Assert.True(htn.HtsMenuEnable(hc.HTM_EDIT_RULE));
+			Assert.False(Ed.Item(htn, menu, "&Style", "&Bold").Enabled);
+			Assert.False(Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 1").Enabled);
+			Assert.True(Ed.Item(htn, menu, "&Edit", "&Horizontal Rule...").Enabled);
+			Assert.True(Ed.Item(htn, menu, "&Edit", "&Form Table...").Enabled);
+			Ed.Caret(htn, 2, 0);
+			Assert.False(Ed.Item(htn, menu, "&Edit", "&Horizontal Rule...").Enabled);
+			Assert.True(Ed.Item(htn, menu, "&Style", "&Bold").Enabled);
+
+			htn.HtsSetFlags(true, 64);                             // no prompt on the switch
+			Ed.Item(htn, menu, "&View", "&Viewer").PerformClick();
+			Assert.True(Ed.Item(htn, menu, "&View", "&Viewer").Checked);
+			Assert.True(Ed.Item(htn, menu, "&View", "&Fonts...").Enabled);
+			foreach (var top in new[] { "&Insert", "&Style", "&Paragraph", "&Table" })
+				foreach (MenuItem m in Ed.Item(htn, menu, top).MenuItems)
+					Assert.True(m.Text == "-" || m.MenuItems.Count > 0 || !m.Enabled, m.Text);
+			Assert.False(Ed.Item(htn, menu, "&Edit", "&Cut").Enabled);
+			Assert.False(htn.HtsCommand(hc.HTM_BLOCKQUOTE));
+			Assert.False(htn.HtsCommand(hc.HTM_ADDRESS));
+		});
+	}
+
+	static void Attrib(Htn h)
+	{
+		Assert.True(h.HtsGetParaAttrib(out int hd, out _, out _, out _, out _));
+		Assert.Equal(2, hd);
+	}
+}
