@@ -689,7 +689,7 @@ namespace CalvoTia.TE
             return true;
         }
 
-        public bool UseWindow { get { return true; } }
+        public bool UseWindow { get { return IsHandleCreated; } }
         public bool InServer { get { return false; } }
         public bool FittedView { get; set; }
         public bool BorderMargin { get; set; }

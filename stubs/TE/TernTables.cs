@@ -549,12 +549,11 @@ namespace CalvoTia.TE
             return true;
         }
 
-        /// <summary>Background colour of the caret cell (what 0 asks for the editor's dialog: recorded only).</summary>
+        /// <summary>Background colour of the caret cell.</summary>
         public bool TerCellColor(int what, Color color, bool repaint)
         {
             CellRec c = CellOf(CaretCell());
             if (c == null) return false;
-            if (what == 0) { requests.Add(-3); return true; }
             c.BkColor = color;
             modified = true;
             if (repaint) Invalidate();
