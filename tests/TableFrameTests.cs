@@ -101,4 +101,68 @@ public class TableFrameTests
 			Assert.DoesNotMatch(">d<", html);
 		});
 	}
+
+	// f.htm: a frameset of two frames with their pages beside it; returns the folder.
+	static string Frames(string cols = "30%,*")
+	{
+		string d = Ui.Dir();
+		File.WriteAllText(Path.Combine(d, "f.htm"), "<frameset cols=\"" + cols + "\"><frame name=\"nav\" src=\"nav.htm\" target=\"main\"><frame name=\"main\" src=\"main.htm\"></frameset>");
+		File.WriteAllText(Path.Combine(d, "nav.htm"), "<p>Nav page</p>");
+		File.WriteAllText(Path.Combine(d, "main.htm"), "<p>Main page</p>");
+		File.WriteAllText(Path.Combine(d, "p.htm"), "<p>Other page</p>");
+		return d;
+	}
+
+	static string Text(Htn htn)
+	{
+		string all = "";
+		for (int l = 0; htn.tern.TerGetLine(l, out string s, out int[] f) >= 0 && s != null; l++) all += s;
+		return all;
+	}
+
+	[Fact]
+	public void FramesReadTargetSave()
+	{
+		Ui.Run(() => {
+			string d = Frames();
+			Htn htn = Ui.NewHtn();
+			var ev = new List<string>();
+			htn.ChildFrameName += (s, n) => ev.Add(n);
+			htn.ChildFrameFile += (object s, ref string n) => { ev.Add(n); };
+			Assert.True(htn.HtsRead(0, Path.Combine(d, "f.htm"), null, null));
+			Assert.Equal(new[] { "nav", "nav.htm", "main", "main.htm" }, ev);
+			Assert.Equal(2, htn.tern.Controls.Count);
+			Htn nav = htn.frame.child[0].htn, main = htn.frame.child[1].htn;
+			Assert.Same(htn.tern, nav.tern.Parent);
+			Assert.True(nav.tern.Visible && main.tern.Visible);
+			Assert.StartsWith("Nav page", Text(nav));
+			Assert.StartsWith("Main page", Text(main));
+			Assert.True(htn.tern.TerGetReadOnly());
+			Assert.Same(htn, nav.HtsGetTopWin());
+			Assert.Same(main, htn.HtsGetActiveWnd());
+			Assert.True(nav.HtsGetFrameName(out string name) && name == "nav");
+			Assert.True(htn.HtsSetActiveWnd(nav));
+			Assert.Same(nav, main.HtsGetActiveWnd());
+
+			Assert.True(htn.HtsSetTarget("MAIN"));
+			Assert.True(htn.HtsRead(0, Path.Combine(d, "p.htm"), null, null));
+			Assert.Contains("Other page", Text(main));       // HtsRead adds to the frame's document
+			Assert.DoesNotContain("Other page", Text(nav) + Text(htn));
+			Assert.True(htn.HtsGetTarget(out string t) && t == "");
+
+			htn.FrameSetReadOnly(htn.frame, true);
+			Assert.True(nav.tern.TerGetReadOnly() && main.tern.TerGetReadOnly());
+			htn.FrameSetReadOnly(htn.frame, false);
+			Assert.False(main.tern.TerGetReadOnly());
+
+			main.tern.SetTerCursorPos(0, 0, false);
+			main.tern.TerInsertText("New ", 0, 0, true);
+			Assert.True(htn.HtsSave(0, Path.Combine(d, "g.htm"), out string url));
+			string top = File.ReadAllText(Path.Combine(d, "g.htm"));
+			Assert.Matches("<frameset cols=\"30%, \\*\"", top);
+			Assert.Matches("<frame name=\"nav\" src=\"nav.htm\" target=\"main\">", top);
+			Assert.Matches("New <span[^>]*>Main page", File.ReadAllText(Path.Combine(d, "p.htm")));
+			Assert.Equal("<p>Nav page</p>", File.ReadAllText(Path.Combine(d, "nav.htm")));
+		});
+	}
 }
