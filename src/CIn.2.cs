@@ -666,7 +666,7 @@ using Intn = System.Int32;
             
             // When a target frame is set, the read is passed to that frame's window and this
             // instance does nothing.
-            if (e.TargetFrame != "") {
+            if (e.TopHtn.TargetFrame != "") {
                 Htn temp = GetWindowPointer(true);
                 if (temp != e)  {                    
                     return temp.HtsRead(input, pInFile, HtmlData, dest);

@@ -165,4 +165,57 @@ public class TableFrameTests
 			Assert.Equal("<p>Nav page</p>", File.ReadAllText(Path.Combine(d, "nav.htm")));
 		});
 	}
+
+	[Fact]
+	public void FrameSizesInPercentStarAndPixels()
+	{
+		Ui.Run(() => {
+			string d = Frames();
+			File.WriteAllText(Path.Combine(d, "s.htm"), "<frameset cols=\"100,30%,*\"><frame src=\"nav.htm\"><frame src=\"nav.htm\"><frame src=\"nav.htm\"></frameset>"
+				+ "<frameset rows=\"50%,50%\"></frameset>");
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(0, Path.Combine(d, "s.htm"), null, null));
+			int w = htn.frame.width, rest = w - 119, pct = (rest * 30 + 50) / 100;   // 100 + border 15 + 4
+			Rectangle[] r = { htn.frame.child[0].htn.tern.Bounds, htn.frame.child[1].htn.tern.Bounds, htn.frame.child[2].htn.tern.Bounds };
+			Assert.Equal(new[] { 0, 119, 119 + pct }, new[] { r[0].X, r[1].X, r[2].X });
+			Assert.Equal(new[] { 104, pct - 15, rest - pct - 15 }, new[] { r[0].Width, r[1].Width, r[2].Width });
+			Assert.Equal(htn.frame.height - 15, r[2].Height);
+			Assert.Equal(hc.USF_MULTIPLE_FRAMESETS, htn.HtsGetUsfList() & hc.USF_MULTIPLE_FRAMESETS);
+			Assert.Equal(3, htn.tern.Controls.Count);
+			Assert.Matches("<frameset cols=\"100, 30%, \\*\"", Save(htn));
+		});
+	}
+
+	[Fact]
+	public void TargetsAndMistakes()
+	{
+		Ui.Run(() => {
+			string d = Frames();
+			File.Delete(Path.Combine(d, "main.htm"));             // a frame whose page is missing
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(0, Path.Combine(d, "f.htm"), null, null));
+			Htn nav = htn.frame.child[0].htn, main = htn.frame.child[1].htn;
+			Assert.Equal("", Text(main).Trim((char)21));
+			nav.HtsSetTarget("_self");
+			Assert.Same(nav, nav.misc.GetWindowPointer(true));
+			nav.HtsSetTarget("_parent");
+			Assert.Same(htn, nav.misc.GetWindowPointer(true));
+			nav.HtsSetTarget("_Top");
+			Assert.Same(htn, main.misc.GetWindowPointer(true));
+			nav.HtsSetTarget("main");
+			Assert.True(nav.HtsRead(0, Path.Combine(d, "p.htm"), null, null));
+			Assert.Contains("Other page", Text(main));
+			nav.HtsSetTarget("_self");
+			Assert.True(nav.HtsRead(0, Path.Combine(d, "p.htm"), null, null));
+			Assert.Contains("Other page", Text(nav));
+			htn.HtsSetTarget("nosuch");                           // goes to the active window
+			Assert.True(htn.HtsSetActiveWnd(nav));
+			Assert.True(htn.HtsRead(1, null, "<p>Third</p>", null));
+			Assert.Contains("Third", Text(nav));
+			Assert.DoesNotContain("Third", Text(htn) + Text(main));
+			nav.HtsSetTarget("nosuch");                           // from a frame: goes to that frame
+			Assert.True(main.HtsRead(1, null, "<p>Fourth</p>", null));
+			Assert.Contains("Fourth", Text(main));
+		});
+	}
 }
