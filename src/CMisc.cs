@@ -357,14 +357,16 @@ namespace CalvoTia.HT
 			if (font == -1)
 				return true;
 
-			// involve an outside dialog
-			if (!ChooseFont (ref e.HtsFont[font].typeface, ref e.HtsFont[font].PointSize,
-				ref e.HtsFont[font].style, ref e.HtsFont[font].TextColor))
+			// involve an outside dialog; the slot keeps its old style until HtsSetFont swaps it
+			string typeface = e.HtsFont[font].typeface;
+			int PointSize = e.HtsFont[font].PointSize, style = e.HtsFont[font].style;
+			Color TextColor = e.HtsFont[font].TextColor;
+			if (!ChooseFont (ref typeface, ref PointSize, ref style, ref TextColor))
 				return false;
 
-			e.HtsSetFont (font, e.HtsFont[font].typeface,
-					e.HtsFont[font].PointSize, e.HtsFont[font].style,
-					e.HtsFont[font].TextColor, e.HtsFont[font].TextBkColor, 
+			e.HtsSetFont (font, typeface,
+					PointSize, style,
+					TextColor, e.HtsFont[font].TextBkColor, 
 					true);
 			return true;
 			}
@@ -1764,8 +1766,8 @@ namespace CalvoTia.HT
 					if (e.MaxTags == 0)
 						{
 						e.TagTbl = new hc.ClsTag[50];
-						for (i = 0; i < 50; i++)
-							e.TagTbl[i] = new hc.ClsTag();
+						for (int j = 0; j < 50; j++)
+							e.TagTbl[j] = new hc.ClsTag();
 
 						e.MaxTags = 50;
 						}
