@@ -277,7 +277,7 @@ namespace CalvoTia.HT
 			if (!html.InTable)
 				return true;
 
-			// 19 matches the cap in GetTablePtr. At deeper nesting, the table is not finished here
+			// 19 is MAX_TABLE_LEVELS, past the last slot of GetTablePtr. At deeper nesting, the table is not finished here
 			// and only the levels are unwound.
 			if (html.TableLevel < 19) {
 				hc.ClsCaption cap, cnext;
@@ -921,11 +921,11 @@ namespace CalvoTia.HT
 		{
 			int level = 0;
 
-			// Outside a table, slot 0 is used. Nesting deeper than 19 shares slot 19.
+			// Outside a table, slot 0 is used. Nesting at 18 and deeper shares the last slot, 18.
 			if (html.InTable) {
 				level = html.TableLevel;
-				if (level >= 19)
-					level = 19;
+				if (level >= 18)
+					level = 18;
 			}
 
 			return html.table [level];

@@ -85,4 +85,107 @@ public class SettingsTests
 			return true;
 		});
 	}
+
+	// What the editor stand-in was asked to do that is its own work (print, set-up, preview, fonts).
+	static System.Collections.Generic.List<int> Requests(Htn htn)
+	{
+		return (System.Collections.Generic.List<int>)typeof(Tern).GetField("requests", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(htn.tern);
+	}
+
+	[Fact]
+	public void LinkMenuDialogAndViewMenus()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, Page, null));
+			Assert.False(htn.HtsMenuEnable(hc.HTM_LINK));
+			Assert.False(htn.HtsMenuEnable(hc.HTM_FONTS));
+			htn.HtsSetReadOnly(true);
+			Assert.True(htn.HtsMenuEnable(hc.HTM_LINK));
+			Assert.True(htn.HtsCommand(hc.HTM_LINK));                 // bold, not underlined
+			Assert.Equal(0x4000 | 2, FontAt(htn, "link").style);
+			Assert.True(htn.HtsSetLinkInfoDlg());                     // cancelled: no change
+			Assert.Equal(0x4000 | 2, FontAt(htn, "link").style);
+			Assert.True(htn.HtsCommand(hc.HTM_FONTS));
+			Assert.Equal(654, Requests(htn).Last());
+		}, Ui.Dialog<htsdlg_select_link_attrib>(d => { Ui.Find<CheckBox>(d, "bold").Checked = true; Ui.Find<CheckBox>(d, "underline").Checked = false; }),
+		f => { if (!(f is htsdlg_select_link_attrib)) return false; Ui.Click(f, "Cancel"); return true; });
+	}
+
+	[Fact]
+	public void PrintRequestsReachTheEditor()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsCommand(hc.HTM_PRINT));
+			Assert.True(htn.HtsCommand(hc.HTM_PRINT_OPTIONS));
+			Assert.False(htn.HtsMenuSelect(hc.HTM_PRINT_PREVIEW));
+			Assert.True(htn.HtsCommand(hc.HTM_PRINT_PREVIEW));
+			Assert.True(htn.HtsMenuSelect(hc.HTM_PRINT_PREVIEW));
+			Assert.Equal(new[] { -1, 645, 717 }, Requests(htn));
+		});
+	}
+
+	[Fact]
+	public void FontSlotOutOfRangeOpensTheElementList()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, Page, null));
+			var title = FontAt(htn, "Title");
+			Assert.True(htn.HtsSetFontDlg(25));                       // element list cancelled
+			Assert.False(htn.HtsSetFontDlg(hc.FONT_H1));              // font dialog cancelled
+			Assert.Equal(title, FontAt(htn, "Title"));
+		}, f => { if (!(f is htsdlg_select_font_ele)) return false; Ui.Click(f, "Cancel"); return true; },
+		f => { if (f.Text != "Font") return false; Ui.Click(f, "Cancel"); return true; });
+	}
+
+	[Fact]
+	public void UserTagsThroughSaveAndRead()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, "<head><meta name=\"author\" content=\"me\"></head><p>x</p>", null));
+			Assert.True(htn.HtsSetUserTag(7, "hello"));
+			Assert.True(htn.HtsSetUserTag(8, "other"));
+			string html = TableFrameTests.Save(htn);
+			Assert.Contains("UserTagId=\"7\" UserTagData=\"hello\"", html);
+			Assert.Contains("<meta name=\"author\" content=\"me\"", html);
+			Assert.True(htn.HtsClearWindow());
+			Assert.False(htn.HtsGetUserTag(7, out string s));
+			Assert.True(htn.HtsRead(1, null, html, null));
+			Assert.True(htn.HtsGetUserTag(7, out s) && s == "hello");
+			Assert.True(htn.HtsGetUserTag(8, out s) && s == "other");
+			int i = htn.HtsGetTagData(3, 2, 0, out int a, out int b, out string name, out string content);
+			Assert.True(i >= 0 && name == "author" && content == "me");
+			Assert.Equal(-1, htn.HtsGetTagData(3, 2, i + 1, out a, out b, out name, out content));
+			Assert.Equal((0, 0, "", ""), (a, b, name, content));
+
+			Assert.True(htn.HtsSetUserTag(7, "bye"));                 // replaced
+			i = htn.HtsGetTagData(5, 7, 0, out a, out b, out s, out name);
+			Assert.Equal("bye", s);
+			Assert.Equal(-1, htn.HtsGetTagData(5, 7, i + 1, out a, out b, out s, out name));
+			Assert.True(htn.HtsSetUserTag(7, ""));                    // deleted
+			Assert.False(htn.HtsGetUserTag(7, out s));
+			Assert.Equal("", s);
+			Assert.False(htn.HtsGetUserTag(99, out s));
+			html = TableFrameTests.Save(htn);
+			Assert.DoesNotContain("UserTagId=\"7\"", html);
+			Assert.Contains("UserTagId=\"8\"", html);
+		});
+	}
+
+	[Fact]
+	public void UnsupportedFeaturesAreListed()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			string deep = string.Concat(Enumerable.Repeat("<table><tr><td>", 21)) + "x" + string.Concat(Enumerable.Repeat("</td></tr></table>", 21));
+			Assert.True(htn.HtsRead(1, null, "<p>a</p>" + deep, null));
+			Assert.Equal(hc.USF_TABLE_LEVEL_N, htn.HtsGetUsfList());
+			Htn other = Ui.NewHtn();
+			Assert.True(other.HtsRead(1, null, "<script language=\"vbscript\">x = 1</script><p>a</p>", null));
+			Assert.Equal(hc.USF_SCRIPT, other.HtsGetUsfList());
+		});
+	}
 }
