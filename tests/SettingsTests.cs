@@ -188,4 +188,47 @@ public class SettingsTests
 			Assert.Equal(hc.USF_SCRIPT, other.HtsGetUsfList());
 		});
 	}
+
+	[Fact]
+	public void FlagsAndFolders()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, "<p>x</p>", null));
+			Assert.True(htn.HtsSetUserTag(7, "hello"));
+			int flags = htn.HtsSetFlags(true, 0);
+			Assert.Equal(flags | 0x8000, htn.HtsSetFlags(true, 0x8000));   // no head
+			string html = TableFrameTests.Save(htn);
+			Assert.DoesNotContain("<head>", html);
+			Assert.DoesNotContain("UserTagId", html);
+			Assert.Equal(flags, htn.HtsSetFlags(false, 0x8000));
+			Assert.Contains("<head>", TableFrameTests.Save(htn));
+			htn.HtsSetFlags(true, 0x2000000);                               // XML
+			Assert.StartsWith("<?xml ", TableFrameTests.Save(htn));
+			int flags2 = htn.HtsSetFlags2(true, 0);
+			Assert.Equal(flags2 | 1, htn.HtsSetFlags2(true, 1));            // XHTML DOCTYPE
+			Assert.StartsWith("<!DOCTYPE html", TableFrameTests.Save(htn));
+			Assert.Equal(flags2, htn.HtsSetFlags2(false, 1));
+			Assert.Equal(flags, htn.HtsSetFlags(false, 0x2000000));
+
+			htn.ProjectFolder = null;
+			Assert.Equal("", htn.ProjectFolder);
+			Assert.True(htn.HtsSetDownloadDir("dl"));
+			Assert.Equal("dl\\", hc.DownloadDir);
+			Assert.True(htn.HtsSetDownloadDir(""));
+
+			string cwd = Environment.CurrentDirectory, d = Ui.Dir();
+			try {
+				Environment.CurrentDirectory = d;                         // generated pictures land here
+				File.WriteAllBytes(Path.Combine(d, "a.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg=="));
+				Htn pic = Ui.NewHtn();
+				Assert.True(pic.tern.TerInsertPictureFile(Path.Combine(d, "a.png"), true, 0, true) > 0);
+				pic.PictureNamePrefix = "pict";
+				pic.SrcTagFolder = "imgs";
+				Assert.Matches("<img[^>]* src=\"imgs\\\\pict1\\.", TableFrameTests.Save(pic));
+				Assert.NotEmpty(Directory.GetFiles(d, "pict1.*"));
+			}
+			finally { Environment.CurrentDirectory = cwd; }
+		});
+	}
 }
