@@ -231,4 +231,60 @@ public class SettingsTests
 			finally { Environment.CurrentDirectory = cwd; }
 		});
 	}
+
+	[Fact]
+	public void InternetGetWithCache()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port, served = 0;
+		l.Stop();
+		var server = new HttpListener();
+		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+		server.Start();
+		var serve = new Thread(() => {
+			try {
+				while (true) {
+					HttpListenerContext c = server.GetContext();
+					Interlocked.Increment(ref served);
+					byte[] b = System.Text.Encoding.ASCII.GetBytes("<p>Served page</p>");
+					if (c.Request.Url.AbsolutePath == "/missing") c.Response.StatusCode = 404;
+					c.Response.ContentLength64 = b.Length;
+					c.Response.OutputStream.Write(b, 0, b.Length);
+					c.Response.Close();
+				}
+			}
+			catch (Exception) { }
+		}) { IsBackground = true };
+		serve.Start();
+		try {
+			Ui.Run(() => {
+				Htn htn = Ui.NewHtn();
+				string d = Ui.Dir(), url = "http://127.0.0.1:" + port + "/page.htm";
+				htn.ProjectFolder = d + "/";                              // downloads go here
+				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "a.htm"), true));
+				Assert.Equal("<p>Served page</p>", File.ReadAllText(Path.Combine(d, "a.htm")));
+				Assert.Single(Directory.GetFiles(d, "HTS_*.tmp"));
+				Assert.True(htn.HtsInternetGet(url.ToUpper().Replace("HTTP:", "http:"), Path.Combine(d, "b.htm"), true));
+				Assert.Equal(1, served);                                  // from the cache
+				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "c.htm"), false));
+				Assert.Equal(2, served);
+				File.Delete(Directory.GetFiles(d, "HTS_*.tmp")[0]);       // a cache file gone is fetched again
+				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "d.htm"), true));
+				Assert.Equal(3, served);
+				Assert.True(htn.HtsRead(0, url, null, null));             // HtsRead of an http name
+				Assert.Contains(">Served", TableFrameTests.Save(htn));
+				Assert.False(htn.HtsInternetGet("http://127.0.0.1:" + port + "/missing", Path.Combine(d, "e.htm"), true));
+				htn.HtsSetFlags(true, hc.HFLAG_NO_INTERNET);
+				Assert.False(htn.HtsInternetGet(url, Path.Combine(d, "f.htm"), true));
+				Assert.False(File.Exists(Path.Combine(d, "f.htm")));
+
+				Assert.True(htn.HtsIsHttpFile("http://a/b") && htn.HtsIsHttpFile("https://a/b"));
+				Assert.False(htn.HtsIsHttpFile("HTTP://a"));
+				Assert.True(htn.HtsIsLocalFile("c:x.htm") && htn.HtsIsLocalFile("dir\\x.htm"));
+				Assert.False(htn.HtsIsLocalFile("a.htm") || htn.HtsIsLocalFile("/tmp/a.htm"));
+			});
+		}
+		finally { server.Stop(); server.Close(); }
+	}
 }
