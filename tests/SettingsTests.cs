@@ -275,6 +275,13 @@ public class SettingsTests
 				Assert.True(htn.HtsRead(0, url, null, null));             // HtsRead of an http name
 				Assert.Contains(">Served", TableFrameTests.Save(htn));
 				Assert.False(htn.HtsInternetGet("http://127.0.0.1:" + port + "/missing", Path.Combine(d, "e.htm"), true));
+				string dl = Ui.Dir();
+				try {
+					Assert.True(htn.HtsSetDownloadDir(dl + "/"));          // a download folder wins over ProjectFolder
+					Assert.True(htn.HtsInternetGet(url + "?2", Path.Combine(d, "e.htm"), true));
+					Assert.Single(Directory.GetFiles(dl, "HTS_*.tmp"));
+				}
+				finally { htn.HtsSetDownloadDir(""); }
 				htn.HtsSetFlags(true, hc.HFLAG_NO_INTERNET);
 				Assert.False(htn.HtsInternetGet(url, Path.Combine(d, "f.htm"), true));
 				Assert.False(File.Exists(Path.Combine(d, "f.htm")));

@@ -141,6 +141,10 @@ public class TableFrameTests
 			Assert.Same(htn, nav.HtsGetTopWin());
 			Assert.Same(main, htn.HtsGetActiveWnd());
 			Assert.True(nav.HtsGetFrameName(out string name) && name == "nav");
+			Assert.Equal("main", nav.DefTarget);                      // the frame's target attribute
+			Assert.True(nav.HtsSetFrameName("left") && nav.HtsGetFrameName(out name) && name == "left");
+			Assert.True(nav.HtsSetDefaultTarget(null));
+			Assert.Equal("", nav.DefTarget);
 			Assert.True(htn.HtsSetActiveWnd(nav));
 			Assert.Same(nav, main.HtsGetActiveWnd());
 
@@ -163,6 +167,9 @@ public class TableFrameTests
 			Assert.Matches("<frame name=\"nav\" src=\"nav.htm\" target=\"main\">", top);
 			Assert.Matches("New <span[^>]*>Main page", File.ReadAllText(Path.Combine(d, "p.htm")));
 			Assert.Equal("<p>Nav page</p>", File.ReadAllText(Path.Combine(d, "nav.htm")));
+			Assert.True(htn.HtsClearWindow());                        // the frame windows go
+			Assert.Empty(htn.tern.Controls);
+			Assert.True(nav.tern.IsDisposed && htn.frame.TotalFrames == 0);
 		});
 	}
 
