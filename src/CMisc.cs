@@ -1764,8 +1764,8 @@ namespace CalvoTia.HT
 					if (e.MaxTags == 0)
 						{
 						e.TagTbl = new hc.ClsTag[50];
-						for (i = 0; i < 50; i++)
-							e.TagTbl[i] = new hc.ClsTag();
+						for (int j = 0; j < 50; j++)
+							e.TagTbl[j] = new hc.ClsTag();
 
 						e.MaxTags = 50;
 						}
