@@ -1,9 +1,25 @@
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using CalvoTia.HT;
 using Xunit;
+
+// An answer for a message box whose message contains text (Mono draws the message itself, so it
+// is read from the box's field), then OK is pressed.
+static class Msg
+{
+	internal static System.Func<Form, bool> Box(string text)
+	{
+		return f => {
+			var fi = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			if (fi == null ? !Ui.All(f).Any(c => c.Text.Contains(text)) : !((string)fi.GetValue(f)).Contains(text)) return false;
+			Ui.Click(f, "OK");
+			return true;
+		};
+	}
+}
 
 public class LinkPictureTests
 {
@@ -64,5 +80,81 @@ public class LinkPictureTests
 			Assert.True(two.HtsRead(0, page, null, null));
 			Assert.True(id > 0);
 		});
+	}
+
+	// Pictures without a link name get the names SetPictFileName makes, saved where those names point.
+	[Fact]
+	public void PictureFileNamesAndSrcFlags()
+	{
+		string cwd = Directory.GetCurrentDirectory();
+		try {
+			Ui.Run(() => {
+				string dir = Ui.Dir(), png = Png(dir, "a.png");
+				Directory.SetCurrentDirectory(dir);
+				Htn htn = Ui.NewHtn();
+				htn.tern.TerInsertPictureFile(png, false, 0, true);
+				Assert.True(htn.HtsSaveFromTer(true, Path.Combine(dir, "page.htm"), out string html, null));
+				Assert.True(File.Exists(Path.Combine(dir, "page_1.JPG")));
+				Assert.Contains("src=\"" + Path.Combine(dir, "page_1.JPG") + "\"", File.ReadAllText(Path.Combine(dir, "page.htm")));
+
+				htn = Ui.NewHtn();
+				htn.tern.TerInsertPictureFile(png, false, 0, true);
+				htn.PictureNamePrefix = "pic";
+				htn.SrcTagFolder = "imgs";
+				string saved = null;
+				htn.SavePicture += (object s, ref string f) => saved = f;
+				Assert.Contains("src=\"imgs\\pic1.JPG\"", Html(htn));
+				Assert.Equal("imgs\\pic1.JPG", saved);
+				Assert.True(File.Exists(Path.Combine(dir, "pic1.JPG")));
+
+				htn = Ui.NewHtn();
+				htn.tern.TerInsertPictureFile(png, false, 0, true);
+				Assert.True(htn.HtsSetPictFileBase("b"));
+				htn.SrcTagFolder = "imgs";
+				htn.HtsSetFlags(true, 4);
+				htn.HtsSetFlags2(true, 0x800);
+				Assert.Contains("src=\"b1.BMP\"", Html(htn));
+				Assert.True(File.Exists(Path.Combine(dir, "b1.BMP")));
+				htn.SavePicture += (object s, ref string f) => f = "x.png";
+				Assert.Contains("src=\"x.png\"", Html(htn));
+			});
+		}
+		finally { Directory.SetCurrentDirectory(cwd); }
+	}
+
+	[Fact]
+	public void PictureBackgroundReplaceAndMistakes()
+	{
+		Ui.Run(() => {
+			string dir = Ui.Dir(), png = Png(dir, "a.png");
+			using (var b = new Bitmap(40, 30)) b.Save(Path.Combine(dir, "big.png"), ImageFormat.Png);
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsSetBkPict(png));
+			Assert.Contains("background=\"" + png + "\"", Html(htn));
+			Assert.True(htn.HtsSetBkPict(""));
+			Assert.DoesNotContain("background", Html(htn));
+
+			int pict = 0;
+			htn.PictId += (s, p) => pict = p;
+			Assert.True(htn.HtsRead(1, null, "<p><img src=\"" + png + "\" width=\"30\" height=\"15\"></p>", null));
+			Assert.True(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "big.png")));
+			Assert.Contains("<img src=\"" + png + "\" width=\"30\" height=\"15\"", Html(htn));
+			Assert.False(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "none.png")));
+			Assert.False(htn.HtsSetPicture(999, 0, png));
+			Assert.Equal(0, htn.HtsInsertPicture(Path.Combine(dir, "none.png"), 0, false, false, true));
+			Assert.Equal(12, htn.LastError);
+		}, Msg.Box("Invalid Picture File"));
+	}
+
+	[Fact]
+	public void PictureDialogAndMenu()
+	{
+		string png = null;
+		Ui.Run(() => {
+			png = Png(Ui.Dir(), "a.png");
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsCommand(hc.HTM_INSERT_PICT));
+			Assert.Matches("<img src=\"" + png + "\"[^>]*align=\"middle\"", Html(htn));
+		}, Ui.Dialog<htsdlg_picture>(d => { Ui.Find<TextBox>(d, "file").Text = png; Ui.Find<ListBox>(d, "align").SelectedIndex = 1; }));
 	}
 }

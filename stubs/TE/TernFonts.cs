@@ -72,7 +72,7 @@ namespace CalvoTia.TE
         {
             if (nextPictFont > 0 && nextPictFont < fonts.Count)
             {
-                // the new picture keeps the old one's place: style, aux, link field, frame, map, alt
+                // the new picture keeps the old one's place: style, aux, link field, frame, map, alt, src name
                 int id = nextPictFont;
                 FontRec o = fonts[id];
                 nextPictFont = -1;
@@ -83,6 +83,7 @@ namespace CalvoTia.TE
                 n.Frame = o.Frame;
                 n.MapId = o.MapId;
                 n.AltText = o.AltText;
+                if (n.LinkName.Length == 0) n.LinkName = o.LinkName;
                 if (o.Ctl != null && n.Ctl != o.Ctl) Controls.Remove(o.Ctl);
                 fonts[id] = n;
                 return id;
