@@ -1086,6 +1086,8 @@ namespace CalvoTia.HT
 
 			SetParaSpace(Line, PfmtLineType, out SpaceBefore, out SpaceAfter);
 
+			// The writer takes the width and the alignment of the rule from the paragraph's aux id.
+			tern.TerSetNextParaAux1Id(width | ((align & 3) << 16));
 			NewStyleId=tern.TerCreateParaId(-1,
 				true,
 				LeftIndent,

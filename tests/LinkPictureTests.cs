@@ -157,4 +157,22 @@ public class LinkPictureTests
 			Assert.Matches("<img src=\"" + png + "\"[^>]*align=\"middle\"", Html(htn));
 		}, Ui.Dialog<htsdlg_picture>(d => { Ui.Find<TextBox>(d, "file").Text = png; Ui.Find<ListBox>(d, "align").SelectedIndex = 1; }));
 	}
+
+	[Fact]
+	public void RuleInsertEdit()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			htn.tern.TerInsertText("text", 0, -1, false);
+			Assert.False(htn.HtsEditRule(50, 2, 2, true));
+			htn.tern.SetTerCursorPos(0, 0, false);
+			Assert.True(htn.HtsInsertRule(true));
+			Assert.Matches("<hr/?>", Html(htn));
+			htn.tern.SetTerCursorPos(0, 0, false);
+			Assert.True(htn.HtsEditRule(50, 2, 2, true));
+			Assert.Matches("<hr size=\"2pt\" width=\"50%\" align=\"right\"", Html(htn));
+			Assert.True(htn.HtsEditRule(500, 90, 1, true));
+			Assert.Matches("<hr size=\"50pt\" width=\"100%\" align=\"center\"", Html(htn));
+		});
+	}
 }

@@ -376,7 +376,8 @@ namespace CalvoTia.TE
         }
 
         /// <summary>Line flag word: 1 ends a paragraph (or page), 2 ends a cell or row,
-        /// 4 starts a paragraph, 512/1024 top/bottom paragraph border (paragraph bits 16/32).</summary>
+        /// 4 starts a paragraph, 256 a rule line (a lone paragraph mark under paragraph bits 16/32),
+        /// 512/1024 top/bottom paragraph border (paragraph bits 16/32).</summary>
         int LineFlags(int line)
         {
             Line ln = lines[line];
@@ -389,6 +390,7 @@ namespace CalvoTia.TE
             int pf = ParaOf(ln.Para).Flags;
             if ((pf & 16) != 0 && first) fl |= 512;
             if ((pf & 32) != 0 && (fl & 3) != 0) fl |= 1024;
+            if ((pf & 48) != 0 && ln.Chars == ParaChar.ToString()) fl |= 256;
             return fl;
         }
 
