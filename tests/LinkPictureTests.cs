@@ -175,4 +175,56 @@ public class LinkPictureTests
 			Assert.Matches("<hr size=\"50pt\" width=\"100%\" align=\"center\"", Html(htn));
 		});
 	}
+
+	[Fact]
+	public void RuleMenusAndDialog()
+	{
+		string shown = null;
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsCommand(hc.HTM_INSERT_RULE));
+			htn.tern.SetTerCursorPos(0, 0, false);
+			Assert.True(htn.HtsMenuEnable(hc.HTM_EDIT_RULE));
+			Assert.True(htn.HtsCommand(hc.HTM_EDIT_RULE));
+			Assert.Equal("100", shown);
+			Assert.Matches("<hr size=\"3pt\" width=\"40%\" align=\"left\"", Html(htn));
+		}, Ui.Dialog<htsdlg_rule>(d => {
+			shown = Ui.Find<TextBox>(d, "width").Text;
+			Ui.Find<TextBox>(d, "width").Text = "40";
+			Ui.Find<TextBox>(d, "thickness").Text = "3";
+		}));
+	}
+
+	[Fact]
+	public void LinkDialogsAndMenus()
+	{
+		string png = null;
+		Ui.Run(() => {
+			png = Png(Ui.Dir(), "a.png");
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsMenuEnable(hc.HTM_INSERT_LINK));
+			Assert.True(htn.HtsCommand(hc.HTM_INSERT_LINK));
+			Assert.Matches("<a href=\"p.htm\" name=\"n\">(<[^>]*>)*Go(<[^>]*>)*</a>", Html(htn));
+			htn.tern.SetTerCursorPos(0, 1, false);
+			Assert.True(htn.HtsMenuEnable(hc.HTM_EDIT_LINK));
+			Assert.False(htn.HtsMenuEnable(hc.HTM_INSERT_LINK));
+			Assert.False(htn.HtsInsertLink("x", null, "y.htm", null, false, true));
+			Assert.True(htn.HtsCommand(hc.HTM_EDIT_LINK));
+			Assert.True(htn.HtsGetLinkDataEx(out string href, out string name, out string target));
+			Assert.Equal("q.htm|n|top", href + "|" + name + "|" + target);
+
+			htn.tern.SetTerCursorPos(0, 2, false);
+			htn.tern.TerInsertText("\r\n", 0, -1, false);
+			Assert.True(htn.HtsInsertLink(null, png, "big.htm", null, false, true));
+			Assert.Matches("<a href=\"big.htm\"><img src=\"" + png + "\"", Html(htn));
+			htn.tern.SetTerCursorPos(1, 0, false);
+			Assert.True(htn.HtsUpdateLink("c.htm", null, true));
+			Assert.Matches("<a href=\"c.htm\"><img ", Html(htn));
+		}, Ui.Dialog<htsdlg_link>(d => { Ui.Find<TextBox>(d, "text").Text = "Go"; Ui.Find<TextBox>(d, "href").Text = "p.htm"; Ui.Find<TextBox>(d, "name").Text = "n"; }),
+		   Ui.Dialog<htsdlg_link_data>(d => {
+			   Assert.Equal("p.htm", Ui.Find<TextBox>(d, "href").Text);
+			   Ui.Find<TextBox>(d, "href").Text = "q.htm";
+			   Ui.Find<TextBox>(d, "target").Text = "top";
+		   }));
+	}
 }
