@@ -55,7 +55,6 @@ using Intn = System.Int32;
                     /* here we set the window height to the size of the contents */
                     Font fn = new Font("Courier New", FontSize);
                     t.Font = fn;
-                    fn.Dispose();
                     string[] lines = t.Lines;
                     int nLines = lines.Length;
                     // Each line is given (FontSize+3) points. At size 10 that is 13*20 = 260 twips

@@ -260,7 +260,7 @@ namespace CalvoTia.HT
 
             if (html.CurForm >= 0 && html.CurField >= 0) {
                 pField = e.InField[html.CurField];
-                if (pField.type == hc.FTYPE_TEXT) InputField = true;
+                if (pField.type == hc.FTYPE_TEXTAREA) InputField = true;
                 else if (pField.type == hc.FTYPE_SELECT && pField.iData >= 0) SelectField = true;
                 }
 

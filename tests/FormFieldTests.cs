@@ -1,0 +1,97 @@
+using System.Linq;
+using System.Windows.Forms;
+using CalvoTia.HT;
+using Xunit;
+
+public class FormFieldTests
+{
+	static string Html(Htn htn)
+	{
+		Assert.True(htn.HtsSave(1, null, out string html));
+		return html;
+	}
+
+	static T Ctl<T>(Htn htn, int i = 0) where T : Control
+	{
+		return htn.tern.Controls.OfType<T>().ElementAt(i);
+	}
+
+	[Fact]
+	public void FormSubmit()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, "<form action=\"/s\" method=\"post\"><input name=\"q\" value=\"abc\"><input type=\"submit\"></form>", null));
+			Assert.Equal(2, htn.HtsGetFormInfo(0, out string action, out string method));
+			Assert.Equal("/s POST", action + " " + method);
+			Assert.Equal(0, htn.HtsGetFieldData(0, 0, out string name, out int i, out string text));
+			Assert.Equal("q abc", name + " " + text);
+			int sent = -1;
+			htn.Form += (s, f) => sent = f;
+			htn.tern.Refresh();
+			Ctl<Button>(htn).PerformClick();
+			Assert.Equal(0, sent);
+			Assert.Equal(-1, htn.HtsGetFieldData(0, 7, out name, out i, out text));
+			Assert.Equal(-1, htn.HtsGetFormInfo(3, out action, out method));
+		});
+	}
+
+	internal const string Page = "<form action=\"/f\"><p>" +
+		"<input name=\"t\" value=\"one\" size=\"10\"><input type=\"password\" name=\"pw\" value=\"pp\">" +
+		"<textarea name=\"ta\" rows=\"3\" cols=\"20\">area</textarea>" +
+		"<input type=\"radio\" name=\"r\" value=\"a\" checked><input type=\"radio\" name=\"r\" value=\"b\">" +
+		"<input type=\"checkbox\" name=\"c\" value=\"yes\">" +
+		"<select name=\"s\"><option value=\"1\">One</option><option selected>Two</option><option value=\"3\">Three</option></select>" +
+		"<input type=\"submit\" value=\"Go\"><input type=\"reset\"></p></form>";
+
+	// Each field type becomes its control, reads back through HtsGetFieldData and is written again.
+	[Fact]
+	public void FieldTypesRadioResetAndSave()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, Page, null));
+			htn.tern.Refresh();
+			Assert.Equal(9, htn.HtsGetFormInfo(0, out string action, out string method));
+			Assert.Equal("/f GET", action + " " + method);
+			string Field(int n) { int t = htn.HtsGetFieldData(0, n, out string name, out int i, out string text); return t + " " + name + " " + i + " " + text; }
+			Assert.Equal("0 t 0 one", Field(0));
+			Assert.Equal("7 pw 0 pp", Field(1));
+			Assert.Equal("4 ta 0 area", Field(2));
+			Assert.Equal("1 r 1 a", Field(3));
+			Assert.Equal("1 r 0 b", Field(4));
+			Assert.Equal("5 c 0 yes", Field(5));
+			Assert.Equal("9 s 0 Two", Field(6));
+			Assert.Equal("2  0 Go", Field(7));
+			Assert.Equal(3, htn.HtsGetFieldData(0, 8, out string n8, out int i8, out string t8));
+			Assert.Equal("********", "".PadLeft(8, Ctl<TextBox>(htn, 1).PasswordChar));
+			Assert.True(Ctl<TextBox>(htn, 2).Multiline);
+
+			Ctl<TextBox>(htn).Text = "typed";
+			Ctl<RadioButton>(htn, 1).PerformClick();
+			Assert.False(Ctl<RadioButton>(htn, 0).Checked);
+			Ctl<CheckBox>(htn).Checked = true;
+			Ctl<ComboBox>(htn).SelectedIndex = 2;
+			Assert.Equal("0 t 0 typed", Field(0));
+			Assert.Equal("1 r 1 b", Field(4));
+			Assert.Equal("9 s 0 3", Field(6));
+			string html = Html(htn);
+			Assert.Contains("<form method=\"get\" action=\"/f\">", html);
+			Assert.Contains("<input name=\"t\" type=\"text\" size=\"10\" value=\"typed\"", html);
+			Assert.Contains("<input name=\"pw\" type=\"password\"", html);
+			Assert.Matches("<textarea name=\"ta\" rows=\"3\" cols=\"20\">\\s*area\\s*</textarea>", html);
+			Assert.Contains("<input name=\"r\" type=\"radio\" value=\"b\" checked=\"checked\"", html);
+			Assert.Contains("<input name=\"c\" type=\"checkbox\" checked=\"checked\"", html);
+			Assert.Matches("<select name=\"s\" size=\"1\">\\s*<option value=\"1\">One</option>\\s*<option>Two</option>\\s*<option selected=\"selected\" value=\"3\">Three</option>", html);
+			Assert.Contains("type=\"submit\" value=\"Go\"", html);
+			Assert.Contains("type=\"reset\"", html);
+
+			Ctl<Button>(htn, 1).PerformClick();
+			Assert.Equal("0 t 0 one", Field(0));
+			Assert.Equal("1 r 1 a", Field(3));
+			Assert.Equal("1 r 0 b", Field(4));
+			Assert.Equal("5 c 0 yes", Field(5));
+			Assert.Equal("9 s 0 Two", Field(6));
+		});
+	}
+}
