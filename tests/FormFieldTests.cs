@@ -94,4 +94,62 @@ public class FormFieldTests
 			Assert.Equal("9 s 0 Two", Field(6));
 		});
 	}
+
+	[Fact]
+	public void AuthoringFieldsAndSelectItems()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.Equal(0, htn.HtsInsertTextField("q", 0, 20, 40, 1, "hi", true));
+			Assert.Equal(13, htn.LastError);
+			Assert.True(htn.HtsSetForm(true, true));
+			Assert.True(htn.HtsMenuSelect(hc.HTM_PARA_FORM));
+			Assert.Equal(1, htn.HtsEditFormId(true, 0, 1, "/cgi/find", false));
+			Assert.True(htn.HtsInsertTextField("q", 0, 20, 40, 1, "hi", true) > 0);
+			Assert.Equal("hi", Ctl<TextBox>(htn).Text);
+			Assert.True(htn.HtsInsertButtonField("go", 2, false, "Find", true) > 0);
+			int sel = htn.HtsInsertSelectField("s", true, 3, true);
+			Assert.True(sel > 0);
+			Assert.True(htn.HtsAddSelectionItem(sel, "A", "a", false, false));
+			Assert.True(htn.HtsAddSelectionItem(sel, "B", null, true, false));
+			Assert.True(htn.HtsAddSelectionItem(sel, "C", "c", false, false));
+			Assert.Equal(3, Ctl<ListBox>(htn).Items.Count);
+			Assert.True(htn.HtsDelSelectionItem(sel));
+			Assert.Equal(new[] { "A", "C" }, Ctl<ListBox>(htn).Items.Cast<string>());
+			Assert.False(htn.HtsDelSelectionItem(999));
+			Assert.True(htn.HtsSetFormId(1));
+			string html = Html(htn);
+			Assert.Contains("<form method=\"post\" action=\"/cgi/find\">", html);
+			Assert.Contains("<input name=\"q\" type=\"text\" size=\"20\" maxlength=\"40\" value=\"hi\"", html);
+			Assert.Contains("<input name=\"go\" type=\"submit\" value=\"Find\"", html);
+			Assert.Matches("<select name=\"s\" multiple=\"multiple\" size=\"3\">\\s*<option value=\"a\">A</option>\\s*<option value=\"c\">C</option>\\s*</select>", html);
+		}, Msg.Box("Must be positioned in a Form"));
+	}
+
+	[Fact]
+	public void FormDialogs()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsCommand(hc.HTM_PARA_FORM));
+			Assert.True(htn.HtsCommand(hc.HTM_INSERT_TEXT_FIELD));
+			Assert.True(htn.HtsCommand(hc.HTM_INSERT_BUTTON_FIELD));
+			Assert.True(htn.HtsCommand(hc.HTM_EDIT_FORM_ID));
+			Assert.True(htn.HtsCommand(hc.HTM_SET_FORM_ID));
+			string html = Html(htn);
+			Assert.Contains("<form method=\"post\" action=\"/go\">", html);
+			Assert.Contains("<input name=\"who\" type=\"password\" size=\"12\"", html);
+			Assert.Contains("<input name=\"ok\" type=\"checkbox\" checked=\"checked\"", html);
+		}, Ui.Dialog<htsdlg_text_field>(d => {
+			Ui.Find<ListBox>(d, "type").SelectedIndex = 1;
+			Ui.Find<TextBox>(d, "name").Text = "who";
+			Ui.Find<TextBox>(d, "cols").Text = "12";
+		}), Ui.Dialog<htsdlg_button_field>(d => {
+			Ui.Find<ListBox>(d, "type").SelectedIndex = 1;
+			Ui.Find<TextBox>(d, "name").Text = "ok";
+			Ui.Find<CheckBox>(d, "checked").Checked = true;
+		}), Ui.Dialog<htsdlg_form_list>(d => Ui.Find<ListBox>(d, "form").SelectedIndex = 1),
+		Ui.Dialog<htsdlg_form_edit>(d => { Ui.Find<TextBox>(d, "action").Text = "/go"; Ui.Find<RadioButton>(d, "post").Checked = true; }),
+		Ui.Dialog<htsdlg_set_form>(d => Ui.Find<ListBox>(d, "form").SelectedIndex = 1));
+	}
 }
