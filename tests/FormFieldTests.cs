@@ -123,7 +123,7 @@ public class FormFieldTests
 			Assert.Contains("<input name=\"q\" type=\"text\" size=\"20\" maxlength=\"40\" value=\"hi\"", html);
 			Assert.Contains("<input name=\"go\" type=\"submit\" value=\"Find\"", html);
 			Assert.Matches("<select name=\"s\" multiple=\"multiple\" size=\"3\">\\s*<option value=\"a\">A</option>\\s*<option value=\"c\">C</option>\\s*</select>", html);
-		}, Msg.Box("Must be positioned in a Form"));
+		}, Ui.Box("Must be positioned in a Form", "OK"));
 	}
 
 	[Fact]

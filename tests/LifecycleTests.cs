@@ -80,16 +80,6 @@ static class Ed
 		return s.Replace("\r", "").Replace("\n", "");
 	}
 
-	// Mono's message box paints its text, so a box is told by its buttons: Yes/No/Cancel for the
-	// save prompt, Yes/No for the viewer prompt.
-	internal static Func<Form, bool> Box(int buttons, string press)
-	{
-		return f => {
-			if (!(f.GetType().Name == "MessageBoxForm" && Ui.All(f).OfType<Button>().Count() == buttons)) return false;
-			Ui.Click(f, press);
-			return true;
-		};
-	}
 
 	internal static string Page(string text)
 	{
@@ -130,7 +120,7 @@ public class LifecycleTests
 			Assert.Equal("\u0015", Ed.Text(htn));
 			Assert.False(htn.HtsModified());
 			Assert.Contains("<title></title>", Ed.Html(htn));
-		}, Ed.Box(3, "Yes"));
+		}, Ui.Box("Save the Modifications", "Yes"));
 	}
 
 	[Fact]
@@ -157,7 +147,7 @@ public class LifecycleTests
 			Assert.True(htn.HtsClose(0, file, out _));           // No
 			Assert.True(t.IsDisposed);
 			Assert.DoesNotContain("Dropped", Ed.Read(file));
-		}, Ed.Box(3, "Cancel"), Ed.Box(3, "Cancel"), Ed.Box(3, "No"), Ed.Box(3, "Yes"), Ed.Box(3, "No"));
+		}, Ui.Box("Save the Modifications", "Cancel"), Ui.Box("Save the Modifications", "Cancel"), Ui.Box("Save the Modifications", "No"), Ui.Box("Save the Modifications", "Yes"), Ui.Box("Save the Modifications", "No"));
 	}
 
 	[Fact]
@@ -175,7 +165,7 @@ public class LifecycleTests
 			Ed.Item(htn, menu, "&File", "E&xit").PerformClick();
 			Assert.Equal("", closed);
 			Assert.False(t.IsDisposed);
-		}, Ed.Box(3, "No"));
+		}, Ui.Box("Save the Modifications", "No"));
 	}
 
 	const string Doc = "<p><a href=\"#s2\">go</a></p><p><a href=\"http://example.com/b.htm\" target=\"main\">out</a></p><p>mid</p><p><a name=\"s2\">S2</a></p><p>end</p>";
@@ -224,6 +214,6 @@ public class LifecycleTests
 			Assert.False(htn.tern.TerGetReadOnly());
 			Assert.True(htn.HtsSetReadOnly(true));
 			Assert.True(htn.HtsInViewMode());
-		}, Ed.Box(2, "No"), Ed.Box(2, "Yes"));
+		}, Ui.Box("Viewer Mode", "No"), Ui.Box("Viewer Mode", "Yes"));
 	}
 }

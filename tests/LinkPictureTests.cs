@@ -8,19 +8,6 @@ using Xunit;
 
 // An answer for a message box whose message contains text (Mono draws the message itself, so it
 // is read from the box's field), then OK is pressed.
-static class Msg
-{
-	internal static System.Func<Form, bool> Box(string text)
-	{
-		return f => {
-			var fi = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			if (fi == null ? !Ui.All(f).Any(c => c.Text.Contains(text)) : !((string)fi.GetValue(f)).Contains(text)) return false;
-			Ui.Click(f, "OK");
-			return true;
-		};
-	}
-}
-
 public class LinkPictureTests
 {
 	static string Png(string dir, string name)
@@ -143,7 +130,7 @@ public class LinkPictureTests
 			Assert.False(htn.HtsSetPicture(999, 0, png));
 			Assert.Equal(0, htn.HtsInsertPicture(Path.Combine(dir, "none.png"), 0, false, false, true));
 			Assert.Equal(12, htn.LastError);
-		}, Msg.Box("Invalid Picture File"));
+		}, Ui.Box("Invalid Picture File", "OK"));
 	}
 
 	[Fact]

@@ -87,12 +87,14 @@ static class Ui
 	}
 
 	/// <summary>
-	/// An answer for a message box whose text contains text: presses button.
+	/// An answer for a message box whose text contains text: presses button. Mono's box paints its
+	/// text, which it keeps in a field.
 	/// </summary>
 	internal static Func<Form, bool> Box(string text, string button)
 	{
 		return f => {
-			if (!All(f).Any(c => c.Text.Contains(text)) && !f.Text.Contains(text)) return false;
+			var fi = f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			if (fi == null || !((string)fi.GetValue(f)).Contains(text)) return false;
 			Click(f, button);
 			return true;
 		};
