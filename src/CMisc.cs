@@ -1764,8 +1764,8 @@ namespace CalvoTia.HT
 					if (e.MaxTags == 0)
 						{
 						e.TagTbl = new hc.ClsTag[50];
-						for (i = 0; i < 50; i++)
-							e.TagTbl[i] = new hc.ClsTag();
+						for (int k = 0; k < 50; k++)
+							e.TagTbl[k] = new hc.ClsTag();
 
 						e.MaxTags = 50;
 						}

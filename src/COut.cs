@@ -720,9 +720,9 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
             if (CurFID==9999 || line==EndLine)
                 CurFID=0;
 
-            // In RTF conversion the auxiliary paragraph id is ignored, so list data comes only
-            // from the bullet information below.
-            AuxId=e.InRtfToHtml?0:CurFld.ParaAuxId;
+            // In RTF conversion the auxiliary paragraph id holds the heading and list marks that
+            // HtsRtfToHtmlEx set; bullet information below can still override the list data.
+            AuxId=CurFld.ParaAuxId;
             CurHdrLevel=GetFlagHdr(AuxId);
             CurListLevel=GetFlagListLevel(AuxId);
             CurListType=GetFlagListType(AuxId);
@@ -910,9 +910,10 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 {
                 if (!WriteHtmlHdr(html,PrevHdrLevel,0,CurFld.ParaFlags,false))
                     return true;
+                // A plain paragraph after a heading still opens its own paragraph tag.
+                ParaMarkProcessed=CurHdrLevel>0 || PrevHdrLevel==0;
                 PrevHdrLevel=0;
                 html.TagFontId=0;
-                ParaMarkProcessed=true;
                 }
 
             if (PrevMisc==2 && (CurMisc!=2 || ForceEnd))
@@ -1741,7 +1742,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
             // ending in a space are flushed as well.
             if (html.InPreformat)
                 FlushHtmlLine(html);
-            else if (ParaStart || CellEnd)
+            if (ParaStart || CellEnd)
                 {
                 //Close the font tags at the end of paragraph
                 if (!WriteHtmlFont(html,ref CurFontId,0,ref CurColor,html.TagTextColor,ref CurBkColor,html.TagTextBkColor,ref CurSize,0,ref PrevPointSize,0,ref CurTypeface,"",ref CurStyle,0,InLink,true))
@@ -4743,9 +4744,8 @@ internal bool FlushHtmlLine(ClsHtmlOut html)
         return true;
 
     html.NoIndent=false;
-    // No CR LF is added for forced cuts, inside tags, in preformatted text, or with HtsFlags2 bit
-    // 64.
-    if (html.NoCrLfOnFlush || html.WritingTag || html.InPreformat || True(e.HtsFlags2 & 64))
+    // No CR LF is added for forced cuts, inside tags, or with HtsFlags2 bit 64.
+    if (html.NoCrLfOnFlush || html.WritingTag || True(e.HtsFlags2 & 64))
         html.NoIndent=true;      //The next line continues this line
     else  {
         html.text[html.TextLen]='\r';
