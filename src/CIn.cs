@@ -542,6 +542,8 @@ internal bool ImportHtmlPict (hc.ClsHtmlGroup group)
   if ((pict = InsertHtmlPict (pFile, mode)) != 0)
    {
    tern.TerPictLinkName (pict, false, ref pFile);
+   if (ExtractHtmlAttrib (html.CtrlArgs, "ALT", out alt))
+    tern.TerPictAltInfo (pict, false, ref alt);
    if (pictWidth != 0 || pictHeight > 0)
     if ((SaveTagIndex = SaveTag (2, pict, "")) >= 0)
 		  {

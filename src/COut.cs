@@ -916,13 +916,14 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 html.TagFontId=0;
                 }
 
+            // After an address, blockquote or pre block a plain paragraph opens its own tag.
             if (PrevMisc==2 && (CurMisc!=2 || ForceEnd))
                 {
                 if (!WriteHtmlTag(html,"address",false,true))
                     return true;
                 PrevMisc=0;
                 html.TagFontId=0;
-                ParaMarkProcessed=true;
+                ParaMarkProcessed=CurMisc>0 || CurHdrLevel>0 || CurListType>0;
                 }
 
             // One blockquote is closed per indent unit the paragraph moved out; going from depth 3
@@ -939,7 +940,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                         return true;
                 PrevMisc=0;
                 html.TagFontId=0;
-                ParaMarkProcessed=true;
+                ParaMarkProcessed=CurMisc>0 || CurHdrLevel>0 || CurListType>0;
                 }
 
             if (PrevMisc==4 && (CurMisc!=4 || ForceEnd))
@@ -949,7 +950,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 html.InPreformat=false;
                 PrevMisc=0;
                 html.TagFontId=0;
-                ParaMarkProcessed=true;
+                ParaMarkProcessed=CurMisc>0 || CurHdrLevel>0 || CurListType>0;
                 }
 
             if (EndItem && e.LiOpen[PrevListLevel] && !EndHtmlLi(html,PrevListLevel))
