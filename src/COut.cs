@@ -1768,18 +1768,14 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 FlushHtmlLine(html);
             }
 
-        // After the last line an open link, span and font are closed; the span closes first
-        // because it is opened inside the font tag.
+        // After the last line an open link is closed, then the open style, span and font tags,
+        // innermost first.
         if (InLink && !WriteHtmlTag(html,"a",false,false))
             return true;
         InLink=false;
 
-        if (e.SpanTagOpen && !WriteHtmlTag(html,"span",false,false))
+        if (!CloseFontStyles(html,false))
             return false;
-        e.SpanTagOpen=false;
-        if (e.FontTagOpen && !WriteHtmlTag(html,"font",false,false))
-            return false;
-        e.FontTagOpen=false;
 
         // An open paragraph is closed the same way as at a paragraph start.
         if (e.ParaOpened)
