@@ -5,12 +5,6 @@ using Xunit;
 
 public class FormFieldTests
 {
-	static string Html(Htn htn)
-	{
-		Assert.True(htn.HtsSave(1, null, out string html));
-		return html;
-	}
-
 	static T Ctl<T>(Htn htn, int i = 0) where T : Control
 	{
 		return htn.tern.Controls.OfType<T>().ElementAt(i);
@@ -75,7 +69,7 @@ public class FormFieldTests
 			Assert.Equal("0 t 0 typed", Field(0));
 			Assert.Equal("1 r 1 b", Field(4));
 			Assert.Equal("9 s 0 3", Field(6));
-			string html = Html(htn);
+			string html = Ui.Save(htn);
 			Assert.Contains("<form method=\"get\" action=\"/f\">", html);
 			Assert.Contains("<input name=\"t\" type=\"text\" size=\"10\" value=\"typed\"", html);
 			Assert.Contains("<input name=\"pw\" type=\"password\"", html);
@@ -118,7 +112,7 @@ public class FormFieldTests
 			Assert.Equal(new[] { "A", "C" }, Ctl<ListBox>(htn).Items.Cast<string>());
 			Assert.False(htn.HtsDelSelectionItem(999));
 			Assert.True(htn.HtsSetFormId(1));
-			string html = Html(htn);
+			string html = Ui.Save(htn);
 			Assert.Contains("<form method=\"post\" action=\"/cgi/find\">", html);
 			Assert.Contains("<input name=\"q\" type=\"text\" size=\"20\" maxlength=\"40\" value=\"hi\"", html);
 			Assert.Contains("<input name=\"go\" type=\"submit\" value=\"Find\"", html);
@@ -136,7 +130,7 @@ public class FormFieldTests
 			Assert.True(htn.HtsCommand(hc.HTM_INSERT_BUTTON_FIELD));
 			Assert.True(htn.HtsCommand(hc.HTM_EDIT_FORM_ID));
 			Assert.True(htn.HtsCommand(hc.HTM_SET_FORM_ID));
-			string html = Html(htn);
+			string html = Ui.Save(htn);
 			Assert.Contains("<form method=\"post\" action=\"/go\">", html);
 			Assert.Contains("<input name=\"who\" type=\"password\" size=\"12\"", html);
 			Assert.Contains("<input name=\"ok\" type=\"checkbox\" checked=\"checked\"", html);

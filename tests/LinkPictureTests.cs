@@ -20,19 +20,13 @@ public class LinkPictureTests
 		return file;
 	}
 
-	static string Html(Htn htn)
-	{
-		Assert.True(htn.HtsSave(1, null, out string html));
-		return html;
-	}
-
 	[Fact]
 	public void LinkInsertGetUpdate()
 	{
 		Ui.Run(() => {
 			Htn htn = Ui.NewHtn();
 			Assert.True(htn.HtsInsertLink("Home", null, "index.htm", null, false, true));
-			Assert.Matches("<a href=\"index.htm\">(<[^>]*>)*Home(<[^>]*>)*</a>", Html(htn));
+			Assert.Matches("<a href=\"index.htm\">(<[^>]*>)*Home(<[^>]*>)*</a>", Ui.Save(htn));
 			htn.tern.SetTerCursorPos(0, 1, false);
 			Assert.True(htn.HtsGetLinkData(out string href, out string name));
 			Assert.Equal("index.htm", href);
@@ -40,7 +34,7 @@ public class LinkPictureTests
 			Assert.True(htn.HtsGetLinkDataEx(out href, out name, out string target));
 			Assert.Equal("b.htm", href);
 			Assert.Equal("main", target);
-			Assert.Contains("href=\"b.htm\" target=\"main\"", Html(htn));
+			Assert.Contains("href=\"b.htm\" target=\"main\"", Ui.Save(htn));
 		});
 	}
 
@@ -90,7 +84,7 @@ public class LinkPictureTests
 				htn.SrcTagFolder = "imgs";
 				string saved = null;
 				htn.SavePicture += (object s, ref string f) => saved = f;
-				Assert.Contains("src=\"imgs\\pic1.JPG\"", Html(htn));
+				Assert.Contains("src=\"imgs\\pic1.JPG\"", Ui.Save(htn));
 				Assert.Equal("imgs\\pic1.JPG", saved);
 				Assert.True(File.Exists(Path.Combine(dir, "pic1.JPG")));
 
@@ -100,10 +94,10 @@ public class LinkPictureTests
 				htn.SrcTagFolder = "imgs";
 				htn.HtsSetFlags(true, 4);
 				htn.HtsSetFlags2(true, 0x800);
-				Assert.Contains("src=\"b1.BMP\"", Html(htn));
+				Assert.Contains("src=\"b1.BMP\"", Ui.Save(htn));
 				Assert.True(File.Exists(Path.Combine(dir, "b1.BMP")));
 				htn.SavePicture += (object s, ref string f) => f = "x.png";
-				Assert.Contains("src=\"x.png\"", Html(htn));
+				Assert.Contains("src=\"x.png\"", Ui.Save(htn));
 			});
 		}
 		finally { Directory.SetCurrentDirectory(cwd); }
@@ -117,15 +111,15 @@ public class LinkPictureTests
 			using (var b = new Bitmap(40, 30)) b.Save(Path.Combine(dir, "big.png"), ImageFormat.Png);
 			Htn htn = Ui.NewHtn();
 			Assert.True(htn.HtsSetBkPict(png));
-			Assert.Contains("background=\"" + png + "\"", Html(htn));
+			Assert.Contains("background=\"" + png + "\"", Ui.Save(htn));
 			Assert.True(htn.HtsSetBkPict(""));
-			Assert.DoesNotContain("background", Html(htn));
+			Assert.DoesNotContain("background", Ui.Save(htn));
 
 			int pict = 0;
 			htn.PictId += (s, p) => pict = p;
 			Assert.True(htn.HtsRead(1, null, "<p><img src=\"" + png + "\" width=\"30\" height=\"15\"></p>", null));
 			Assert.True(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "big.png")));
-			Assert.Contains("<img src=\"" + png + "\" width=\"30\" height=\"15\"", Html(htn));
+			Assert.Contains("<img src=\"" + png + "\" width=\"30\" height=\"15\"", Ui.Save(htn));
 			Assert.False(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "none.png")));
 			Assert.False(htn.HtsSetPicture(999, 0, png));
 			Assert.Equal(0, htn.HtsInsertPicture(Path.Combine(dir, "none.png"), 0, false, false, true));
@@ -141,7 +135,7 @@ public class LinkPictureTests
 			png = Png(Ui.Dir(), "a.png");
 			Htn htn = Ui.NewHtn();
 			Assert.True(htn.HtsCommand(hc.HTM_INSERT_PICT));
-			Assert.Matches("<img src=\"" + png + "\"[^>]*align=\"middle\"", Html(htn));
+			Assert.Matches("<img src=\"" + png + "\"[^>]*align=\"middle\"", Ui.Save(htn));
 		}, Ui.Dialog<htsdlg_picture>(d => { Ui.Find<TextBox>(d, "file").Text = png; Ui.Find<ListBox>(d, "align").SelectedIndex = 1; }));
 	}
 
@@ -154,12 +148,12 @@ public class LinkPictureTests
 			Assert.False(htn.HtsEditRule(50, 2, 2, true));
 			htn.tern.SetTerCursorPos(0, 0, false);
 			Assert.True(htn.HtsInsertRule(true));
-			Assert.Matches("<hr/?>", Html(htn));
+			Assert.Matches("<hr/?>", Ui.Save(htn));
 			htn.tern.SetTerCursorPos(0, 0, false);
 			Assert.True(htn.HtsEditRule(50, 2, 2, true));
-			Assert.Matches("<hr size=\"2pt\" width=\"50%\" align=\"right\"", Html(htn));
+			Assert.Matches("<hr size=\"2pt\" width=\"50%\" align=\"right\"", Ui.Save(htn));
 			Assert.True(htn.HtsEditRule(500, 90, 1, true));
-			Assert.Matches("<hr size=\"50pt\" width=\"100%\" align=\"center\"", Html(htn));
+			Assert.Matches("<hr size=\"50pt\" width=\"100%\" align=\"center\"", Ui.Save(htn));
 		});
 	}
 
@@ -174,7 +168,7 @@ public class LinkPictureTests
 			Assert.True(htn.HtsMenuEnable(hc.HTM_EDIT_RULE));
 			Assert.True(htn.HtsCommand(hc.HTM_EDIT_RULE));
 			Assert.Equal("100", shown);
-			Assert.Matches("<hr size=\"3pt\" width=\"40%\" align=\"left\"", Html(htn));
+			Assert.Matches("<hr size=\"3pt\" width=\"40%\" align=\"left\"", Ui.Save(htn));
 		}, Ui.Dialog<htsdlg_rule>(d => {
 			shown = Ui.Find<TextBox>(d, "width").Text;
 			Ui.Find<TextBox>(d, "width").Text = "40";
@@ -191,7 +185,7 @@ public class LinkPictureTests
 			Htn htn = Ui.NewHtn();
 			Assert.True(htn.HtsMenuEnable(hc.HTM_INSERT_LINK));
 			Assert.True(htn.HtsCommand(hc.HTM_INSERT_LINK));
-			Assert.Matches("<a href=\"p.htm\" name=\"n\">(<[^>]*>)*Go(<[^>]*>)*</a>", Html(htn));
+			Assert.Matches("<a href=\"p.htm\" name=\"n\">(<[^>]*>)*Go(<[^>]*>)*</a>", Ui.Save(htn));
 			htn.tern.SetTerCursorPos(0, 1, false);
 			Assert.True(htn.HtsMenuEnable(hc.HTM_EDIT_LINK));
 			Assert.False(htn.HtsMenuEnable(hc.HTM_INSERT_LINK));
@@ -203,10 +197,10 @@ public class LinkPictureTests
 			htn.tern.SetTerCursorPos(0, 2, false);
 			htn.tern.TerInsertText("\r\n", 0, -1, false);
 			Assert.True(htn.HtsInsertLink(null, png, "big.htm", null, false, true));
-			Assert.Matches("<a href=\"big.htm\"><img src=\"" + png + "\"", Html(htn));
+			Assert.Matches("<a href=\"big.htm\"><img src=\"" + png + "\"", Ui.Save(htn));
 			htn.tern.SetTerCursorPos(1, 0, false);
 			Assert.True(htn.HtsUpdateLink("c.htm", null, true));
-			Assert.Matches("<a href=\"c.htm\"><img ", Html(htn));
+			Assert.Matches("<a href=\"c.htm\"><img ", Ui.Save(htn));
 		}, Ui.Dialog<htsdlg_link>(d => { Ui.Find<TextBox>(d, "text").Text = "Go"; Ui.Find<TextBox>(d, "href").Text = "p.htm"; Ui.Find<TextBox>(d, "name").Text = "n"; }),
 		   Ui.Dialog<htsdlg_link_data>(d => {
 			   Assert.Equal("p.htm", Ui.Find<TextBox>(d, "href").Text);

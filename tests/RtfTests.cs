@@ -15,11 +15,6 @@ public class RtfTests
 		return file;
 	}
 
-	static bool Has(string html, string pattern)
-	{
-		return Regex.IsMatch(html, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
-	}
-
 	[Fact]
 	public void Convert()
 	{
@@ -31,7 +26,7 @@ public class RtfTests
 			Assert.True(htn.HtsRtfToHtml(""));
 			Assert.False(htn.HtsModified());
 			Assert.True(htn.HtsSave(1, null, out string html));
-			Assert.True(Has(html, "<h1>.*Big.*</h1>\\s*<p[^>]*>.*Normal <b>bold</b>\\s*caf&eacute; {x}.*</p>\\s*<ul[^>]*>\\s*<li[^>]*>.*item.*</li>\\s*</ul>"), html);
+			Assert.True(Ui.Has(html, "<h1>.*Big.*</h1>\\s*<p[^>]*>.*Normal <b>bold</b>\\s*caf&eacute; {x}.*</p>\\s*<ul[^>]*>\\s*<li[^>]*>.*item.*</li>\\s*</ul>"), html);
 		});
 	}
 
@@ -46,7 +41,7 @@ public class RtfTests
 			Assert.True(htn.HtsSave(1, null, out string html));
 			// the RTF filter converts with flag 1: no heading detection
 			Assert.DoesNotMatch("<h[1-7]", html);
-			Assert.True(Has(html, "Big.*Normal <b>bold</b>.*<li[^>]*>.*item"), html);
+			Assert.True(Ui.Has(html, "Big.*Normal <b>bold</b>.*<li[^>]*>.*item"), html);
 		}, ReadWriteTests.FileDialog(file, 2));
 	}
 
@@ -61,7 +56,7 @@ public class RtfTests
 			htn.tern.ReadTerFile(file);
 			htn.HtsRtfToHtmlEx("", 0);
 			htn.HtsSave(1, null, out string html);
-			Assert.True(Has(html, "<h1>.*A.*</h1>\\s*<h2>.*B.*</h2>\\s*<h3>.*C.*</h3>\\s*<h4>.*D.*</h4>"), html);
+			Assert.True(Ui.Has(html, "<h1>.*A.*</h1>\\s*<h2>.*B.*</h2>\\s*<h3>.*C.*</h3>\\s*<h4>.*D.*</h4>"), html);
 			Assert.DoesNotMatch("<h[1-7]>[^\\n]*E", html);
 			htn.tern.ReadTerFile(file);
 			htn.HtsRtfToHtmlEx("", 1);
@@ -82,7 +77,7 @@ public class RtfTests
 			Assert.Equal(Regex.Replace(before, "[0-9.]+mm", "mm"), Regex.Replace(after, "[0-9.]+mm", "mm"));
 			Assert.True(htn.HtsCommand(hc.HTM_REFORMAT));
 			htn.HtsSave(1, null, out after);
-			Assert.True(Has(after, "<h2>.*Head.*</h2>\\s*<p[^>]*>.*Some.*<i>text</i>"), after);
+			Assert.True(Ui.Has(after, "<h2>.*Head.*</h2>\\s*<p[^>]*>.*Some.*<i>text</i>"), after);
 		});
 	}
 
@@ -96,7 +91,7 @@ public class RtfTests
 			Assert.True(htn.HtsSave(0, outFile, out _));
 			string rtf = File.ReadAllText(outFile, System.Text.Encoding.GetEncoding(1252));
 			Assert.StartsWith(@"{\rtf1", rtf);
-			Assert.True(Has(rtf, @"\\fs48 Big\\par.*Normal \\plain[^ ]*\\b bold.*caf\\'e9 \\{x\\}.*\\pnlvlblt.*item\\par"), rtf);
+			Assert.True(Ui.Has(rtf, @"\\fs48 Big\\par.*Normal \\plain[^ ]*\\b bold.*caf\\'e9 \\{x\\}.*\\pnlvlblt.*item\\par"), rtf);
 			Htn back = Ui.NewHtn();
 			back.tern.ReadTerFile(outFile);
 			back.tern.TerSetOutputFormat(2);

@@ -42,18 +42,18 @@ public class SettingsTests
 			Assert.Equal((0x4000 | 4, Color.Green.ToArgb()), (FontAt(htn, "link").style, FontAt(htn, "link").color.ToArgb()));
 			Assert.Equal(hello, FontAt(htn, "Hello"));
 			Assert.True(htn.HtsSetNewBkColor(Color.LightYellow, true));
-			string html = TableFrameTests.Save(htn);
+			string html = Ui.Save(htn);
 			Assert.Contains("<body bgcolor=\"#ffffe0\">", html);
 			Assert.Contains("<font face=\"Arial\"><span style=\"font-size:28pt\"><b>Title", html);
 			Assert.True(htn.HtsSetNewBkColor(Color.LightYellow, false));
-			Assert.Contains("<body>", TableFrameTests.Save(htn));
+			Assert.Contains("<body>", Ui.Save(htn));
 			Assert.False(htn.HtsSetFont(20, "Arial", 28, 2, Color.Red, Color.White, true));
 
 			try {
 				Assert.True(Htn.HtsSetBkColor(Color.Azure));               // new windows take it
 				Htn other = Ui.NewHtn();
 				Assert.True(other.HtsRead(1, null, "<p>x</p>", null));
-				Assert.Contains("<body bgcolor=\"#f0ffff\">", TableFrameTests.Save(other));
+				Assert.Contains("<body bgcolor=\"#f0ffff\">", Ui.Save(other));
 			}
 			finally { Htn.HtsSetBkColor(hc.CLR_AUTO); }
 		});
@@ -148,7 +148,7 @@ public class SettingsTests
 			Assert.True(htn.HtsRead(1, null, "<head><meta name=\"author\" content=\"me\"></head><p>x</p>", null));
 			Assert.True(htn.HtsSetUserTag(7, "hello"));
 			Assert.True(htn.HtsSetUserTag(8, "other"));
-			string html = TableFrameTests.Save(htn);
+			string html = Ui.Save(htn);
 			Assert.Contains("UserTagId=\"7\" UserTagData=\"hello\"", html);
 			Assert.Contains("<meta name=\"author\" content=\"me\"", html);
 			Assert.True(htn.HtsClearWindow());
@@ -169,7 +169,7 @@ public class SettingsTests
 			Assert.False(htn.HtsGetUserTag(7, out s));
 			Assert.Equal("", s);
 			Assert.False(htn.HtsGetUserTag(99, out s));
-			html = TableFrameTests.Save(htn);
+			html = Ui.Save(htn);
 			Assert.DoesNotContain("UserTagId=\"7\"", html);
 			Assert.Contains("UserTagId=\"8\"", html);
 		});
@@ -198,16 +198,16 @@ public class SettingsTests
 			Assert.True(htn.HtsSetUserTag(7, "hello"));
 			int flags = htn.HtsSetFlags(true, 0);
 			Assert.Equal(flags | 0x8000, htn.HtsSetFlags(true, 0x8000));   // no head
-			string html = TableFrameTests.Save(htn);
+			string html = Ui.Save(htn);
 			Assert.DoesNotContain("<head>", html);
 			Assert.DoesNotContain("UserTagId", html);
 			Assert.Equal(flags, htn.HtsSetFlags(false, 0x8000));
-			Assert.Contains("<head>", TableFrameTests.Save(htn));
+			Assert.Contains("<head>", Ui.Save(htn));
 			htn.HtsSetFlags(true, 0x2000000);                               // XML
-			Assert.StartsWith("<?xml ", TableFrameTests.Save(htn));
+			Assert.StartsWith("<?xml ", Ui.Save(htn));
 			int flags2 = htn.HtsSetFlags2(true, 0);
 			Assert.Equal(flags2 | 1, htn.HtsSetFlags2(true, 1));            // XHTML DOCTYPE
-			Assert.StartsWith("<!DOCTYPE html", TableFrameTests.Save(htn));
+			Assert.StartsWith("<!DOCTYPE html", Ui.Save(htn));
 			Assert.Equal(flags2, htn.HtsSetFlags2(false, 1));
 			Assert.Equal(flags, htn.HtsSetFlags(false, 0x2000000));
 
@@ -225,7 +225,7 @@ public class SettingsTests
 				Assert.True(pic.tern.TerInsertPictureFile(Path.Combine(d, "a.png"), true, 0, true) > 0);
 				pic.PictureNamePrefix = "pict";
 				pic.SrcTagFolder = "imgs";
-				Assert.Matches("<img[^>]* src=\"imgs\\\\pict1\\.", TableFrameTests.Save(pic));
+				Assert.Matches("<img[^>]* src=\"imgs\\\\pict1\\.", Ui.Save(pic));
 				Assert.NotEmpty(Directory.GetFiles(d, "pict1.*"));
 			}
 			finally { Environment.CurrentDirectory = cwd; }
@@ -273,7 +273,7 @@ public class SettingsTests
 				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "d.htm"), true));
 				Assert.Equal(3, served);
 				Assert.True(htn.HtsRead(0, url, null, null));             // HtsRead of an http name
-				Assert.Contains(">Served", TableFrameTests.Save(htn));
+				Assert.Contains(">Served", Ui.Save(htn));
 				Assert.False(htn.HtsInternetGet("http://127.0.0.1:" + port + "/missing", Path.Combine(d, "e.htm"), true));
 				string dl = Ui.Dir();
 				try {

@@ -9,12 +9,6 @@ using Xunit;
 
 public class TableFrameTests
 {
-	internal static string Save(Htn htn)
-	{
-		Assert.True(htn.HtsSave(1, null, out string html));
-		return html;
-	}
-
 	static int Count(string html, string pat) { return Regex.Matches(html, pat, RegexOptions.IgnoreCase).Count; }
 
 	// Puts the caret on the first line that holds text, as a click there would.
@@ -40,14 +34,14 @@ public class TableFrameTests
 		Ui.Run(() => {
 			Htn htn = Ui.NewHtn();
 			Assert.True(htn.HtsRead(1, null, Nested, null));
-			string html = Save(htn);
+			string html = Ui.Save(htn);
 			Assert.Equal(2, Count(html, "<table"));
 			Assert.Equal(6, Count(html, "<td"));
 			CaretAt(htn, "top");
 			Assert.False(htn.HtsMenuEnable(hc.HTM_TBL_INSERT_ROW));
 			Assert.False(htn.HtsSetTableWidth(400, true));
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_CREATE));
-			html = Save(htn);
+			html = Ui.Save(htn);
 			Assert.Equal(3, Count(html, "<table"));
 			Assert.Equal(10, Count(html, "<td"));
 
@@ -56,7 +50,7 @@ public class TableFrameTests
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_CELL_COLOR));
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_CELL_WIDTH_FLAG));
 			Assert.True(htn.HtsSetTableWidth(400, true));
-			html = Save(htn);
+			html = Ui.Save(htn);
 			Assert.Matches("<td[^>]*bgcolor=\"#000000\"[^>]*><span[^>]*>x<", html);
 			Assert.Equal(1, Count(html, "bgcolor"));
 			Assert.Matches("<table width=\"400\"", html);
@@ -73,30 +67,30 @@ public class TableFrameTests
 			CaretAt(htn, "x");
 			Assert.Equal(1, Level(htn));
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_APPEND_ROW));      // in the nested table only
-			string html = Save(htn);
+			string html = Ui.Save(htn);
 			Assert.Equal(4, Count(html, "<tr"));
 			Assert.Equal(8, Count(html, "<td"));
 			CaretAt(htn, "c");
 			Assert.Equal(0, Level(htn));
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_INSERT_ROW));
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_APPEND_ROW));
-			html = Save(htn);
+			html = Ui.Save(htn);
 			Assert.Equal(6, Count(html, "<tr"));
 			Assert.Equal(12, Count(html, "<td"));
 			Assert.Matches("(?s)<tr>(\\s*<td[^>]*>\\s*<div[^>]*>(<span[^>]*>)?&nbsp;(</span>)?</div>\\s*</td>){2}</tr>\\s*<tr>\\s*<td[^>]*>\\s*<div[^>]*><span[^>]*>c<", html);
 			CaretAt(htn, "c");
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_INSERT_COL));      // four outer rows get a cell each
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_APPEND_COL));
-			Assert.Equal(20, Count(Save(htn), "<td"));
+			Assert.Equal(20, Count(Ui.Save(htn), "<td"));
 			CaretAt(htn, "c");
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_DELETE_COL));      // a and c go, x and y stay
-			html = Save(htn);
+			html = Ui.Save(htn);
 			Assert.Equal(16, Count(html, "<td"));
 			Assert.DoesNotMatch(">[ac]<", html);
 			Assert.Matches(">x<", html);
 			CaretAt(htn, "d");
 			Assert.True(htn.HtsCommand(hc.HTM_TBL_DELETE_ROW));
-			html = Save(htn);
+			html = Ui.Save(htn);
 			Assert.Equal(13, Count(html, "<td"));
 			Assert.DoesNotMatch(">d<", html);
 		});
@@ -189,7 +183,7 @@ public class TableFrameTests
 			Assert.Equal(htn.frame.height - 15, r[2].Height);
 			Assert.Equal(hc.USF_MULTIPLE_FRAMESETS, htn.HtsGetUsfList() & hc.USF_MULTIPLE_FRAMESETS);
 			Assert.Equal(3, htn.tern.Controls.Count);
-			Assert.Matches("<frameset cols=\"100, 30%, \\*\"", Save(htn));
+			Assert.Matches("<frameset cols=\"100, 30%, \\*\"", Ui.Save(htn));
 		});
 	}
 

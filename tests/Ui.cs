@@ -113,6 +113,20 @@ static class Ui
 		};
 	}
 
+	/// <summary>
+	/// The document saved as HTML to a string.
+	/// </summary>
+	internal static string Save(Htn htn)
+	{
+		Xunit.Assert.True(htn.HtsSave(1, null, out string html));
+		return html;
+	}
+
+	internal static bool Has(string html, string pattern)
+	{
+		return System.Text.RegularExpressions.Regex.IsMatch(html, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+	}
+
 	internal static T Find<T>(Form f, string name) where T : Control
 	{
 		return (T)f.Controls.Find(name, true)[0];
