@@ -126,6 +126,7 @@ namespace CalvoTia.HT
             int GroupLevel, ListType;
             int FontSize = 0;
             int AuxFlags = 0;
+            string FontFace = null;
             int SpaceBefore, SpaceAfter;
             int ListGroupIndex = 0;
             Color TextColor = tc.CLR_BLACK;
@@ -199,22 +200,31 @@ namespace CalvoTia.HT
             // character. The group's own text settings are restored right after it is sent.
             if (ListType == hc.PARA_LIST_UL || ListType == hc.PARA_LIST_OL) {
                 TextColor = pGroup.TextColor;
-                FontSize = pGroup.FontSize;
+                FontSize = pGroup.PointSize;
                 AuxFlags = pGroup.style;
+                FontFace = pGroup.FontFace;
                 pGroup.TextColor = pGroup.BulletColor;
                 pGroup.PointSize = html.BltSize;
                 pGroup.style = html.BltStyle;
                 if (html.BltFontFace != null && html.BltFontFace.Length > 0) pGroup.FontFace = html.BltFontFace;
                 }
 
+            // White space between tags does not end a paragraph or cell: a trailing space is
+            // dropped, and the paragraph keeps the group's format.
+            if ((MarkerChar == e.ParaChar || MarkerChar == (char) 19) && !pGroup.InPreFormat) {
+                bool BreakDeleted = html.LastBreakDeleted;
+                if (html.OutBufLen == 0) { DelLastBreak(html, ' '); html.LastBreakDeleted = BreakDeleted; }
+                else if (html.OutBuf[html.OutBufLen - 1] == ' ') html.OutBuf = html.OutBuf.Substring(0, --html.OutBufLen);
+                }
             html.OutBuf += MarkerChar;
             html.OutBufLen++;
             rc = SendHtmlText(html);
 
             if (ListType == hc.PARA_LIST_UL || ListType == hc.PARA_LIST_OL) {
                 pGroup.TextColor = TextColor;
-                pGroup.FontSize = FontSize;
+                pGroup.PointSize = FontSize;
                 pGroup.style = AuxFlags;
+                pGroup.FontFace = FontFace;
                 }
             // Bullet settings last for one marker only. They are reset to the defaults after every
             // marker.

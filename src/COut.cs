@@ -726,6 +726,9 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
             CurHdrLevel=GetFlagHdr(AuxId);
             CurListLevel=GetFlagListLevel(AuxId);
             CurListType=GetFlagListType(AuxId);
+            // The id counts list levels from 1; the writer counts them from 0, as the bullets do.
+            if (CurListLevel>0)
+                CurListLevel--;
             // With bit 16777216 only list types 1 and 2 and misc values 1, 3 and 4 are kept, and
             // definition terms are dropped.
             if (True(e.HtsFlags & 16777216) && CurListType!=2 && CurListType!=1)
@@ -2021,7 +2024,7 @@ internal bool BeginHtmlList(ClsHtmlOut html,int PrevListType,int CurListType,int
 
         // If the previous line was not in a bulleted list and had no list id, -1 makes the loop
         // below start at level 0.
-        if (PrevListType!=1 && PrevListType!=2 && PrevListId==0)
+        if (PrevListType!=1 && PrevListType!=2 && PrevListType!=5 && PrevListId==0)
             PrevListLevel=-1;
 
         // A different override id at a deeper level first closes every level of the previous
@@ -2472,9 +2475,9 @@ internal bool WriteHtmlFont(ClsHtmlOut html,ref int pPrevFontId,int CurFontId,re
     else SpanChanged=false;
 
     level=html.ListLevel;
-    // After an li that set its own font, the first text in it opens a span with the full font, so
-    // that text does not inherit the item's font.
-    if (e.LiOpen[level] && html.ListLiUsesFont[level] && !e.FontTagOpen)
+    // In an li that set its own font, text outside a span opens one with the full font, so that
+    // text does not inherit the item's font. The flag stays for the items nested in this one.
+    if (e.LiOpen[level] && html.ListLiUsesFont[level] && !e.FontTagOpen && !e.SpanTagOpen)
         {
         //Restore the font after the font set by the list item
         if (False(e.HtsFlags & 4096))
@@ -2482,7 +2485,6 @@ internal bool WriteHtmlFont(ClsHtmlOut html,ref int pPrevFontId,int CurFontId,re
             SpanChanged=true;
             UseLiFont=true;
             }
-        html.ListLiUsesFont[level]=false;
         }
 
     if (FontIdChanged || FontChanged || StyleChanged || SpanChanged)
