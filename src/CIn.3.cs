@@ -1021,6 +1021,7 @@ namespace CalvoTia.HT
 						group[tempInt].InPreFormat = html.GroupBegin;
 						if ( html.GroupBegin )
 						{
+							html.LineBreak = true;	// a line end right after pre is dropped
 							group[tempInt].font = hc.FONT_PRE; // pre font index
 							group[tempInt].ParaFlags1 |= tc.PFLAG_NO_SPELL_CHK;
 							SetFlagMisc( ref group[tempInt].AuxFlags, hc.PARA_PRE );

@@ -1181,6 +1181,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                     return true;
                 html.InPreformat=true;
                 html.TagFontId=12;
+                ParaMarkProcessed=true;     // pre is the paragraph's tag
                 }
 
             if (PrevHdrLevel!=CurHdrLevel && CurHdrLevel>0)
@@ -1742,9 +1743,10 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 }
 
             LastChar=CurChar;
-            // Preformatted text is flushed at every line end so its line breaks stay. Other lines
-            // ending in a space are flushed as well.
-            if (html.InPreformat)
+            // Preformatted text is flushed at every line break so its line breaks stay; the
+            // paragraph end adds none, as the reader would take it for one more break. Other
+            // lines ending in a space are flushed as well.
+            if (html.InPreformat && !ParaStart && !CellEnd)
                 FlushHtmlLine(html);
             if (ParaStart || CellEnd)
                 {
