@@ -450,6 +450,7 @@ namespace CalvoTia.HT
 							// Stylesheet properties are applied after the inline attributes. A
 							// style background color then overrides the paragraph background.
 							SetStyleInfo( html, tempInt );
+							ReadFontStyles( html );
 							if ( True( group[tempInt].StyPropUsed & hc.SPROP_BK_COLOR ) )
 								group[tempInt].ParaBkColor = group[tempInt].StyBkColor;
 							if ( OurCmp( html.CurWord, "p" ) )

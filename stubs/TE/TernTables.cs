@@ -210,11 +210,16 @@ namespace CalvoTia.TE
         public bool TerDifTableRows(int row1, int row2)
         {
             if (RowOf(row1) == null || RowOf(row2) == null) return true;
-            List<int> a = RowCells(row1), b = RowCells(row2);
-            if (a.Count != b.Count) return true;
-            for (int i = 0; i < a.Count; i++)
-                if (cells[a[i]].ColSpan != cells[b[i]].ColSpan || Math.Abs(cells[a[i]].Width - cells[b[i]].Width) > 20) return true;
-            return false;
+            int w1, w2;
+            return Columns(row1, out w1) != Columns(row2, out w2) || Math.Abs(w1 - w2) > 20;
+        }
+
+        /// <summary>Columns of a row, counting column spans, and its width.</summary>
+        int Columns(int row, out int width)
+        {
+            int cols = width = 0;
+            foreach (int c in RowCells(row)) { cols += cells[c].ColSpan; width += Math.Max(cells[c].Width, 0); }
+            return cols;
         }
 
         public bool TerSetHtmlColSpan(int row) { return RowOf(row) != null; }
@@ -234,7 +239,7 @@ namespace CalvoTia.TE
             CellRec c = CellOf(cell);
             if (c == null || ParentCell == cell) return false;
             c.BkColor = BkColor;
-            c.Margin = margin;
+            c.Margin = margin < 0 ? 60 : margin;   // a negative margin asks for the default, 60 twips
             c.Parent = CellOf(ParentCell) != null ? ParentCell : 0;
             return true;
         }
