@@ -2025,8 +2025,8 @@ internal bool BeginHtmlList(ClsHtmlOut html,int PrevListType,int CurListType,int
         e.FontTagOpen=false;
 
         // If the previous line was not in a bulleted list and had no list id, -1 makes the loop
-        // below start at level 0.
-        if (PrevListType!=1 && PrevListType!=2 && PrevListType!=5 && PrevListId==0)
+        // below start at level 0; a definition list nested in one goes on from its level.
+        if (PrevListType!=1 && PrevListType!=2 && PrevListId==0 && (PrevListType!=5 || CurListType!=5))
             PrevListLevel=-1;
 
         // A different override id at a deeper level first closes every level of the previous
