@@ -124,7 +124,7 @@ namespace CalvoTia.HT
         {
             hc.ClsHtmlGroup pGroup;
             int GroupLevel, ListType;
-            int FontSize = 0;
+            int PointSize = 0;
             int AuxFlags = 0;
             string FontFace = null;
             int SpaceBefore, SpaceAfter;
@@ -200,7 +200,7 @@ namespace CalvoTia.HT
             // character. The group's own text settings are restored right after it is sent.
             if (ListType == hc.PARA_LIST_UL || ListType == hc.PARA_LIST_OL) {
                 TextColor = pGroup.TextColor;
-                FontSize = pGroup.PointSize;
+                PointSize = pGroup.PointSize;
                 AuxFlags = pGroup.style;
                 FontFace = pGroup.FontFace;
                 pGroup.TextColor = pGroup.BulletColor;
@@ -222,7 +222,7 @@ namespace CalvoTia.HT
 
             if (ListType == hc.PARA_LIST_UL || ListType == hc.PARA_LIST_OL) {
                 pGroup.TextColor = TextColor;
-                pGroup.PointSize = FontSize;
+                pGroup.PointSize = PointSize;
                 pGroup.style = AuxFlags;
                 pGroup.FontFace = FontFace;
                 }

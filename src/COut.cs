@@ -1181,7 +1181,8 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                     return true;
                 html.InPreformat=true;
                 html.TagFontId=12;
-                ParaMarkProcessed=true;     // pre is the paragraph's tag
+                // pre stands for the paragraph's own tag.
+                ParaMarkProcessed=true;
                 }
 
             if (PrevHdrLevel!=CurHdrLevel && CurHdrLevel>0)
