@@ -36,8 +36,12 @@ namespace CalvoTia.HT
 		}
 
 		/// <summary>
-		/// The window calls the parts make. No debug-output viewer window exists here, so FindWindow
-		/// finds none and OurPrintf sends nothing; a memory DC is the handle of a small bitmap's
+		/// The window calls the parts make, done on this process's Windows Forms windows, whose
+		/// handles map back through Control.FromHandle. A form has no window class here, so
+		/// FindWindow finds the open form whose Name is the class name; GetWindow with 5 (GW_CHILD)
+		/// gives its first child control, and SendMessage does 177, 194 and 183 (select, replace the
+		/// selection, scroll to the caret) on a text box. So OurPrintf writes to an open form named
+		/// DBWin and sends nothing when there is none. A memory DC is the handle of a small bitmap's
 		/// Graphics, which Graphics.FromHdc accepts for measuring text.
 		/// </summary>
 		internal static class Win32
@@ -51,18 +55,35 @@ namespace CalvoTia.HT
 			}
 			internal static IntPtr FindWindow(string ClassName, string WindowName)
 			{
+				foreach (Form f in Application.OpenForms)
+					if (f.Name == ClassName && (WindowName == null || f.Text == WindowName))
+						return f.Handle;
 				return IntPtr.Zero;
 			}
 			internal static IntPtr GetWindow(IntPtr hWnd, int cmd)
 			{
-				return IntPtr.Zero;
+				Control c = Control.FromHandle(hWnd);
+				if (cmd != 5 || c == null || c.Controls.Count == 0)
+					return IntPtr.Zero;
+				return c.Controls[0].Handle;
 			}
 			internal static IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
 			{
+				TextBoxBase t = Control.FromHandle(hWnd) as TextBoxBase;
+				if (t != null && msg == 177)
+				{
+					int start = Math.Min((int)wParam, t.TextLength);
+					t.Select(start, Math.Min((int)lParam, t.TextLength) - start);
+				}
+				else if (t != null && msg == 183)
+					t.ScrollToCaret();
 				return IntPtr.Zero;
 			}
 			internal static IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam)
 			{
+				TextBoxBase t = Control.FromHandle(hWnd) as TextBoxBase;
+				if (t != null && msg == 194)
+					t.SelectedText = lParam;
 				return IntPtr.Zero;
 			}
 			internal static IntPtr CreateCompatibleDC(IntPtr hdc)

@@ -216,4 +216,17 @@ public class LifecycleTests
 			Assert.True(htn.HtsInViewMode());
 		}, Ui.Box("Viewer Mode", "No"), Ui.Box("Viewer Mode", "Yes"));
 	}
+
+	[Fact]
+	public void DebugOutputToViewer()
+	{
+		Ui.Run(() => {
+			var v = new DBWin();
+			v.Show();
+			Assert.True(Htn.StcPrintf("a", 1, null));
+			Assert.True(Ui.NewHtn().OurPrintf("b", 2));
+			Assert.Equal(new[] { "a 1 null object", "b 2", "" }, v.Box.Lines);
+			v.Close();
+		});
+	}
 }
