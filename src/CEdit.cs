@@ -222,7 +222,7 @@ namespace CalvoTia.HT
 				// C:\docs\long_.
 				e.DefBasePictFile = e.FileName;
 				for(i=e.DefBasePictFile.Length-1; i>=0; i--){
-					if(e.DefBasePictFile[i]=='\\' || e.DefBasePictFile[i]==':') break;
+					if(e.DefBasePictFile[i]=='\\' || e.DefBasePictFile[i]=='/' || e.DefBasePictFile[i]==':') break;
 					if(e.DefBasePictFile[i]=='.')
 						e.DefBasePictFile=e.DefBasePictFile.Substring(0, i);
 				}
@@ -362,6 +362,8 @@ namespace CalvoTia.HT
 					align = 12;
 			}
 			preHdr |= e.HtsFont[align].style;
+			// Text in the font of the heading or pre type it leaves takes the new type's font.
+			int PreFont = (align>=1 && align<=7) || align==12 ? align : -1;
 
 
 
@@ -389,6 +391,7 @@ namespace CalvoTia.HT
 			// aux id and face name are dropped so that the style decides them.
 			StyleFont=!(align<1 || align>7) || align == 12;
 			newHdr |= e.HtsFont[align].style;
+			int NewFont = align;
 
 			numchs=tern.TerGetLine(line, out text, out font);
 
@@ -421,6 +424,9 @@ namespace CalvoTia.HT
 						continue;
 
 				flags = 0;
+				bool InPreFont = bbr<60 && bbr%20 == PreFont;
+				if(InPreFont)
+					align = NewFont;
 
 				if(!IsSameColor(e.HtsFont[align].TextColor,CLR_BLACK))
 					new_c1=e.HtsFont[align].TextColor;
@@ -443,17 +449,17 @@ namespace CalvoTia.HT
 					flags = PictFlags;
 					hc.ResetUintFlag(ref flags,f2);
 					flags |= newHdr;
-					if(!StyleFont)
+					if(!StyleFont && !InPreFont)
 						align = f;
 				}
 
-				if(StyleFont)
+				if(StyleFont || InPreFont)
 					AuxId = FontSize = 0;
 				int ifnt = bbr<20 ? 0 : 1;
 				font[ch]=RetrieveFont(align,flags,new_c1,new_c2,
 						ifnt !=0,
 						AuxId, FontSize,
-						StyleFont? null : fn,
+						StyleFont || InPreFont? null : fn,
 						e.DocWinCharSet, 0);
 			}
 			tern.TerSetLine(line, text, font);
@@ -516,7 +522,8 @@ namespace CalvoTia.HT
 
 				size = HtsGetFontSize(out relative);
 
-				e.DlgInt1 = size;
+				// A relative size is reported as BaseFontSize + n; the dialog shows n.
+				e.DlgInt1 = relative ? size - e.BaseFontSize : size;
 				e.DlgInt2 = relative ? 1: 0;
 
 				if(!CallDialogBox(new htsdlg_font_size(e)))
@@ -913,9 +920,9 @@ namespace CalvoTia.HT
 				int i;
 				filename=BasePictFile;
 				// This strips the extension from the last path segment only. The scan stops at the
-				// first '\' or ':' found from the end.
+				// first '\', '/' or ':' found from the end.
 				for(i=filename.Length-1; i>=0; i--){
-					if(filename[i]=='\\' || filename[i]==':') break;
+					if(filename[i]=='\\' || filename[i]=='/' || filename[i]==':') break;
 					if(filename[i]=='.')
 						filename=filename.Substring(0, i);
 				}
@@ -1385,6 +1392,7 @@ namespace CalvoTia.HT
 					e.TempString+='"';
 					e.TempString+=nString;
 					e.TempString+='"';
+					pict_inserted=true;
 				}
 				if(tString.Length>0){
 					if(pict_inserted)
@@ -1427,7 +1435,7 @@ namespace CalvoTia.HT
 
 			e.TempString = link.code;
 			// If there is no HREF attribute and the code is not empty, the event is ignored.
-			if(!ExtractHtmlAttrib(e.TempString, "HREF", out link.code) && link.code.Length>0)
+			if(!ExtractHtmlAttrib(e.TempString, "HREF", out link.code) && e.TempString.Length>0)
 				return;
 
 			if(!ExtractHtmlAttrib(e.TempString, "target", out target))
@@ -1578,6 +1586,7 @@ namespace CalvoTia.HT
 					continue;
 
 				if(GetFlagMisc(para_id)==3) continue;
+				int OldPfmtLineType=para_id;
 
 				SetFlagHdr(ref para_id,0);
 				SetFlagListType(ref para_id,0);
@@ -1597,7 +1606,7 @@ namespace CalvoTia.HT
 							FirstIndent,TabId,StyleId,para_id,Shading,
 							pflags,SpaceBefore,SpaceAfter,SpaceBetween,ParaFlags);
 				tern.TerSetParaId(row,row, NewStyleId);
-
+				UpdateLineFont(row, OldPfmtLineType, para_id);
 
 			}
 
@@ -2453,6 +2462,8 @@ namespace CalvoTia.HT
 			if(NewForm){
 				if(e.TotalForms >= 100)
 					return -1;
+				if(e.TotalForms>=e.MaxForms )
+					ExpandForms();
 				id=e.TotalForms;
 				e.TotalForms++;
 			}

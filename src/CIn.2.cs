@@ -680,7 +680,7 @@ using Intn = System.Int32;
                 remote = e.HtsIsHttpFile(inFile);
                 if (remote) {
                     if (e.ProjectDir.Length > 0)
-                        tmpFile = e.ProjectDir+"\\hts_";
+                        tmpFile = e.ProjectDir+Path.DirectorySeparatorChar+"hts_";
                     else
                         tmpFile = e.DefBasePictFile;
                     tmpFile = tmpFile + "TMP" + hashcode.ToString() + ".HTM";
@@ -691,7 +691,7 @@ using Intn = System.Int32;
                     remote = true;
                     MakeHttpPath(e.FileName, pInFile, out inFile);
                     if (e.ProjectDir.Length > 0)
-                        tmpFile = e.ProjectDir+"\\hts_";
+                        tmpFile = e.ProjectDir+Path.DirectorySeparatorChar+"hts_";
                     else
                         tmpFile = e.DefBasePictFile;
                     tmpFile = tmpFile + "TMP" + hashcode.ToString() + ".HTM";

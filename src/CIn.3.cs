@@ -619,7 +619,7 @@ namespace CalvoTia.HT
 							if ( html.InTable )
 								ParentTbl = GetTablePtr( html );
 							// TableLevel counts nesting from 0 at the outermost table. At
-							// HT_MAX_TABLE_LEVEL and beyond, the table is flagged as unsupported
+							// hc.MAX_TABLE_LEVELS and beyond, the table is flagged as unsupported
 							// and only its bgcolor is applied to the current cell.
 							if ( html.InTable ) html.TableLevel++;
 							else html.TableLevel = 0;
@@ -821,7 +821,7 @@ namespace CalvoTia.HT
 							tbl = GetTablePtr( html );
 							if ( html.GroupBegin )
 							{
-								// Column settings are limited to HT_MAX_COLS - 1 entries; extra
+								// Column settings are limited to hc.MAX_COLS - 1 entries; extra
 								// col tags are ignored.
 								if ( tbl.TotalGrpCols + 1 < hc.MAX_COLS )
 								{
@@ -1071,11 +1071,11 @@ namespace CalvoTia.HT
 						SetRuleParam( w, pw, ph, ref g.LeftIndent, ref g.RightIndent, ref g.FirstIndent, ref g.SpaceBefore, ref g.SpaceAfter, ref g.SpaceBetween, ref g.shading, ref g.ParaFlags );
 						SetFlagMisc( ref group[tempInt].AuxFlags, hc.PARA_HR );
 						g.ParaAux1Id = 0;
-						// ParaAux1Id packs the width in the low 16 bits (percent, or screen units
-						// for an absolute width) and the alignment in the bits from 16 up. Left
+						// ParaAux1Id packs the width in the low 16 bits (percent, or negated screen
+						// units for an absolute width) and the alignment in the bits from 16 up. Left
 						// alignment adds nothing.
 						if ( w >= 0 ) g.ParaAux1Id |= w;
-						else g.ParaAux1Id |= TwipsToScrX( w );
+						else g.ParaAux1Id |= TwipsToScrX( w ) & 0xFFFF;
 						if ( ph == (int)tc.PARA_CENTER || ph == (int)tc.PARA_RIGHT ) g.ParaAux1Id |= ph << 16;
 						html.OutBuf = html.OutBuf + e.ParaChar;
 						html.OutBufLen++;
@@ -1702,7 +1702,7 @@ namespace CalvoTia.HT
 							if ( iList == hc.PARA_LIST_OL )
 								if (ExtractHtmlAttrib(html.CtrlArgs, "start", out sign ) )
 									group[tempInt].ListStart = ToInt(sign);
-							// ListLevel is capped at HT_MAX_LIST_LEVEL. Only the first level of
+							// ListLevel is capped at hc.MAX_LIST_LEVELS. Only the first level of
 							// ordered and bullet lists creates a new editor list and override.
 							group[tempInt].ListLevel++;
 							if ( group[tempInt].ListLevel > hc.MAX_LIST_LEVELS )

@@ -465,7 +465,7 @@ namespace CalvoTia.HT
                     ptf.height = pCurFrameSet.height;
                     ListLen = strValue.Length;
                     // A trailing '%' marks a percentage and a trailing '*' marks a relative share.
-                    // The suffix is removed before ToInt, so "25%" is stored as 25 with HCF_SPCT
+                    // The suffix is removed before ToInt, so "25%" is stored as 25 with HFFLAG_PCT
                     // set.
                     if (ListLen > 0 && strValue[ListLen - 1] == '%') {
                         ptf.flags |= hc.HFFLAG_PCT;
@@ -532,7 +532,7 @@ namespace CalvoTia.HT
             if (!ExtractHtmlAttrib(html.CtrlArgs, "target", out strValue)) strValue = "";
             pCurFrame.target = strValue;
 
-            // HCF_RESIZE is set when "noresize" is present, and HCF_SCROLLING is set when
+            // HFFLAG_NORESIZE is set when "noresize" is present, and HFFLAG_NOSCROLL is set when
             // scrolling is "no" or "0". Other code reads these names with that meaning.
             if (ExtractHtmlAttrib(html.CtrlArgs, "noresize", out strValue))
                 pCurFrame.flags |= hc.HFFLAG_NORESIZE;
@@ -584,7 +584,7 @@ namespace CalvoTia.HT
                     }
                 }
 
-            // A set split by rows carries HCF_HORZ and stacks its children top to bottom, so
+            // A set split by rows carries HFFLAG_ROW and stacks its children top to bottom, so
             // heights are divided. A set split by columns divides widths instead.
             Vertical = True(FrameSet.flags & hc.HFFLAG_ROW);
             if (Vertical) cyTotal = FrameSet.height;

@@ -679,7 +679,7 @@ internal bool LocatePicture (ref string path)
  if (e.HtsIsHttpFile (path))
 	{
 	if (e.ProjectDir.Length > 0)
-   tmpFName = e.ProjectDir + "\\hts_";
+   tmpFName = e.ProjectDir + Path.DirectorySeparatorChar + "hts_";
   else
 			 tmpFName = e.DefBasePictFile;
 	tmpFName += "tmp";
@@ -706,7 +706,7 @@ internal bool LocatePicture (ref string path)
 		  {
 		  MakeHttpPath (e.FileName, path, out pictDir);
 		  if (e.ProjectDir.Length > 0)
-			    tmpFName = e.ProjectDir + "\\hts_";
+			    tmpFName = e.ProjectDir + Path.DirectorySeparatorChar + "hts_";
 		  else
 				  tmpFName = e.DefBasePictFile;
       tmpFName += "tmp";
@@ -722,7 +722,7 @@ internal bool LocatePicture (ref string path)
   tern.TerGetDir (path, out pictDir);
   if (pictDir.Length > 0)
 	  {
-	  bool full_path = false;
+	  bool full_path = Path.IsPathRooted(pictDir) && Path.DirectorySeparatorChar == '/';
 	  slen = pictDir.Length;
 	  for (i=slen-1; i>=0; i--)
 	   {
@@ -749,7 +749,7 @@ internal bool LocatePicture (ref string path)
 				if (path[0] == '\\')
 					path = e.ProjectDir + path;
 				else
-					path = e.ProjectDir + '\\' + path;
+					path = e.ProjectDir + Path.DirectorySeparatorChar + path;
 		}
 	  }
 

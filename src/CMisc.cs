@@ -303,12 +303,11 @@ namespace CalvoTia.HT
 
 			// Relative sizes shift the slot's point size by the table step between the requested
 			// size and the document base size. For example, base 3, size 5 and a 12 pt slot give
-			// 12 + FontSize[5] - FontSize[3]. Here the table is indexed by size, while the
-			// absolute branch uses size-1.
+			// 12 + FontSize[5-1] - FontSize[3-1]. Both branches index the table by size-1.
 			if (bBigFontSize || font < 1 || font > 7)
 				return hc.FontSize[size-1];
 			else
-				return PointSize + hc.FontSize[size] - hc.FontSize[e.BaseFontSize];
+				return PointSize + hc.FontSize[size-1] - hc.FontSize[e.BaseFontSize-1];
 
 			}
 		
@@ -830,7 +829,7 @@ namespace CalvoTia.HT
 			// path stays empty and means "use the project directory".
 			if (i > 0 && path[i-1] != '\\' && path[i-1] != '/'
 				&& path[i-1] != ':')
-				hc.DownloadDir += "\\";
+				hc.DownloadDir += Path.DirectorySeparatorChar;
            
            return true;
 			}
@@ -850,9 +849,11 @@ namespace CalvoTia.HT
 		
 		public bool HtsIsLocalFile (string path)
 			{
-            // A drive letter in position 2, or any backslash, counts as local. A plain file name
-            // or a forward-slash path does not.
+            // A drive letter in position 2, any backslash, or a rooted path where '/' is the
+            // separator counts as local. A plain file name does not.
             if (path.Length >= 2 && path[1] == ':')     // point to drive?
+                return true;
+            if (Path.IsPathRooted(path) && Path.DirectorySeparatorChar == '/')
                 return true;
 
 			int i, len = path.Length;
@@ -896,10 +897,10 @@ namespace CalvoTia.HT
 			j = path.Length;
 
 			i = j - 1;
-			// Splits after the last '\' or ':'; '/' is not a separator here. The directory keeps
+			// Splits after the last '\', '/' or ':'. The directory keeps
 			// its trailing separator, e.g. "c:\a\b.htm" gives "c:\a\" and "b.htm".
 			for (; i >= 0; i--)
-				if (path[i] == '\\' || path[i] == ':')
+				if (path[i] == '\\' || path[i] == '/' || path[i] == ':')
 					break;
 
 			if (i >= 0)
@@ -1151,7 +1152,7 @@ namespace CalvoTia.HT
 			j = path.Length;
 			i = j - 1;
 			for (; i >= 0; i--)
-				if (path[i] == '\\' || path[i] == ':')
+				if (path[i] == '\\' || path[i] == '/' || path[i] == ':')
 					break;
 
 			if (i >= 0)
@@ -1320,7 +1321,7 @@ namespace CalvoTia.HT
 
 				if (FrmPtr.IsFrameSet)
 					{
-					if (FrmPtr.htn.FrameSetReadOnly (FrmPtr, ReadOnly))
+					if (FrameSetReadOnly (FrmPtr, ReadOnly))
 						return true;
 					}
 				else
@@ -1727,7 +1728,7 @@ namespace CalvoTia.HT
 					break;
 				}
 
-			if (i == e.TotalTags)
+			if (i >= e.TotalTags)
 				return -1;
 
 			int1 = e.TagTbl[i].int1;

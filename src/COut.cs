@@ -138,13 +138,13 @@ public bool HtsSaveFromTer(bool ToFile,string OutFile,out string buf,string key)
         //Create unique basepictfile to identify images
         //example: HTS_c:\Temp\header (no filename extension)
         str=OutFile;
-        // The scan runs from the end and stops at the first '\\' or ':', so only an extension in
+        // The scan runs from the end and stops at the first '\\', '/' or ':', so only an extension in
         // the file name part is cut. Example: "c:\Temp\header.htm" gives "c:\Temp\header_", and
         // "c:\a.b\page" gives "c:\a.b\page_".
         CharCount=str.Length;
         for (line=CharCount-1; line>=0; line--)
             {
-            if (str[line]=='\\' || str[line]==':')
+            if (str[line]=='\\' || str[line]=='/' || str[line]==':')
                 break;
             if (str[line]=='.')
                 {
@@ -359,7 +359,7 @@ public bool HtsWrite(int output,string OutFile,out string HtmlText,bool WriteSel
         WriteHtmlTag(html,"head",true,true);
         WriteHtmlTag(html,"title",true,false);
         if (e.DocTitle.Length>0)
-            WriteHtmlText(html,e.DocTitle);
+            WriteHtmlText2(html,e.DocTitle,true);
         WriteHtmlTag(html,"title",false,true);
         WriteHtmlMeta(html);
         WriteHtmlTag(html,"head",false,true);
@@ -1190,6 +1190,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 if (!WriteHtmlHdr(html,PrevHdrLevel,CurHdrLevel,CurFld.ParaFlags,true))
                     return true;
                 HdrTagWritten=true;
+                ParaMarkProcessed=true;
                 html.TagFontId=CurHdrLevel;
                 }
 
@@ -1213,7 +1214,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 if (!WriteHtmlRuler(html,CurFld.ParaFlags,CurFld.ParaLeftIndent,CurFld.ParaRightIndent,CurFld.ParaSpaceBetween,CurFld.TerWinRect.Width,CurFld.pfmt))
                     return true;
                 ParaStart=false;
-                ParaMarkProcessed=true;
+                ParaMarkProcessed=false;
                 continue;
                 }
 
@@ -2875,17 +2876,17 @@ internal bool WriteHtmlPict(ClsHtmlOut html,int pict)
             return false;
         string PictFile="";
         tern.TerPictLinkName(pict,false,ref PictFile);
-        if (e.SrcTagDir.Length>0 && LinkName.IndexOf("\\")<0 && LinkName.IndexOf(":")<0)
-            LinkName=e.SrcTagDir+"\\"+LinkName;
+        if (e.SrcTagDir.Length>0 && LinkName.IndexOf("\\")<0 && LinkName.IndexOf("/")<0 && LinkName.IndexOf(":")<0)
+            LinkName=e.SrcTagDir+Path.DirectorySeparatorChar+LinkName;
         }
 
-    // HtsFlags bit 4 strips the folder up to the last '\\' or ':'. Example: "c:\img\p1.png" gives
+    // HtsFlags bit 4 strips the folder up to the last '\\', '/' or ':'. Example: "c:\img\p1.png" gives
     // "p1.png"; without a separator i ends at 0 and the name is kept.
     if (True(e.HtsFlags & 4))
         {
         //Remove the path
         for (i=LinkName.Length-1; i>=0; i--)
-            if (LinkName[i]=='\\' || LinkName[i]==':')
+            if (LinkName[i]=='\\' || LinkName[i]=='/' || LinkName[i]==':')
                 break;
         i++;
         }
@@ -3016,11 +3017,11 @@ internal bool WriteHtmlControl(ClsHtmlOut html,int CtlId,Control ctl)
 // Write the attributes of a button control
 internal bool WriteHtmlCtlButton(ClsHtmlOut html,hc.ClsField fld,string type)
 {
-    // Radio buttons write their stored value, submit and reset buttons their control text, and
-    // radio and check boxes the checked state of the control.
+    // Radio buttons write their stored value, check boxes theirs when they have one, submit and
+    // reset buttons their control text, and radio and check boxes the checked state of the control.
     if (!WriteHtmlAttrib(html,"type",type))
         return false;
-    if (fld.type==1 && !WriteHtmlAttrib(html,"value",fld.pData))
+    if ((fld.type==1 || (fld.type==5 && !String.IsNullOrEmpty(fld.pData))) && !WriteHtmlAttrib(html,"value",fld.pData))
         return false;
 
     if (fld.type==2 || fld.type==3)
@@ -4161,9 +4162,9 @@ internal bool WriteHtmlRuler(ClsHtmlOut html,int ParaFlags,int LeftIndent,int Ri
 
     FlushHtmlLine(html);
 
-    // The aux id holds the width in its low 16 bits and the alignment in its high 16 bits.
+    // The aux id holds the signed width in its low 16 bits and the alignment in its high 16 bits.
     aux=tern.TerGetParaAux1Id(CurPara);
-    width=aux & 0xFFFF;
+    width=(short)aux;
 
     // Bit 16 with no width writes a plain hr.
     if (True(ParaFlags & 16) && width==0)
