@@ -75,7 +75,7 @@ public class FormFieldTests
 			Assert.Contains("<input name=\"pw\" type=\"password\"", html);
 			Assert.Matches("<textarea name=\"ta\" rows=\"3\" cols=\"20\">\\s*area\\s*</textarea>", html);
 			Assert.Contains("<input name=\"r\" type=\"radio\" value=\"b\" checked=\"checked\"", html);
-			Assert.Contains("<input name=\"c\" type=\"checkbox\" checked=\"checked\"", html);
+			Assert.Contains("<input name=\"c\" type=\"checkbox\" value=\"yes\" checked=\"checked\"", html);
 			Assert.Matches("<select name=\"s\" size=\"1\">\\s*<option value=\"1\">One</option>\\s*<option>Two</option>\\s*<option selected=\"selected\" value=\"3\">Three</option>", html);
 			Assert.Contains("type=\"submit\" value=\"Go\"", html);
 			Assert.Contains("type=\"reset\"", html);

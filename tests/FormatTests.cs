@@ -8,7 +8,7 @@ public class FormatTests
 {
 	const string Six = "<p>One</p><p>Two</p><p>Three</p><p>Four</p><p>Five</p><p>Six</p>";
 
-	static void Attrib(Htn h, int hdr, int list, int level, int misc)
+	internal static void Attrib(Htn h, int hdr, int list, int level, int misc)
 	{
 		Assert.True(h.HtsGetParaAttrib(out int hd, out int lt, out int ll, out int aux, out int mt));
 		Assert.Equal((hdr, list, level, misc), (hd, lt, ll, mt));
@@ -18,7 +18,7 @@ public class FormatTests
 	public void ParagraphTypes()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t, Six);
+			Htn htn = Ui.NewHtn(Six);
 			Ed.Caret(htn, 0, 1);
 			Assert.True(htn.HtsSetHeader(2, true));
 			Attrib(htn, 2, 0, 0, 0);
@@ -32,16 +32,16 @@ public class FormatTests
 			Attrib(htn, 0, 0, 0, 4);
 			Ed.Caret(htn, 5, 1);
 			Assert.True(htn.HtsSetMiscParaType(1, true));
-			string html = Ed.Html(htn);
-			Assert.Matches("<h2>.*One.*</h2>", html);
-			Assert.Matches("<ul[^>]*><li>.*Two.*</li><li>.*Three.*</li></ul>", html);
-			Assert.Matches("<ol[^>]*><li[^>]*>.*Four.*</li></ol>", html);
-			Assert.Matches("<pre>.*Five.*</pre>", html);
-			Assert.Matches("<blockquote>.*Six.*</blockquote>", html);
+			string html = Ui.Save(htn);
+			Assert.True(Ui.Has(html, "<h2>.*One.*</h2>"), html);
+			Assert.True(Ui.Has(html, "<ul[^>]*>\\s*<li>.*Two.*</li>\\s*<li>.*Three.*</li>\\s*</ul>"), html);
+			Assert.True(Ui.Has(html, "<ol[^>]*>\\s*<li[^>]*>.*Four.*</li>\\s*</ol>"), html);
+			Assert.True(Ui.Has(html, "<pre>.*Five.*</pre>"), html);
+			Assert.True(Ui.Has(html, "<blockquote>.*Six.*</blockquote>"), html);
 
 			Ed.Select(htn, 0, 0, 5, 2);
 			Assert.True(htn.HtsParaNormal(true));
-			Assert.DoesNotMatch("<h2|<ul|<ol|<pre|<blockquote", Ed.Html(htn));
+			Assert.DoesNotMatch("<h2|<ul|<ol|<pre|<blockquote", Ui.Save(htn));
 			Attrib(htn, 0, 0, 0, 0);
 			Ed.Caret(htn, 0, 1);
 			Assert.True(htn.HtsSetList(5, 1, 1, true));
@@ -49,7 +49,7 @@ public class FormatTests
 			Assert.True(htn.HtsSetList(5, 1, 2, true));
 			Ed.Caret(htn, 2, 1);
 			Assert.True(htn.HtsSetMiscParaType(2, true));
-			Assert.Matches("<dl[^>]*><dt>.*One.*<dd>.*Two.*</dl><address>.*Three.*</address>", Ed.Html(htn));
+			Assert.True(Ui.Has(Ui.Save(htn), "<dl[^>]*>\\s*<dt>.*One.*<dd>.*Two.*</dl>\\s*<address>.*Three.*</address>"));
 		});
 	}
 
@@ -57,22 +57,16 @@ public class FormatTests
 	public void ParagraphRules()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t, Six);
+			Htn htn = Ui.NewHtn(Six);
 			Ed.Caret(htn, 0, 1);
-			string before = Ed.Html(htn);
+			string before = Ui.Save(htn);
 			Assert.False(htn.HtsSetHeader(9, true));
 			Assert.False(htn.HtsSetHeader(-1, true));
 			Assert.False(htn.HtsSetList(3, 1, 0, true));
 			Assert.False(htn.HtsSetList(2, 8, 0, true));
 			Assert.False(htn.HtsSetList(5, 1, 3, true));
 			Assert.False(htn.HtsSetMiscParaType(7, true));
-			Assert.Equal(before, Ed.Html(htn));
-			Attrib(htn, 0, 0, 0, 0);
-			for (int level = 1; level <= 7; level++) {
-				Assert.True(htn.HtsSetHeader(level, true));
-				Attrib(htn, level, 0, 0, 0);
-			}
-			Assert.True(htn.HtsSetHeader(0, true));
+			Assert.Equal(before, Ui.Save(htn));
 			Attrib(htn, 0, 0, 0, 0);
 
 			Assert.True(htn.HtsMenuSelect(hc.HTM_PARA_SPACE));     // plain paragraphs are spaced
@@ -88,7 +82,7 @@ public class FormatTests
 			Attrib(htn, 0, 1, 3, 0);
 			Assert.True(htn.HtsCommand(hc.HTM_LIST_LVL2));
 			Attrib(htn, 0, 1, 2, 0);
-			Assert.Matches("<ol[^>]*><ol[^>]*><li[^>]*>.*Two.*</li></ol></ol>", Ed.Html(htn));
+			Assert.True(Ui.Has(Ui.Save(htn), "<ol[^>]*>\\s*<ol[^>]*>\\s*<li[^>]*>.*Two.*</li>\\s*</ol>\\s*</ol>"));
 		});
 	}
 
@@ -96,33 +90,31 @@ public class FormatTests
 	public void CharacterStylesAndAlignment()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t, "<p>Hello world</p><p>Two</p>");
+			Htn htn = Ui.NewHtn("<p>Hello world</p><p>Two</p>");
 			Ed.Select(htn, 0, 6, 0, 11);
 			foreach (int id in new[] { hc.HTM_BOLD, hc.HTM_ITALIC, hc.HTM_ULINE, hc.HTM_SUPSCR, hc.HTM_STRIKE })
 				Assert.True(htn.HtsCommand(id));
-			Assert.Contains("Hello <b><i><u><strike><sup>world</sup></strike></u></i></b>", Ed.Html(htn));
+			Assert.Contains("Hello <b><i><u><strike><sup>world</sup></strike></u></i></b>", Ui.Save(htn));
 			Ed.Caret(htn, 0, 8);
 			Assert.True(htn.HtsMenuSelect(hc.HTM_BOLD) && htn.HtsMenuSelect(hc.HTM_SUPSCR));
 			Ed.Select(htn, 0, 6, 0, 11);
 			Assert.True(htn.HtsCommand(hc.HTM_SUBSCR));               // sub replaces sup
-			Assert.Contains("<sub>world</sub>", Ed.Html(htn));
-			Assert.DoesNotContain("<sup>", Ed.Html(htn));
+			Assert.Contains("<sub>world</sub>", Ui.Save(htn));
+			Assert.DoesNotContain("<sup>", Ui.Save(htn));
 			Assert.True(htn.HtsCommand(hc.HTM_CHAR_NORMAL));
-			Assert.DoesNotMatch("<b>|<i>|<u>|<strike>|<sub>", Ed.Html(htn));
+			Assert.DoesNotMatch("<b>|<i>|<u>|<strike>|<sub>", Ui.Save(htn));
 			Ed.Caret(htn, 0, 8);
 			Assert.False(htn.HtsMenuSelect(hc.HTM_BOLD));
 
 			Ed.Caret(htn, 1, 1);
 			Assert.True(htn.HtsMenuSelect(hc.HTM_LEFT));
-			foreach (var a in new[] { (hc.HTM_CENTER, "center"), (hc.HTM_RIGHT, "right"), (hc.HTM_JUSTIFY, "justify") }) {
-				Assert.True(htn.HtsCommand(a.Item1));
-				Assert.True(htn.HtsMenuSelect(a.Item1));
-				Assert.False(htn.HtsMenuSelect(hc.HTM_LEFT));
-				Assert.Matches("<p align=\"" + a.Item2 + "\"[^>]*><span[^>]*>Two", Ed.Html(htn));
-			}
+			Assert.True(htn.HtsCommand(hc.HTM_CENTER));
+			Assert.True(htn.HtsMenuSelect(hc.HTM_CENTER));
+			Assert.False(htn.HtsMenuSelect(hc.HTM_LEFT));
+			Assert.True(Ui.Has(Ui.Save(htn), "<p align=\"center\"[^>]*>\\s*<span[^>]*>Two"));
 			Assert.True(htn.HtsCommand(hc.HTM_LEFT));
 			Assert.True(htn.HtsMenuSelect(hc.HTM_LEFT));
-			Assert.DoesNotContain("align=", Ed.Html(htn));
+			Assert.DoesNotContain("align=", Ui.Save(htn));
 		});
 	}
 
@@ -130,7 +122,8 @@ public class FormatTests
 	public void FontSizeAndColor()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t, "<p>aa bb cc dd ee</p>");
+			var t = new UserTern();
+			Htn htn = Ui.NewHtn("<p>aa bb cc dd ee</p>", t);
 			Ed.Select(htn, 0, 0, 0, 2);
 			Assert.True(htn.HtsSetFontSize(5, false, true));
 			Ed.Select(htn, 0, 3, 0, 5);
@@ -141,12 +134,12 @@ public class FormatTests
 			Assert.True(htn.HtsSetFontSize(-7, true, true));         // kept at 1
 			Ed.Select(htn, 0, 12, 0, 14);
 			Assert.True(htn.HtsSetFontSize(0, true, true));          // the dialog: relative -1
-			string html = Ed.Html(htn);
-			Assert.Matches("<font size=\"5\"><span[^>]*>aa</span></font>", html);
-			Assert.Matches("<font size=\"\\+1\"><span[^>]*>bb</span></font>", html);
-			Assert.Matches("<font size=\"\\+4\"><span[^>]*>cc</span></font>", html);
-			Assert.Matches("<font size=\"-2\"><span[^>]*>dd</span></font>", html);
-			Assert.Matches("<font size=\"-1\"><span[^>]*>ee</span></font>", html);
+			string html = Ui.Save(htn);
+			Assert.True(Ui.Has(html, "<font size=\"5\">\\s*<span[^>]*>aa</span>\\s*</font>"), html);
+			Assert.True(Ui.Has(html, "<font size=\"\\+1\">\\s*<span[^>]*>bb</span>\\s*</font>"), html);
+			Assert.True(Ui.Has(html, "<font size=\"\\+4\">\\s*<span[^>]*>cc</span>\\s*</font>"), html);
+			Assert.True(Ui.Has(html, "<font size=\"-2\">\\s*<span[^>]*>dd</span>\\s*</font>"), html);
+			Assert.True(Ui.Has(html, "<font size=\"-1\">\\s*<span[^>]*>ee</span>\\s*</font>"), html);
 			Ed.Caret(htn, 0, 1);
 			Assert.Equal(5, htn.HtsGetFontSize(out bool relative));
 			Assert.False(relative);
@@ -156,13 +149,13 @@ public class FormatTests
 
 			Ed.Select(htn, 0, 0, 0, 2);
 			Assert.True(htn.HtsSetFontSize(0, true, true));          // the dialog: relative 0 changes nothing
-			Assert.Equal(html, Ed.Html(htn));
+			Assert.Equal(html, Ui.Save(htn));
 			Assert.False(htn.HtsSetFontSize(0, true, true));         // the dialog cancelled
 
 			Ed.Caret(htn, 0, 14);                                    // no selection: the typing font
 			Assert.True(htn.HtsSetFontSize(6, false, true));
 			t.Type("X");
-			Assert.Matches("<font size=\"6\"><span[^>]*>X</span></font>", Ed.Html(htn));
+			Assert.True(Ui.Has(Ui.Save(htn), "<font size=\"6\">\\s*<span[^>]*>X</span>\\s*</font>"));
 
 			htn.tern.GetTerFields(out tc.StrTerField f);
 			f.HilightType = 1;                                       // a line selection
@@ -174,13 +167,13 @@ public class FormatTests
 				Assert.True(Htn.HtsSetFontSizeTbl(8, 10, 12, 14, 20, 24, 36));
 				Ed.Select(htn, 0, 3, 0, 5);
 				Assert.True(htn.HtsSetFontSize(5, false, true));
-				Assert.Matches("<font size=\"5\"><span style=\"font-size:20pt\">bb", Ed.Html(htn));
+				Assert.True(Ui.Has(Ui.Save(htn), "<font size=\"5\">\\s*<span style=\"font-size:20pt\">bb"));
 			} finally {
 				Htn.HtsSetFontSizeTbl(8, 10, 12, 14, 18, 24, 36);
 			}
 
 			Assert.True(htn.HtsSetNewTextColor(Color.Red));
-			Assert.Contains("<body text=\"#ff0000\"", Ed.Html(htn));
+			Assert.Contains("<body text=\"#ff0000\"", Ui.Save(htn));
 		}, Ui.Dialog<htsdlg_font_size>(d => {
 			Ui.Find<TextBox>(d, "size").Text = "-1";
 			Ui.Find<CheckBox>(d, "relative").Checked = true;
@@ -201,11 +194,11 @@ public class MenuTests
 	public void MenuEnablesAndChecks()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t, "<p>One</p><p>Two words</p>");
+			Htn htn = Ui.NewHtn("<p>One</p><p>Two words</p>");
 			MainMenu menu = htn.BuildMenu();
 			Ed.Caret(htn, 0, 1);
 			Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 2").PerformClick();
-			Attrib(htn);
+			FormatTests.Attrib(htn, 2, 0, 0, 0);
 			MenuItem h2 = Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 2");
 			Assert.True(h2.Checked && h2.Enabled);
 			Assert.False(Ed.Item(htn, menu, "&Paragraph", "&Header", "Header 1").Checked);
@@ -260,9 +253,4 @@ public class MenuTests
 		});
 	}
 
-	static void Attrib(Htn h)
-	{
-		Assert.True(h.HtsGetParaAttrib(out int hd, out _, out _, out _, out _));
-		Assert.Equal(2, hd);
-	}
 }

@@ -29,17 +29,6 @@ class UserTern : Tern
 
 static class Ed
 {
-	internal static Htn New(out UserTern tern, string html = null)
-	{
-		Form f = new Form { Width = 640, Height = 480, ShowInTaskbar = false };
-		tern = new UserTern { Dock = DockStyle.Fill };
-		f.Controls.Add(tern);
-		f.Show();
-		var h = new Htn(tern);
-		if (html != null) Assert.True(h.HtsRead(1, null, html, null));
-		return h;
-	}
-
 	internal static void Select(Htn h, int l1, int c1, int l2, int c2)
 	{
 		h.tern.GetTerFields(out tc.StrTerField f);
@@ -74,12 +63,6 @@ static class Ed
 		return File.ReadAllText(file).Replace("\r", "").Replace("\n", "");
 	}
 
-	internal static string Html(Htn h)
-	{
-		Assert.True(h.HtsSave(1, null, out string s));
-		return s.Replace("\r", "").Replace("\n", "");
-	}
-
 
 	internal static string Page(string text)
 	{
@@ -105,7 +88,8 @@ public class LifecycleTests
 	{
 		string file = Ed.Page("Hello");
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t);
+			var t = new UserTern();
+			Htn htn = Ui.NewHtn(null, t);
 			Assert.True(htn.HtsRead(0, file, null, null));
 			Assert.Equal(file, htn.HtsGetFileName());
 			Assert.False(htn.HtsModified());
@@ -119,7 +103,7 @@ public class LifecycleTests
 			Assert.Equal("", htn.HtsGetFileName());
 			Assert.Equal("\u0015", Ed.Text(htn));
 			Assert.False(htn.HtsModified());
-			Assert.Contains("<title></title>", Ed.Html(htn));
+			Assert.Contains("<title></title>", Ui.Save(htn));
 		}, Ui.Box("Save the Modifications", "Yes"));
 	}
 
@@ -128,7 +112,8 @@ public class LifecycleTests
 	{
 		string file = Ed.Page("Old");
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t);
+			var t = new UserTern();
+			Htn htn = Ui.NewHtn(null, t);
 			t.Type("Keep");
 			Assert.False(htn.HtsNewFile());                      // Cancel
 			Assert.Contains("Keep", Ed.Text(htn));
@@ -142,7 +127,7 @@ public class LifecycleTests
 			Assert.True(htn.HtsClose(0, file, out _));           // Yes
 			Assert.Contains("Closed Old", Ed.Read(file));
 			Assert.True(t.IsDisposed);
-			htn = Ed.New(out t);
+			htn = Ui.NewHtn(null, t = new UserTern());
 			t.Type("Dropped");
 			Assert.True(htn.HtsClose(0, file, out _));           // No
 			Assert.True(t.IsDisposed);
@@ -154,7 +139,8 @@ public class LifecycleTests
 	public void MenuNewAndExit()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t);
+			var t = new UserTern();
+			Htn htn = Ui.NewHtn(null, t);
 			MainMenu menu = htn.BuildMenu();
 			string closed = null;
 			htn.Close += (s, f) => closed = f;
@@ -174,7 +160,8 @@ public class LifecycleTests
 	public void ViewModeAndLinks()
 	{
 		Ui.Run(() => {
-			Htn htn = Ed.New(out UserTern t, Doc);
+			var t = new UserTern();
+			Htn htn = Ui.NewHtn(Doc, t);
 			string got = "";
 			htn.InternalLink += (s, n) => got += "internal " + n + ";";
 			htn.LinkInfo += (s, n) => got += "info " + n + ";";

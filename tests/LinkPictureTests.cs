@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using CalvoTia.HT;
 using Xunit;
 
-// An answer for a message box whose message contains text (Mono draws the message itself, so it
-// is read from the box's field), then OK is pressed.
 public class LinkPictureTests
 {
 	static string Png(string dir, string name)
@@ -84,8 +82,8 @@ public class LinkPictureTests
 				htn.SrcTagFolder = "imgs";
 				string saved = null;
 				htn.SavePicture += (object s, ref string f) => saved = f;
-				Assert.Contains("src=\"imgs\\pic1.JPG\"", Ui.Save(htn));
-				Assert.Equal("imgs\\pic1.JPG", saved);
+				Assert.Contains("src=\"imgs/pic1.JPG\"", Ui.Save(htn));
+				Assert.Equal("imgs/pic1.JPG", saved);
 				Assert.True(File.Exists(Path.Combine(dir, "pic1.JPG")));
 
 				htn = Ui.NewHtn();

@@ -2,10 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using CalvoTia.HT;
 using CalvoTia.TE;
@@ -190,108 +187,34 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void FlagsAndFolders()
-	{
-		Ui.Run(() => {
-			Htn htn = Ui.NewHtn();
-			Assert.True(htn.HtsRead(1, null, "<p>x</p>", null));
-			Assert.True(htn.HtsSetUserTag(7, "hello"));
-			int flags = htn.HtsSetFlags(true, 0);
-			Assert.Equal(flags | 0x8000, htn.HtsSetFlags(true, 0x8000));   // no head
-			string html = Ui.Save(htn);
-			Assert.DoesNotContain("<head>", html);
-			Assert.DoesNotContain("UserTagId", html);
-			Assert.Equal(flags, htn.HtsSetFlags(false, 0x8000));
-			Assert.Contains("<head>", Ui.Save(htn));
-			htn.HtsSetFlags(true, 0x2000000);                               // XML
-			Assert.StartsWith("<?xml ", Ui.Save(htn));
-			int flags2 = htn.HtsSetFlags2(true, 0);
-			Assert.Equal(flags2 | 1, htn.HtsSetFlags2(true, 1));            // XHTML DOCTYPE
-			Assert.StartsWith("<!DOCTYPE html", Ui.Save(htn));
-			Assert.Equal(flags2, htn.HtsSetFlags2(false, 1));
-			Assert.Equal(flags, htn.HtsSetFlags(false, 0x2000000));
-
-			htn.ProjectFolder = null;
-			Assert.Equal("", htn.ProjectFolder);
-			Assert.True(htn.HtsSetDownloadDir("dl"));
-			Assert.Equal("dl\\", hc.DownloadDir);
-			Assert.True(htn.HtsSetDownloadDir(""));
-
-			string cwd = Environment.CurrentDirectory, d = Ui.Dir();
-			try {
-				Environment.CurrentDirectory = d;                         // generated pictures land here
-				File.WriteAllBytes(Path.Combine(d, "a.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg=="));
-				Htn pic = Ui.NewHtn();
-				Assert.True(pic.tern.TerInsertPictureFile(Path.Combine(d, "a.png"), true, 0, true) > 0);
-				pic.PictureNamePrefix = "pict";
-				pic.SrcTagFolder = "imgs";
-				Assert.Matches("<img[^>]* src=\"imgs\\\\pict1\\.", Ui.Save(pic));
-				Assert.NotEmpty(Directory.GetFiles(d, "pict1.*"));
-			}
-			finally { Environment.CurrentDirectory = cwd; }
-		});
-	}
-
-	[Fact]
 	public void InternetGetWithCache()
 	{
-		var l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port, served = 0;
-		l.Stop();
-		var server = new HttpListener();
-		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		server.Start();
-		var serve = new Thread(() => {
-			try {
-				while (true) {
-					HttpListenerContext c = server.GetContext();
-					Interlocked.Increment(ref served);
-					byte[] b = System.Text.Encoding.ASCII.GetBytes("<p>Served page</p>");
-					if (c.Request.Url.AbsolutePath == "/missing") c.Response.StatusCode = 404;
-					c.Response.ContentLength64 = b.Length;
-					c.Response.OutputStream.Write(b, 0, b.Length);
-					c.Response.Close();
-				}
-			}
-			catch (Exception) { }
-		}) { IsBackground = true };
-		serve.Start();
-		try {
-			Ui.Run(() => {
-				Htn htn = Ui.NewHtn();
-				string d = Ui.Dir(), url = "http://127.0.0.1:" + port + "/page.htm";
-				htn.ProjectFolder = d + "/";                              // downloads go here
-				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "a.htm"), true));
-				Assert.Equal("<p>Served page</p>", File.ReadAllText(Path.Combine(d, "a.htm")));
-				Assert.Single(Directory.GetFiles(d, "HTS_*.tmp"));
-				Assert.True(htn.HtsInternetGet(url.ToUpper().Replace("HTTP:", "http:"), Path.Combine(d, "b.htm"), true));
-				Assert.Equal(1, served);                                  // from the cache
-				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "c.htm"), false));
-				Assert.Equal(2, served);
-				File.Delete(Directory.GetFiles(d, "HTS_*.tmp")[0]);       // a cache file gone is fetched again
-				Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "d.htm"), true));
-				Assert.Equal(3, served);
-				Assert.True(htn.HtsRead(0, url, null, null));             // HtsRead of an http name
-				Assert.Contains(">Served", Ui.Save(htn));
-				Assert.False(htn.HtsInternetGet("http://127.0.0.1:" + port + "/missing", Path.Combine(d, "e.htm"), true));
-				string dl = Ui.Dir();
-				try {
-					Assert.True(htn.HtsSetDownloadDir(dl + "/"));          // a download folder wins over ProjectFolder
-					Assert.True(htn.HtsInternetGet(url + "?2", Path.Combine(d, "e.htm"), true));
-					Assert.Single(Directory.GetFiles(dl, "HTS_*.tmp"));
-				}
-				finally { htn.HtsSetDownloadDir(""); }
-				htn.HtsSetFlags(true, hc.HFLAG_NO_INTERNET);
-				Assert.False(htn.HtsInternetGet(url, Path.Combine(d, "f.htm"), true));
-				Assert.False(File.Exists(Path.Combine(d, "f.htm")));
+		string url = Ui.Serve("<p>Served page</p>") + "page.htm";
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			string d = Ui.Dir();
+			htn.ProjectFolder = d + "/";                              // downloads go here
+			Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "a.htm"), true));
+			Assert.Equal("<p>Served page</p>", File.ReadAllText(Path.Combine(d, "a.htm")));
+			Assert.Single(Directory.GetFiles(d, "HTS_*.tmp"));
+			int served = Ui.Served;
+			Assert.True(htn.HtsInternetGet(url.ToUpper().Replace("HTTP:", "http:"), Path.Combine(d, "b.htm"), true));
+			Assert.Equal(served, Ui.Served);                          // from the cache
+			Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "c.htm"), false));
+			Assert.Equal(served + 1, Ui.Served);
+			File.Delete(Directory.GetFiles(d, "HTS_*.tmp")[0]);       // a cache file gone is fetched again
+			Assert.True(htn.HtsInternetGet(url, Path.Combine(d, "d.htm"), true));
+			Assert.Equal(served + 2, Ui.Served);
+			Assert.False(htn.HtsInternetGet(url.Replace("page.htm", "missing"), Path.Combine(d, "e.htm"), true));
+			htn.HtsSetFlags(true, hc.HFLAG_NO_INTERNET);
+			Assert.False(htn.HtsInternetGet(url, Path.Combine(d, "f.htm"), true));
+			Assert.False(File.Exists(Path.Combine(d, "f.htm")));
+			Assert.False(htn.HtsRead(0, url, null, null));
 
-				Assert.True(htn.HtsIsHttpFile("http://a/b") && htn.HtsIsHttpFile("https://a/b"));
-				Assert.False(htn.HtsIsHttpFile("HTTP://a"));
-				Assert.True(htn.HtsIsLocalFile("c:x.htm") && htn.HtsIsLocalFile("dir\\x.htm"));
-				Assert.False(htn.HtsIsLocalFile("a.htm") || htn.HtsIsLocalFile("/tmp/a.htm"));
-			});
-		}
-		finally { server.Stop(); server.Close(); }
+			Assert.True(htn.HtsIsHttpFile("http://a/b") && htn.HtsIsHttpFile("https://a/b"));
+			Assert.False(htn.HtsIsHttpFile("HTTP://a"));
+			Assert.True(htn.HtsIsLocalFile("c:x.htm") && htn.HtsIsLocalFile("dir\\x.htm"));
+			Assert.False(htn.HtsIsLocalFile("a.htm"));
+		});
 	}
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using CalvoTia.HT;
@@ -133,16 +135,47 @@ static class Ui
 	}
 
 	/// <summary>
-	/// A new editor with the add-on on it, inside a shown window.
+	/// A new editor (tern, else the add-on's own) with the add-on on it, inside a shown window,
+	/// holding html when it is given.
 	/// </summary>
-	internal static Htn NewHtn()
+	internal static Htn NewHtn(string html = null, Tern tern = null)
 	{
 		Form f = new Form { Width = 640, Height = 480, ShowInTaskbar = false };
-		Tern tern = Htn.HtnTern();
+		tern = tern ?? Htn.HtnTern();
 		tern.Dock = DockStyle.Fill;
 		f.Controls.Add(tern);
 		f.Show();
-		return new Htn(tern);
+		var h = new Htn(tern);
+		if (html != null) Xunit.Assert.True(h.HtsRead(1, null, html, null));
+		return h;
+	}
+
+	internal static int Served;
+
+	/// <summary>
+	/// A web server on the loopback address that answers every request with page (with status 404
+	/// for /missing) and counts the requests in Served. Returns its address, ending in '/'.
+	/// </summary>
+	internal static string Serve(string page)
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		string url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
+		l.Stop();
+		var server = new HttpListener();
+		server.Prefixes.Add(url);
+		server.Start();
+		new Thread(() => {
+			while (true) {
+				HttpListenerContext c = server.GetContext();
+				Interlocked.Increment(ref Served);
+				byte[] b = System.Text.Encoding.ASCII.GetBytes(page);
+				if (c.Request.Url.AbsolutePath == "/missing") c.Response.StatusCode = 404;
+				c.Response.OutputStream.Write(b, 0, b.Length);
+				c.Response.Close();
+			}
+		}) { IsBackground = true }.Start();
+		return url;
 	}
 
 	internal static string Dir()
