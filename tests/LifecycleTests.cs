@@ -216,4 +216,16 @@ public class LifecycleTests
 			Assert.True(htn.HtsInViewMode());
 		}, Ui.Box("Viewer Mode", "No"), Ui.Box("Viewer Mode", "Yes"));
 	}
+
+	[Fact]
+	public void PositionNameMatchesTheWholeName()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn();
+			Assert.True(htn.HtsRead(1, null, "<p>top</p><p><a name=peak>Peak</a></p>", null));
+			Assert.False(htn.HtsPositionName("pea"));
+			Assert.True(htn.HtsPositionName("peak"));
+			Assert.Equal(1, Ed.Line(htn));
+		});
+	}
 }

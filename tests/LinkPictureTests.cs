@@ -128,6 +128,21 @@ public class LinkPictureTests
 	}
 
 	[Fact]
+	public void FailedReplacementKeepsThePicture()
+	{
+		Ui.Run(() => {
+			string dir = Ui.Dir(), png = Png(dir, "a.png");
+			int pict = 0;
+			Htn htn = Ui.NewHtn();
+			htn.PictId += (s, p) => pict = p;
+			Assert.True(htn.HtsRead(1, null, "<p><img src=\"" + png + "\"></p>", null));
+			Assert.False(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "missing.png")));
+			Assert.NotEqual(pict, htn.HtsInsertPicture(png, 0, false, false, true));
+			Assert.Equal(2, Ui.Save(htn).Split(new[] { "<img " }, 0).Length - 1);
+		});
+	}
+
+	[Fact]
 	public void PictureDialogAndMenu()
 	{
 		string png = null;

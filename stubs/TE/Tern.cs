@@ -419,7 +419,7 @@ namespace CalvoTia.TE
             switch (type)
             {
                 case 1: return LineFlags(line);
-                case 2: return 0;
+                case 2: return ParaOf(ln.Para).Flow == tc.FLOW_RIGHT ? 32 : 0;   // 32: the paragraph flows right to left
                 case 3: return ln.Chars.Length;
                 case 4: return 9999;                                   // no start-at override
                 case 5: { int f = BulletFont(ln.Para); return f >= 0 ? f : 9999; }

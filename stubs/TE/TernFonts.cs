@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace CalvoTia.TE
@@ -341,7 +342,7 @@ namespace CalvoTia.TE
             return true;
         }
 
-        /// <summary>Finds the next field whose code contains 'search' or 'replace'.</summary>
+        /// <summary>Finds the next field whose code contains 'search', or 'replace' followed by white space or the end.</summary>
         public bool TerFindHlinkField(string search, string replace, ref int line, ref int col)
         {
             for (int l = Math.Max(line, 0); l < lines.Count; l++)
@@ -353,7 +354,7 @@ namespace CalvoTia.TE
                     if (fr == null || fr.FieldId == 0 || string.IsNullOrEmpty(fr.FieldCode)) continue;
                     string code = fr.FieldCode.ToLowerInvariant();
                     if ((!string.IsNullOrEmpty(search) && code.Contains(search.ToLowerInvariant())) ||
-                        (!string.IsNullOrEmpty(replace) && code.Contains(replace.ToLowerInvariant())))
+                        (!string.IsNullOrEmpty(replace) && Regex.IsMatch(code, Regex.Escape(replace.ToLowerInvariant()) + @"(\s|$)")))
                     {
                         line = l; col = c;
                         return true;

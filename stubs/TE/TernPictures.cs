@@ -31,7 +31,7 @@ namespace CalvoTia.TE
             {
                 using (Image src = Image.FromFile(file)) img = new Bitmap(src);   // copy: the file stays free
             }
-            catch (Exception) { return 0; }
+            catch (Exception) { nextPictFont = -1; return 0; }   // a failed load replaces nothing
             var fr = new FontRec
             {
                 Style = 128, Image = img, SourceFile = file, Align = align,
