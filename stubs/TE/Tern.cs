@@ -34,16 +34,15 @@ namespace CalvoTia.TE
         int mouseX, mouseY;
 
         // document scalars
-        bool modified, readOnly, htmlAutoSpacing;
+        bool modified, readOnly;
         int flags1, flags3, flags4, flags6;
         int zoom = 100, outputFormat;
         Color linkColor = Color.Blue;
         int linkStyle = 1;
         bool showParaMark, showHiddenText, previewOn;
         Color pageBkColor = Color.White, defTextColor = Color.Black;
-        int bkPictId, bkPictType;
+        int bkPictId;
         string docName = "";
-        readonly Dictionary<int, string> docInfo = new Dictionary<int, string>();
         readonly List<int> requests = new List<int>();   // UI work asked of the editor (print, dialogs)
         int topLine;
 
@@ -684,9 +683,9 @@ namespace CalvoTia.TE
             return true;
         }
 
-        public bool TerSetHtmlAutoSpacing(bool on) { htmlAutoSpacing = on; return true; }
+        public bool TerSetHtmlAutoSpacing(bool on) { return true; }
 
-        public bool TerSetRtfDocInfo(int type, string text) { docInfo[type] = text ?? ""; return true; }
+        public bool TerSetRtfDocInfo(int type, string text) { return true; }
 
         public bool TerDocName(bool get, ref string name)
         {

@@ -12,7 +12,7 @@ namespace CalvoTia.TE
         internal class ParaRec
         {
             internal int LeftIndent, RightIndent, FirstIndent, TabId, StyleId, AuxId, Aux1Id, Shading, PFlags;
-            internal int SpaceBefore, SpaceAfter, SpaceBetween, Flags, BltId, Width, Height, Flow;
+            internal int SpaceBefore, SpaceAfter, SpaceBetween, Flags, BltId, Flow;
             internal Color BkColor = Color.White, BorderColor = Color.Black;
 
             internal ParaRec Copy() { return (ParaRec)MemberwiseClone(); }
@@ -23,7 +23,7 @@ namespace CalvoTia.TE
                     TabId == o.TabId && StyleId == o.StyleId && AuxId == o.AuxId && Aux1Id == o.Aux1Id &&
                     Shading == o.Shading && PFlags == o.PFlags && SpaceBefore == o.SpaceBefore &&
                     SpaceAfter == o.SpaceAfter && SpaceBetween == o.SpaceBetween && Flags == o.Flags &&
-                    BltId == o.BltId && Width == o.Width && Height == o.Height && Flow == o.Flow &&
+                    BltId == o.BltId && Flow == o.Flow &&
                     BkColor.ToArgb() == o.BkColor.ToArgb() && BorderColor.ToArgb() == o.BorderColor.ToArgb();
             }
         }
@@ -174,13 +174,7 @@ namespace CalvoTia.TE
 
         public bool TerSetNextParaAux1Id(int id) { nextParaAux1 = id; return true; }
 
-        public int TerSetParaIdWidthHeight(int ParaId, int width, int height)
-        {
-            ParaRec p = ParaOf(ParaId).Copy();
-            p.Width = width;
-            p.Height = height;
-            return AddPara(p, true);
-        }
+        public int TerSetParaIdWidthHeight(int ParaId, int width, int height) { return ParaId; }
 
         public int TerSetParaIdTextFlow(int ParaId, int flow)
         {

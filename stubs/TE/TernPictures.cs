@@ -146,7 +146,6 @@ namespace CalvoTia.TE
         {
             if (pict != 0 && PictOf(pict) == null) return false;
             bkPictId = pict;
-            bkPictType = type;
             if (repaint) Invalidate();
             return true;
         }

@@ -13,14 +13,14 @@ namespace CalvoTia.TE
         internal class CellRec
         {
             internal int Row, Prev, Next, Width, RowSpan = 1, ColSpan = 1, Flags, Just, Margin, Parent, Pct, Height;
-            internal int LeftW, RightW, TopW, BotW, PadL, PadR, PadT, PadB;
+            internal int LeftW, RightW, TopW, BotW;
             internal Color CLeft = tc.CLR_AUTO, CRight = tc.CLR_AUTO, CTop = tc.CLR_AUTO, CBot = tc.CLR_AUTO;
             internal Color BkColor = Color.White;
             internal Dictionary<int, int> Params = new Dictionary<int, int>();
         }
 
-        internal class RowRec { internal int First, Last, Height, Indent, Flags, Table; internal bool Keep; }
-        internal class TableRec { internal int Width, Spacing; }
+        internal class RowRec { internal int First, Last, Height, Indent, Flags, Table; }
+        internal class TableRec { internal int Width; }
 
         // index 0 unused: ids start at 1
         internal List<CellRec> cells = new List<CellRec> { null };
@@ -268,33 +268,18 @@ namespace CalvoTia.TE
             return true;
         }
 
-        public bool TerSetHtmlTblCellSpacing(int cell, int spacing)
-        {
-            TableRec t = TableOfCell(cell);
-            if (t == null) return false;
-            t.Spacing = spacing;
-            return true;
-        }
+        public bool TerSetHtmlTblCellSpacing(int cell, int spacing) { return true; }
 
-        public bool TerSetHtmlCellPadding(int cell, int top, int bottom)
-        {
-            return OnCell(cell, c => { c.PadT = top; c.PadB = bottom; });
-        }
+        public bool TerSetHtmlCellPadding(int cell, int top, int bottom) { return true; }
 
-        public bool TerSetHtmlCellPaddingH(int cell, int left, int right)
-        {
-            return OnCell(cell, c => { c.PadL = left; c.PadR = right; });
-        }
+        public bool TerSetHtmlCellPaddingH(int cell, int left, int right) { return true; }
 
         public bool TerSetHtmlCellHeight(int cell, int height)
         {
             return OnCell(cell, c => c.Height = height);
         }
 
-        public bool TerSetRowKeep(int cell, bool keep, bool repaint)
-        {
-            return OnCell(cell, c => rows[c.Row].Keep = keep);
-        }
+        public bool TerSetRowKeep(int cell, bool keep, bool repaint) { return true; }
 
         public bool TerSetRowFlags(int cell, int flags, int x, bool repaint)
         {
