@@ -117,6 +117,12 @@ public class FormFieldTests
 			Assert.Contains("<input name=\"q\" type=\"text\" size=\"20\" maxlength=\"40\" value=\"hi\"", html);
 			Assert.Contains("<input name=\"go\" type=\"submit\" value=\"Find\"", html);
 			Assert.Matches("<select name=\"s\" multiple=\"multiple\" size=\"3\">\\s*<option value=\"a\">A</option>\\s*<option value=\"c\">C</option>\\s*</select>", html);
+
+			Htn fresh = Ui.NewHtn();                                  // the first form of a document
+			Assert.True(fresh.HtsSetForm(true, true));
+			Assert.Equal(0, fresh.HtsEditFormId(true, 0, 0, "/contact", false));
+			Assert.True(fresh.HtsInsertTextField("n", 0, 20, 40, 1, "", true) > 0);
+			Assert.Contains("<form method=\"get\" action=\"/contact\">", Ui.Save(fresh));
 		}, Ui.Box("Must be positioned in a Form", "OK"));
 	}
 

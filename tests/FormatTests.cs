@@ -86,6 +86,20 @@ public class FormatTests
 		});
 	}
 
+	// A heading or pre paragraph made normal looks as one read as <p>; its own styles stay.
+	[Fact]
+	public void NormalTakesTheNormalFont()
+	{
+		Ui.Run(() => {
+			Htn htn = Ui.NewHtn("<h1>Bread <i>rye</i></h1><h6>Cheese</h6><pre>Walnuts</pre><h7>Olives</h7>");
+			Ed.Caret(htn, 3, 1);
+			Assert.True(htn.HtsSetHeader(0, true));
+			Ed.Select(htn, 0, 0, 2, 2);
+			Assert.True(htn.HtsParaNormal(true));
+			Assert.Equal(Ui.Save(Ui.NewHtn("<p>Bread <i>rye</i></p><p>Cheese</p><p>Walnuts</p><p>Olives</p>")), Ui.Save(htn));
+		});
+	}
+
 	[Fact]
 	public void CharacterStylesAndAlignment()
 	{
@@ -121,6 +135,7 @@ public class FormatTests
 	[Fact]
 	public void FontSizeAndColor()
 	{
+		string shown = null;
 		Ui.Run(() => {
 			var t = new UserTern();
 			Htn htn = Ui.NewHtn("<p>aa bb cc dd ee</p>", t);
@@ -149,6 +164,10 @@ public class FormatTests
 
 			Ed.Select(htn, 0, 0, 0, 2);
 			Assert.True(htn.HtsSetFontSize(0, true, true));          // the dialog: relative 0 changes nothing
+			Assert.Equal(html, Ui.Save(htn));
+			Ed.Select(htn, 0, 12, 0, 14);
+			Assert.True(htn.HtsSetFontSize(0, true, true));          // the dialog shows -1, OK unchanged
+			Assert.Equal("-1 True", shown);
 			Assert.Equal(html, Ui.Save(htn));
 			Assert.False(htn.HtsSetFontSize(0, true, true));         // the dialog cancelled
 
@@ -180,7 +199,7 @@ public class FormatTests
 		}), Ui.Dialog<htsdlg_font_size>(d => {
 			Ui.Find<TextBox>(d, "size").Text = "0";
 			Ui.Find<CheckBox>(d, "relative").Checked = true;
-		}), f => {
+		}), Ui.Dialog<htsdlg_font_size>(d => shown = Ui.Find<TextBox>(d, "size").Text + " " + Ui.Find<CheckBox>(d, "relative").Checked), f => {
 			if (!(f is htsdlg_font_size)) return false;
 			Ui.Click(f, "Cancel");
 			return true;

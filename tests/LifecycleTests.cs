@@ -96,14 +96,18 @@ public class LifecycleTests
 			Ed.Caret(htn, 0, 5);
 			t.Type(" world");
 			Assert.True(htn.HtsModified());
-			htn.HtsSetDocTitle("My page");
+			htn.HtsSetDocTitle("Caf\u00e9 & <b>");
 			Assert.True(htn.HtsNewFile());                       // Yes: saved, then cleared
 			Assert.Contains("Hello world", Ed.Read(file));
-			Assert.Contains("<title>My page</title>", Ed.Read(file));
+			Assert.Contains("<title>Caf&eacute; &amp; &lt;b&gt;</title>", Ed.Read(file));
 			Assert.Equal("", htn.HtsGetFileName());
 			Assert.Equal("\u0015", Ed.Text(htn));
 			Assert.False(htn.HtsModified());
 			Assert.Contains("<title></title>", Ui.Save(htn));
+			string title = null;
+			htn.FileTitle += (s, n) => title = n;
+			Assert.True(htn.HtsRead(0, file, null, null));
+			Assert.Equal("Caf\u00e9 & <b>", title);
 		}, Ui.Box("Save the Modifications", "Yes"));
 	}
 
@@ -154,7 +158,7 @@ public class LifecycleTests
 		}, Ui.Box("Save the Modifications", "No"));
 	}
 
-	const string Doc = "<p><a href=\"#s2\">go</a></p><p><a href=\"http://example.com/b.htm\" target=\"main\">out</a></p><p>mid</p><p><a name=\"s2\">S2</a></p><p>end</p>";
+	const string Doc = "<p><a href=\"#s2\">go</a></p><p><a href=\"http://example.com/b.htm\" target=\"main\">out</a></p><p>mid</p><p><a name=s2>S2</a></p><p>end</p>";
 
 	[Fact]
 	public void ViewModeAndLinks()
@@ -169,10 +173,12 @@ public class LifecycleTests
 			Assert.True(htn.HtsPositionName("s2"));
 			Assert.Equal(3, Ed.Line(htn));
 			Assert.False(htn.HtsPositionName("zz"));
+			Assert.False(htn.HtsPositionName("s"));              // not the start of a longer name
 			t.TerPosLineAtTop(0, true);                          // scrolled back up
 
 			t.ClickLine(0);                                      // "go", edit mode
 			t.ClickLine(1);                                     // "out"
+			t.ClickLine(3);                                     // an anchor without href: no event
 			Assert.Equal("info #s2;info http://example.com/b.htm;", got);
 
 			Ed.Caret(htn, 2, 0);

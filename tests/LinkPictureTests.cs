@@ -2,13 +2,14 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using CalvoTia.HT;
 using Xunit;
 
 public class LinkPictureTests
 {
-	static string Png(string dir, string name)
+	internal static string Png(string dir, string name)
 	{
 		string file = Path.Combine(dir, name);
 		using (var b = new Bitmap(20, 10)) {
@@ -33,6 +34,8 @@ public class LinkPictureTests
 			Assert.Equal("b.htm", href);
 			Assert.Equal("main", target);
 			Assert.Contains("href=\"b.htm\" target=\"main\"", Ui.Save(htn));
+			Assert.True(htn.HtsUpdateLinkEx(null, "start", "side", true));
+			Assert.Contains("<a name=\"start\" target=\"side\">", Ui.Save(htn));
 		});
 	}
 
@@ -119,6 +122,8 @@ public class LinkPictureTests
 			Assert.True(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "big.png")));
 			Assert.Contains("<img src=\"" + png + "\" width=\"30\" height=\"15\"", Ui.Save(htn));
 			Assert.False(htn.HtsSetPicture(pict, 0, Path.Combine(dir, "none.png")));
+			Assert.NotEqual(pict, htn.HtsInsertPicture(png, 0, false, false, true));   // a new picture
+			Assert.Equal(2, Regex.Matches(Ui.Save(htn), "<img ").Count);
 			Assert.False(htn.HtsSetPicture(999, 0, png));
 			Assert.Equal(0, htn.HtsInsertPicture(Path.Combine(dir, "none.png"), 0, false, false, true));
 			Assert.Equal(12, htn.LastError);

@@ -162,6 +162,7 @@ public class SettingsTests
 			i = htn.HtsGetTagData(5, 7, 0, out a, out b, out s, out name);
 			Assert.Equal("bye", s);
 			Assert.Equal(-1, htn.HtsGetTagData(5, 7, i + 1, out a, out b, out s, out name));
+			Assert.Equal(-1, htn.HtsGetTagData(5, 8, 99, out a, out b, out s, out name));   // past the tags in use
 			Assert.True(htn.HtsSetUserTag(7, ""));                    // deleted
 			Assert.False(htn.HtsGetUserTag(7, out s));
 			Assert.Equal("", s);

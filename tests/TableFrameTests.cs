@@ -148,10 +148,14 @@ public class TableFrameTests
 			Assert.DoesNotContain("Other page", Text(nav) + Text(htn));
 			Assert.True(htn.HtsGetTarget(out string t) && t == "");
 
-			htn.FrameSetReadOnly(htn.frame, true);
-			Assert.True(nav.tern.TerGetReadOnly() && main.tern.TerGetReadOnly());
-			htn.FrameSetReadOnly(htn.frame, false);
-			Assert.False(main.tern.TerGetReadOnly());
+			File.WriteAllText(Path.Combine(d, "n.htm"), "<frameset rows=\"60,*\"><frame src=\"nav.htm\"><frameset cols=\"30%,*\"><frame src=\"nav.htm\"><frame src=\"main.htm\"></frameset></frameset>");
+			Htn nest = Ui.NewHtn();
+			Assert.True(nest.HtsRead(0, Path.Combine(d, "n.htm"), null, null));
+			hc.ClsFrame inner = nest.frame.child[1];
+			Assert.True(nest.HtsSetReadOnly(true));                   // the nested set's frames too
+			Assert.True(nest.frame.child[0].htn.tern.TerGetReadOnly() && inner.child[0].htn.tern.TerGetReadOnly() && inner.child[1].htn.tern.TerGetReadOnly());
+			Assert.True(nest.HtsSetReadOnly(false));
+			Assert.False(inner.child[1].htn.tern.TerGetReadOnly());
 
 			main.tern.SetTerCursorPos(0, 0, false);
 			main.tern.TerInsertText("New ", 0, 0, true);
