@@ -178,7 +178,9 @@ public class LifecycleTests
 
 			t.ClickLine(0);                                      // "go", edit mode
 			t.ClickLine(1);                                     // "out"
-			t.ClickLine(3);                                     // an anchor without href: no event
+			Ed.Caret(htn, 2, 0);
+			Assert.True(htn.HtsInsertLink("Mark", null, "", "mark1", false, true));
+			t.ClickLine(2);                                     // an anchor without href: no event
 			Assert.Equal("info #s2;info http://example.com/b.htm;", got);
 
 			Ed.Caret(htn, 2, 0);

@@ -12,7 +12,7 @@ namespace CalvoTia.TE
     {
         internal class CellRec
         {
-            internal int Row, Prev, Next, Width, RowSpan = 1, ColSpan = 1, Flags, Just, Margin, Parent, Pct, Height;
+            internal int Row, Prev, Next, Width, RowSpan = 1, ColSpan = 1, Flags, Just, Margin, Parent, Pct;
             internal int LeftW, RightW, TopW, BotW;
             internal Color CLeft = tc.CLR_AUTO, CRight = tc.CLR_AUTO, CTop = tc.CLR_AUTO, CBot = tc.CLR_AUTO;
             internal Color BkColor = Color.White;
@@ -274,10 +274,7 @@ namespace CalvoTia.TE
 
         public bool TerSetHtmlCellPaddingH(int cell, int left, int right) { return true; }
 
-        public bool TerSetHtmlCellHeight(int cell, int height)
-        {
-            return OnCell(cell, c => c.Height = height);
-        }
+        public bool TerSetHtmlCellHeight(int cell, int height) { return true; }
 
         public bool TerSetRowKeep(int cell, bool keep, bool repaint) { return true; }
 
