@@ -188,10 +188,10 @@ namespace CalvoTia.HT
 			tern.Cursor = hold;
 			tern.TerSetModify(false);
 			e.InRtfToHtml = true;
-			e.HtsReformat();
+			bool reformatted = e.HtsReformat();
 			e.InRtfToHtml = false;
 
-			return true;
+			return reformatted;
 		}
 		/// <summary>
 		/// Rebuilds the window by writing the document to a file and reading it back. This applies
@@ -631,8 +631,11 @@ namespace CalvoTia.HT
 							last_col=f;
 						}
 
-						if(True(FormVal & 192))
+						// Picture fonts (flags 192) keep their size; as the typing font one ends the loop.
+						if(True(FormVal & 192)){
+							if(EffectiveRtf) break;
 							continue;
+						}
 
 						int paq_font_sz = LastFontPaqId;
 						// A relative change is applied to the current absolute size, or to
@@ -1547,7 +1550,7 @@ namespace CalvoTia.HT
 						String s = hc.LinkPath;
 
 						Htn.HtsSetTarget("");
-						if(IsSameFile(Htn.FileName, s.Substring(0,ci)))
+						if(IsSameFile(Htn.FileName, s.Substring(0,e.LinkBase.Length+ci)))
 							return Htn.edit.JumpLink(s, Htn.DefTarget);
 					}
 				}

@@ -557,8 +557,13 @@ namespace CalvoTia.HT
 			dlg.ShowColor	= true;			
 
 			if (DialogResult.Cancel == dlg.ShowDialog())
+				{
+				theFont.Dispose();
+				dlg.Dispose();
 				return false;
+				}
 
+			Font InitFont = theFont;
 			theFont = dlg.Font;
 			
 			// Point sizes are truncated to whole points, e.g. 10.5 becomes 10.
@@ -577,6 +582,8 @@ namespace CalvoTia.HT
 
 
 			theFont.Dispose();
+			InitFont.Dispose();
+			dlg.Dispose();
 
 			return true;
 			}
@@ -625,16 +632,16 @@ namespace CalvoTia.HT
 			path = FileBase;
 			
 			int i = path.Length - 1;
-			// Cuts FileBase at its last '/'. If that leaves only "http:/", the base was a bare
-			// host, so the whole base is kept. A path with no '/' after its first character
-			// becomes empty.
+			// Cuts FileBase at its last '/'. If that leaves only "http:/" or "https:/", the base
+			// was a bare host, so the whole base is kept. A path with no '/' after its first
+			// character becomes empty.
 			for (; i > 0; i--)
 				if (path[i] == '/')
 					break;
 
 			path = path.Substring (0, i);
 
-			if (string.Compare (path, "http:/", true) == 0)
+			if (string.Compare (path, "http:/", true) == 0 || string.Compare (path, "https:/", true) == 0)
 				path = FileBase;
 
 			path += "/";
@@ -687,13 +694,15 @@ namespace CalvoTia.HT
 					return false;
       
 				// A new entry is appended only after a successful download; a failure leaves the
-				// cache unchanged.
+				// cache unchanged. A forced download of a cached url takes the new file.
 				if (i == hc.TotalCache)
 					{
 					hc.TotalCache++;
 					hc.cache[i].url = url;
 					hc.cache[i].name = path;
 					}
+				else
+					hc.cache[i].name = path;
 				}
 
 

@@ -1,6 +1,7 @@
 using CalvoTia.TE;
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -256,12 +257,20 @@ public bool HtsWrite(int output,string OutFile,out string HtmlText,bool WriteSel
     e.DivForPara=false;
 
     if (!tern.GetTerFields(out TerFld))
+        {
+        if (oFile!=null)
+            oFile.Close();
         return(false);
+        }
 
     // The second call reads the last line; its LineLen is the end column for a full-document
     // write.
     if (!tern.GetTerFieldsAlt(out TerFld,TerFld.TotalLines-1))
+        {
+        if (oFile!=null)
+            oFile.Close();
         return(false);
+        }
 
     BeginLine=0;
     BeginCol=0;
@@ -423,9 +432,17 @@ public bool HtsWrite(int output,string OutFile,out string HtmlText,bool WriteSel
             }
 
         // A false return from WriteHtmlBodyText (a character that could not be written) ends the
-        // write at once. Its other failures return true, so the closing tags are still written.
+        // write at once, with the file closed and the cursor put back. Its other failures return
+        // true, so the closing tags are still written.
         if (ok && !WriteHtmlBodyText(html,BeginLine,EndLine,BeginCol,EndCol))
+            {
+            if (output==0)
+                oFile.Close();
+            if (TopWnd && OldCursor!=null)
+                tern.Cursor=OldCursor;
+            e.IgnoreActiveWnd=IgnoreActiveWnd;
             return false;
+            }
         }
 
     // The last partial line is flushed before the closing body and html tags.
@@ -1038,7 +1055,7 @@ private bool WriteHtmlBodyText(ClsHtmlOut html,int BeginLine,int EndLine,int Beg
                 {
                 //Write the hidden fields and end the form
                 for (i=0; i<e.TotalFields; i++)
-                    if (e.InField[i].FormId==CurFormNo && e.InField[i].type==6 && !WriteHtmlControl(html,-i,null))
+                    if (e.InField[i].FormId==CurFormNo && e.InField[i].type==6 && !WriteHtmlControl(html,-i-1,null))
                         return true;
                 FlushHtmlLine(html);
                 if (!WriteHtmlTag(html,"form",false,true))
@@ -2950,13 +2967,13 @@ internal bool WriteHtmlPict(ClsHtmlOut html,int pict)
 // Write a form control
 internal bool WriteHtmlControl(ClsHtmlOut html,int CtlId,Control ctl)
 {
-    // A negative CtlId is a field index; a non-negative one is a control id looked up in the field
-    // table. An unknown control is written only when it is a CheckBox, as a temporary field of
-    // type 5.
+    // A negative CtlId is minus one more than a field index (-1 is field 0); a non-negative one is
+    // a control id looked up in the field table. An unknown control is written only when it is a
+    // CheckBox, as a temporary field of type 5.
     hc.ClsField fld;
 
     if (CtlId<0)
-        fld=e.InField[-CtlId];
+        fld=e.InField[-CtlId-1];
     else  {
         int i;
         for (i=0; i<e.TotalFields; i++)
@@ -3093,7 +3110,8 @@ internal bool WriteHtmlCtlTextarea(ClsHtmlOut html,hc.ClsField fld)
     text=fld.ctl.Text;
     len=text.Length;
     // CR and LF are written as "&#13;" and "&#10;" so the line breaking of the output cannot alter
-    // the value. NoCrLfOnFlush keeps a flush inside them from adding a line end.
+    // the value. NoCrLfOnFlush keeps a flush inside them from adding a line end. '<', '>' and '&'
+    // are written as entities so the text cannot end the element.
     for (i=0; i<len; i++)
         {
         if (text[i]=='\r' || text[i]=='\n')
@@ -3104,6 +3122,11 @@ internal bool WriteHtmlCtlTextarea(ClsHtmlOut html,hc.ClsField fld)
             html.NoCrLfOnFlush=true;
             WriteHtmlText(html,str);
             html.NoCrLfOnFlush=false;
+            }
+        else if (text[i]=='<' || text[i]=='>' || text[i]=='&')
+            {
+            if (!PutHtmlXlateChar(html,text[i],'\0','\0',0,0,0))
+                return false;
             }
         else if (!PutHtmlChar(html,text[i]))
             return false;
@@ -3180,7 +3203,7 @@ internal bool WriteHtmlCtlSelect(ClsHtmlOut html,hc.ClsField fld)
             return false;
         if (!CloseHtmlTag(html,false))
             return false;
-        if (item[i].pText.Length>0 && !WriteHtmlText(html,item[i].pText))
+        if (item[i].pText.Length>0 && !WriteHtmlText2(html,item[i].pText,true))
             return false;
         WriteHtmlTag(html,"option",false,true);
         }
@@ -4016,7 +4039,7 @@ internal bool OpenHtmlPara(ClsHtmlOut html,ref StrTerField CurFld)
     html.ParaIsEmpty=true;
 
     plain=!True(flags & 2051) && CurFld.ParaLeftIndent==0 && CurFld.ParaRightIndent==0 && CurFld.ParaFirstIndent==0
-          && !IsSameColor(BkColor,tc.CLR_WHITE) && !RightAlign && SpaceBefore==0 && SpaceAfter==0 && LineSpacing==100
+          && IsSameColor(BkColor,tc.CLR_WHITE) && !RightAlign && SpaceBefore==0 && SpaceAfter==0 && LineSpacing==100
           && False(LineFlags & 1536) && False(CurFld.ParaFlags & 192) && False(LineFlags2 & 32);
 
     if (!e.DivForPara && plain)
@@ -4073,8 +4096,8 @@ internal bool OpenHtmlPara(ClsHtmlOut html,ref StrTerField CurFld)
             style=style+"margin-left:"+MulDiv(CurFld.ParaLeftIndent,254,14400).ToString()+"mm; ";
             style=style+"margin-right:"+MulDiv(CurFld.ParaRightIndent,254,14400).ToString()+"mm; ";
             style=style+"text-indent:"+MulDiv(CurFld.ParaFirstIndent,254,14400).ToString()+"mm; ";
-            style=style+"margin-top:"+string.Format("{0:f2}",SpaceBefore*254f/14400f)+"mm; ";
-            style=style+"margin-bottom:"+string.Format("{0:f2}",SpaceAfter*254f/14400f)+"mm; ";
+            style=style+"margin-top:"+string.Format(CultureInfo.InvariantCulture,"{0:f2}",SpaceBefore*254f/14400f)+"mm; ";
+            style=style+"margin-bottom:"+string.Format(CultureInfo.InvariantCulture,"{0:f2}",SpaceAfter*254f/14400f)+"mm; ";
             }
 
     if (LineSpacing!=100)

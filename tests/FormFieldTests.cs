@@ -80,6 +80,13 @@ public class FormFieldTests
 			Assert.Contains("type=\"submit\" value=\"Go\"", html);
 			Assert.Contains("type=\"reset\"", html);
 
+			Htn more = Ui.NewHtn("<form action=\"/g\"><input type=\"hidden\" name=\"h\" value=\"v\"><p><textarea name=\"n\">a &lt;b&gt; &amp; c</textarea>"
+				+ "<select name=\"m\"><option>Fish &amp; Chips</option><option>&lt;none&gt;</option></select></p></form>");
+			string saved = Ui.Save(more);
+			Assert.Contains("<input name=\"h\" type=\"hidden\" value=\"v\"", saved);  // the hidden field is field 0
+			Assert.Matches(">\\s*a &lt;b&gt; &amp; c\\s*</textarea>", saved);
+			Assert.Matches(">Fish &amp; Chips</option>\\s*<option>&lt;none&gt;</option>", saved);
+
 			Ctl<Button>(htn, 1).PerformClick();
 			Assert.Equal("0 t 0 one", Field(0));
 			Assert.Equal("1 r 1 a", Field(3));

@@ -193,6 +193,11 @@ public class FormatTests
 
 			Assert.True(htn.HtsSetNewTextColor(Color.Red));
 			Assert.Contains("<body text=\"#ff0000\"", Ui.Save(htn));
+
+			Ed.Caret(htn, 0, 0);
+			Assert.True(htn.HtsInsertPicture(LinkPictureTests.Png(Ui.Dir(), "p.png"), 0, false, false, true) > 0);
+			Ed.Caret(htn, 0, 0);                                     // the typing font is the picture's
+			Assert.True(htn.HtsSetFontSize(6, false, true));
 		}, Ui.Dialog<htsdlg_font_size>(d => {
 			Ui.Find<TextBox>(d, "size").Text = "-1";
 			Ui.Find<CheckBox>(d, "relative").Checked = true;

@@ -58,6 +58,7 @@ public class PathTests
 			Assert.True(pict > 0);
 			Assert.True(htn.HtsRead(0, url + "page.htm", null, null));   // its picture lands in the project folder
 			Assert.NotEmpty(Directory.GetFiles(dir, "hts_tmp*.png"));
+			Assert.True(htn.misc.MakeHttpPath("https://h", "a.htm", out string joined) && joined == "https://h/a.htm");   // a bare https host
 			try {
 				Assert.True(htn.HtsSetDownloadDir(dl));
 				Assert.True(htn.HtsInternetGet(url + "a.htm", Path.Combine(dir, "a.htm"), true));
