@@ -14,9 +14,9 @@ using Intn = System.Int32;
 
         /// <summary>
         /// Returns false only when the XML flag is set and nothing follows the colons in nm.
-        /// Otherwise it returns true.
+        /// Otherwise it returns true, and under the XML flag nm is left without its namespace prefix.
         /// </summary>
-        internal bool RemXmlNamespace(Htn ed, string nm) {
+        internal bool RemXmlNamespace(Htn ed, ref string nm) {
             int n;
             if (False(ed.HtsFlags & hc.HFLAG_XML))
                 return true;
@@ -45,7 +45,7 @@ using Intn = System.Int32;
                 if (True(fld.pData)) {
                     string s = fld.pData;
                     if (s.Length >= 2 && s[0]=='\r' && s[1]=='\n')
-                        s = s.Substring(1);   // Remove extra return
+                        s = s.Substring(2);   // Remove extra return and line feed
                     t.Text = s;
                 }
                 else {
@@ -313,8 +313,9 @@ using Intn = System.Int32;
             if ((object)(args) == null)
                 args = "";
             // Reuses the pairs parsed on the last call when args, the assign char and the
-            // delimiter are all unchanged. The cached lookup ignores case.
-            if (args == AttrArgs && AttrAssignChar == AssignChar && AttrDelim == delim && AttrCount < 30) {
+            // delimiter are all unchanged and all its pairs fit the cache. The cached lookup
+            // ignores case.
+            if (args == AttrArgs && AttrAssignChar == AssignChar && AttrDelim == delim && AttrCount < 29) {
                 for (Intn i=0; i<AttrCount; i++) {
                     if (String.Compare(locate, AttrString[i], true, CultureInfo.InvariantCulture) ==0) {
                         OutText = AttrValue[i];
@@ -336,8 +337,8 @@ using Intn = System.Int32;
                 // ExtractNextPair returns the number of characters it consumed. A return of 0
                 // means no pair is left and ends the scan.
                 for (pos=0; (ind=ExtractNextPair(args.Substring(pos), out word, out OutText, AssignChar, delim))>0; ) {
-                    // Only the first 29 pairs are cached. A later pair can still be found on this
-                    // call through the scan, but not through the cache.
+                    // Only the first 29 pairs are cached. A string with more is scanned again on
+                    // every call, so a later pair is still found.
                     if (AttrCount+1 < 30) {
                         AttrString[AttrCount] = word;
                         AttrValue[AttrCount] = OutText;

@@ -79,7 +79,7 @@ namespace CalvoTia.HT
 				// List tags skip the generic style lookup because their branch calls SetStyleInfo
 				// itself after the list type is set.
 				if ( html.GroupBegin )
-				if ( "ol,ul,li,menu,dl,dir".IndexOf( html.CurWord ) < 0 ) 
+				if ( ",ol,ul,li,menu,dl,dir,".IndexOf( "," + html.CurWord.ToLower() + "," ) < 0 ) 
 					SetStyleInfo( html, tempInt );
 
 				if ( OurCmp( html.CurWord, "head" ) )
@@ -719,7 +719,7 @@ namespace CalvoTia.HT
 									// A nonzero cellspacing with no cellpadding is used as
 									// padding, and spacing is then set back to 0. cellspacing 0
 									// turns off the 3D border.
-									tbl.cell.OrigCellSpacing = tbl.tbl.cellspacing = ToInt( e.TempString );
+									tbl.tbl.OrigCellSpacing = tbl.tbl.cellspacing = ToInt( e.TempString );
 									if ( tbl.tbl.cellspacing == 0 )
 										tbl.tbl.Border3D = false;
 									if ( tbl.tbl.cellpadding == 0 && tbl.tbl.cellspacing != 0 )
@@ -1203,7 +1203,7 @@ namespace CalvoTia.HT
 								if ( x > 0 ) e.TempString = e.TempString.Substring( 0, x );
 								g.FontFace = e.TempString;
 							}
-							if (ExtractHtmlAttrib (html.CtrlArgs, "size", out e.TempString ) )
+							if (ExtractHtmlAttrib (html.CtrlArgs, "size", out e.TempString ) && e.TempString.Length > 0 )
 							{
 								// A size starting with + or - is relative. Sizes above 100 are
 								// HTML sizes stored as 100 plus n, and a relative change keeps

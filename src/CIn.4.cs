@@ -145,7 +145,9 @@ namespace CalvoTia.HT
 						p++;
 						s = e.TempString.Substring (p);
 						p = s.IndexOf (quote);
-						s = s.Substring (0, p);
+						// A name with no closing quote runs to the end of the value.
+						if (p >= 0)
+							s = s.Substring (0, p);
 						if (s.Length > 31)
 							s = s.Substring (0, 31);
 						hg.FontFace = s;
@@ -713,7 +715,7 @@ namespace CalvoTia.HT
 				}
 				if (ExtractSpanStyleAttrib (sarg, "padding-top", out s))
 					cell.CellPaddingTop = TwipsToScrY (SizeToTwips (s, true, true, ref is_percent));
-				if (ExtractSpanStyleAttrib (sarg, "padding-bot", out s))
+				if (ExtractSpanStyleAttrib (sarg, "padding-bottom", out s))
 					cell.CellPaddingBot = TwipsToScrY (SizeToTwips (s, true, true, ref is_percent));
 
 				if (ExtractSpanStyleAttrib (sarg, "width", out s)) {

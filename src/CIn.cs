@@ -499,7 +499,7 @@ internal bool ImportHtmlPict (hc.ClsHtmlGroup group)
  if (ExtractHtmlAttrib (html.CtrlArgs, "HEIGHT", out alt))
   {
   pictHeight = SizeToTwips (alt, false, false, ref PctWidth);
-  pictHeight = TwipsToScrX (pictHeight);
+  pictHeight = TwipsToScrY (pictHeight);
   }
 
  ismap = ExtractHtmlAttrib (html.CtrlArgs, "ISMAP", out alt);
@@ -507,7 +507,7 @@ internal bool ImportHtmlPict (hc.ClsHtmlGroup group)
  if (ExtractHtmlAttrib (html.CtrlArgs, "usemap", out alt))
   {
   int i0 = 0;
-  if (alt[i0] == '#')
+  if (alt.Length > 0 && alt[i0] == '#')
    i0++;
   TmapId = tern.TerImageMapNameToId (alt.Substring(i0));
   }
@@ -600,7 +600,7 @@ internal bool ImportHtmlPict (hc.ClsHtmlGroup group)
     tern.TerSetPictMapId (pict, TmapId);
 
    if (html.FieldId > 0)
-    tern.TerGetFieldFont (pict, (int)html.FieldId, html.FieldCode);
+    pict = tern.TerGetFieldFont (pict, (int)html.FieldId, html.FieldCode);
 
    alt = new string('\u0018', 1);
    tern.TerAppendTextEx (alt, pict, -1, _CellId, group.ParaFID, false);
@@ -693,7 +693,7 @@ internal bool LocatePicture (ref string path)
  else
   {
 		  //check if HttpFile relative
-		  pictDir = path;
+		  pictDir = path.ToUpper();
 		  if (pictDir.IndexOf ("//LOCALHOST") == 0)
 		  {
 			  pictDir = path;
@@ -1115,7 +1115,7 @@ internal void RadioButtonCheckedChanged(object sender, System.EventArgs ev)
 RadioButton Button1 = (RadioButton) sender;
 if (Button1.Checked == false) return;
 
-int i;
+int i, FormId;
 string GroupName;
 
  for (i=0; i<e.TotalFields; i++)
@@ -1123,11 +1123,13 @@ string GroupName;
  if (i==e.TotalFields) return;
 
  GroupName = e.InField[i].name;
+ FormId = e.InField[i].FormId;
 
  for (i=0; i<e.TotalFields; i++)
   {
   if (e.InField[i].ctl == (Control)sender) continue;
   if (e.InField[i].name != GroupName) continue;
+  if (e.InField[i].FormId != FormId) continue;
   if (e.InField[i].type != 1) continue;
   RadioButton myButton;
   myButton = (RadioButton) e.InField[i].ctl;
