@@ -46,7 +46,7 @@ namespace CalvoTia.HT
             else if (OurCmp(str, "cadetblue")) return ToColor(0xA09E5F);
             else if (OurCmp(str, "chocolate")) return ToColor(0x1E69D2);
             else if (OurCmp(str, "cornflowerblue")) return ToColor(0xED9564);
-            else if (OurCmp(str, "crimson")) return ToColor(0x3614DC);
+            else if (OurCmp(str, "crimson")) return ToColor(0x3C14DC);
             else if (OurCmp(str, "darkblue")) return ToColor(0x8B0000);
             else if (OurCmp(str, "darkgoldenrod")) return ToColor(0x0B86B8);
             else if (OurCmp(str, "darkgreen")) return ToColor(0x006400);
@@ -148,7 +148,7 @@ namespace CalvoTia.HT
             else if (OurCmp(str, "whitesmoke")) return ToColor(0xF5F5F5);
             else if (OurCmp(str, "palegreen")) return ToColor(0x98FB98);
             else if (OurCmp(str, "palevioletred")) return ToColor(0x9370DB);
-            else if (OurCmp(str, "peachpuff")) return ToColor(0xB9ADFF);
+            else if (OurCmp(str, "peachpuff")) return ToColor(0xB9DAFF);
             else if (OurCmp(str, "pink")) return ToColor(0xCBC0FF);
             else if (OurCmp(str, "powderblue")) return ToColor(0xE6E0B0);
             else if (OurCmp(str, "royalblue")) return ToColor(0xE16941);
@@ -203,7 +203,9 @@ namespace CalvoTia.HT
             }
             // Pairs of hex digits are read in order red, green, blue. A short string leaves the
             // missing components at 0. Example: "#1020" gives red 0x10, green 0x20, blue 0.
+            // Three digits after '#' are the short form, each digit doubled: "#fc0" is "#ffcc00".
             Len = str.Substring(i).Length;
+            if (IsColor && Len == 3) { str = new string(new char[] { str[i], str[i], str[i + 1], str[i + 1], str[i + 2], str[i + 2] }); i = 0; Len = 6; }
             if (Len >= 2) n[0] = HexStrToDec(str.Substring(i), 2);
             if (Len >= 4) n[1] = HexStrToDec(str.Substring(i + 2), 2);
             if (Len >= 6) n[2] = HexStrToDec(str.Substring(i + 4), 2);
@@ -471,11 +473,10 @@ namespace CalvoTia.HT
             if (True(pStyle.PropUsed & 0x200000)) pGroup.SpaceAfter = pStyle.SpaceAfter;
             if (True(pStyle.PropUsed & 0x10000))
             {
-                // These paragraph bits are cleared first, and then the whole flag word is replaced
-                // by the style's masked bits. Any other ParaFlags bits on the group are dropped
-                // too.
+                // The alignment bits are cleared first, and then replaced by the style's masked
+                // bits. Other ParaFlags bits on the group are kept.
                 hc.ResetUintFlag(ref pGroup.ParaFlags, 0xC03);
-                pGroup.ParaFlags = (pStyle.ParaFlags & 0xC03);
+                pGroup.ParaFlags |= (pStyle.ParaFlags & 0xC03);
             }
             if (True(pStyle.PropUsed & 0x40))
             {
@@ -564,7 +565,7 @@ namespace CalvoTia.HT
                 }
                 else
                 {
-                    if (ch == ' ' || ch == '\t') continue;
+                    if (ch == ' ' || ch == '\t' || ch == '\r' || ch == '\n') continue;
                     // An @import rule is skipped up to its ';'.
                     if (ch == '@' && 0 == string.Compare(e.pStyleBuf.Substring(i + 1), 0, "import", 0, 6))
                     {
@@ -584,8 +585,10 @@ namespace CalvoTia.HT
                     PropStart = i + 1;
                     for (; i < StyleLen; i++)
                         if (e.pStyleBuf[i] == '}') break;
-                    // If '}' is missing, the properties run to the end of the buffer.
+                    // If '}' is missing, the properties run to the end of the buffer. White space
+                    // before the '}' is not part of the last value.
                     PropLen = i - PropStart;
+                    while (PropLen > 0 && char.IsWhiteSpace(e.pStyleBuf[PropStart + PropLen - 1])) PropLen--;
 
                     GetStyleProps(html, e.pStyleBuf.Substring(PropStart), PropLen, out pStyle);
                     ExtractStyles(html, e.pStyleBuf.Substring(SelStart), SelLen, pStyle);

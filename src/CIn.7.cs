@@ -54,7 +54,8 @@ namespace CalvoTia.HT
 					OurCmp( e.TempString, "bolder" ) ||
 					OurCmp( e.TempString, "600" ) ||
 					OurCmp( e.TempString, "700" ) ||
-					OurCmp( e.TempString, "800" ) )
+					OurCmp( e.TempString, "800" ) ||
+					OurCmp( e.TempString, "900" ) )
 				{
 					pStyle.FontStyles |= 2;
 					pStyle.PropUsed |= 32;
@@ -161,15 +162,19 @@ namespace CalvoTia.HT
 				if( ls_len - 2 >= 0 && OurCmp( e.TempString.Substring( ls_len - 2 ), "em" ) )	//style uses em
 				{
 					e.TempString = e.TempString.Substring( 0, ls_len - 2 );
-					double multipler = Convert.ToDouble( e.TempString );
+					// CSS numbers use '.' whatever the system's culture; a malformed number gives 0.
+					double multipler;
+					double.TryParse( e.TempString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out multipler );
 					// An em spacing uses this style's own font size when font-size was set, which
-					// happens earlier in this method. Abs covers the negative percentage form.
-					// Otherwise it uses the first document font. With 1.5em and 12pt this gives
-					// 240 * 1.5 = 360 twips.
-					if( True( pStyle.PropUsed & 64 ) )
-						style_font_size = Math.Abs( pStyle.TwipsSize );
+					// happens earlier in this method. A percentage size (negative) is taken of the
+					// first document font, which is used too when no size was set. With 1.5em and
+					// 12pt this gives 240 * 1.5 = 360 twips.
+					if( True( pStyle.PropUsed & 64 ) && pStyle.TwipsSize >= 0 )
+						style_font_size = pStyle.TwipsSize;
 					else
 						style_font_size = e.HtsFont[0].PointSize * 20;//	must pre-calculate 20x for twips
+					if( True( pStyle.PropUsed & 64 ) && pStyle.TwipsSize < 0 )
+						style_font_size = style_font_size * -pStyle.TwipsSize / 100;
 					pStyle.expand = (int)( style_font_size * multipler );
 					pStyle.PropUsed |= 134217728;
 				}
@@ -813,7 +818,9 @@ namespace CalvoTia.HT
 					prech = ch;
 					ch = html.CurChar;
 
-					//Control chars are ignored, except LF and CR
+					//Control chars are ignored, except LF and CR; a tab is a space
+					if( ch == '\t' )
+						ch = ' ';
 					if( ch < ' ' && ch != '\n' && ch != '\r' )
 						continue;
 
@@ -1030,7 +1037,7 @@ namespace CalvoTia.HT
 
 						#region | UTF-8 extended chars
 						// In UTF-8 input, bytes 192 to 255 start a multibyte sequence, which
-						// ReadUTF8 turns into one character.
+						// ReadUTF8 turns into one character (above 0xFFFF, a surrogate pair's first).
 						if (html.IsUTF8 == true && ch >= 192 && ch <= 255)
 							CurWord[i] = ReadUTF8(html, ch);
 						else
@@ -1136,9 +1143,9 @@ namespace CalvoTia.HT
 						else if (tempstr.Length > 0 && tempstr[0] == '#')
 						{
 							e.TempString = tempstr.Substring(1);
-							// Numeric entities are read as decimal by ToInt. Codes below 32 become
-							// a space, except CR and LF inside a textarea.
-							char test = (char) ToInt(e.TempString);
+							// Numeric entities are read as decimal by ToInt, or as hex after an x.
+							// Codes below 32 become a space, except CR and LF inside a textarea.
+							char test = (char) ((e.TempString.Length > 0 && (e.TempString[0] == 'x' || e.TempString[0] == 'X')) ? HexStrToDec(e.TempString.Substring(1), e.TempString.Length - 1) : ToInt(e.TempString));
 
 							//numeric CR/LF is kept only inside a textarea
 							processingInput = false;
@@ -1281,7 +1288,7 @@ namespace CalvoTia.HT
 						if(tempstr.Length > 0 && tempstr[0] == '#')
 						{
 							e.TempString = tempstr.Substring(1);
-							char test = (char) ToInt(e.TempString);
+							char test = (char) ((e.TempString.Length > 0 && (e.TempString[0] == 'x' || e.TempString[0] == 'X')) ? HexStrToDec(e.TempString.Substring(1), e.TempString.Length - 1) : ToInt(e.TempString));
 
 							if(test < (char) 32)
 								test = (char) 32;

@@ -64,7 +64,7 @@ namespace CalvoTia.HT
                                 return true;
                             }
                         }
-                        else if (!CmtWord)
+                        else if (!CmtWord && !InQuote)
                             break;
                     }
 
@@ -75,7 +75,7 @@ namespace CalvoTia.HT
                         if (InQuote)
                             InQuote = false;
                     }
-                    if (ch == '\r' || ch == '\n')
+                    if (ch == '\r' || ch == '\n' || ch == '\t')
                     {
                         if (curlen == 0)
                             continue;
@@ -203,6 +203,13 @@ namespace CalvoTia.HT
 
             value -= utf8masks[bytes];
 
+            // A code point above 0xFFFF is a surrogate pair: the low half is read next.
+            if (value > 0xFFFF)
+            {
+                html.CurChar = (char)(0xDC00 + ((value - 0x10000) & 0x3FF));
+                PushHtmlChar(html);
+                return (char)(0xD800 + ((value - 0x10000) >> 10));
+            }
             return (char)value;
         }
 
