@@ -612,7 +612,7 @@ namespace CalvoTia.HT
 
 					last_col=0;
 					// With no selection, the loop runs exactly once. It changes only the effective
-					// font and leaves through the break below, so the line is never written.
+					// font and leaves through a break, so the line is written back unchanged.
 					for(col=IgnoreFirst; col<IgnoreLast || EffectiveRtf; col++){
 						if(font[col]!=last_col || col==IgnoreFirst || EffectiveRtf){
 							int f;

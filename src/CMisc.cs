@@ -818,7 +818,7 @@ namespace CalvoTia.HT
 			
 				try 
 					{
-					return Convert.ToDouble (txt);
+					return Convert.ToDouble (txt, System.Globalization.CultureInfo.InvariantCulture);
 					}
 				catch (Exception) 
 					{
