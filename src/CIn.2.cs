@@ -426,6 +426,10 @@ using Intn = System.Int32;
             }
             WordLen = pos - start;
             value = str.Substring(start, WordLen);
+            // White space before the delimiter, or before the end, is not part of an unquoted
+            // value: "color: red }" gives "red".
+            if (!QuoteFound && delim != 0)
+                value = value.TrimEnd();
 
             if (pos<len && str[pos]==QuoteChar)
                 pos++;

@@ -205,7 +205,12 @@ namespace CalvoTia.HT
             // missing components at 0. Example: "#1020" gives red 0x10, green 0x20, blue 0.
             // Three digits after '#' are the short form, each digit doubled: "#fc0" is "#ffcc00".
             Len = str.Substring(i).Length;
-            if (IsColor && Len == 3) { str = new string(new char[] { str[i], str[i], str[i + 1], str[i + 1], str[i + 2], str[i + 2] }); i = 0; Len = 6; }
+            if (IsColor && Len == 3)
+            {
+                str = new string(new char[] { str[i], str[i], str[i + 1], str[i + 1], str[i + 2], str[i + 2] });
+                i = 0;
+                Len = 6;
+            }
             if (Len >= 2) n[0] = HexStrToDec(str.Substring(i), 2);
             if (Len >= 4) n[1] = HexStrToDec(str.Substring(i + 2), 2);
             if (Len >= 6) n[2] = HexStrToDec(str.Substring(i + 4), 2);
@@ -585,10 +590,8 @@ namespace CalvoTia.HT
                     PropStart = i + 1;
                     for (; i < StyleLen; i++)
                         if (e.pStyleBuf[i] == '}') break;
-                    // If '}' is missing, the properties run to the end of the buffer. White space
-                    // before the '}' is not part of the last value.
+                    // If '}' is missing, the properties run to the end of the buffer.
                     PropLen = i - PropStart;
-                    while (PropLen > 0 && char.IsWhiteSpace(e.pStyleBuf[PropStart + PropLen - 1])) PropLen--;
 
                     GetStyleProps(html, e.pStyleBuf.Substring(PropStart), PropLen, out pStyle);
                     ExtractStyles(html, e.pStyleBuf.Substring(SelStart), SelLen, pStyle);

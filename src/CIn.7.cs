@@ -162,9 +162,7 @@ namespace CalvoTia.HT
 				if( ls_len - 2 >= 0 && OurCmp( e.TempString.Substring( ls_len - 2 ), "em" ) )	//style uses em
 				{
 					e.TempString = e.TempString.Substring( 0, ls_len - 2 );
-					// CSS numbers use '.' whatever the system's culture; a malformed number gives 0.
-					double multipler;
-					double.TryParse( e.TempString, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out multipler );
+					double multipler = ToDouble( e.TempString );
 					// An em spacing uses this style's own font size when font-size was set, which
 					// happens earlier in this method. A percentage size (negative) is taken of the
 					// first document font, which is used too when no size was set. With 1.5em and

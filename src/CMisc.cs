@@ -816,6 +816,7 @@ namespace CalvoTia.HT
 			{
 				error = false;
 			
+				// Numbers in HTML and CSS use '.' whatever the system's culture.
 				try 
 					{
 					return Convert.ToDouble (txt, System.Globalization.CultureInfo.InvariantCulture);
